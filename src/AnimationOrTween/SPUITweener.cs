@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using DG.Tweening;
+
+
+namespace AnimationOrTween
+{
+}

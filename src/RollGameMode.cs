@@ -1,0 +1,12 @@
+using RollData;
+using UnityEngine;
+
+public static class RollGameMode
+{
+    public static RollGameType mGameInt;
+
+    static RollGameMode()
+    {
+        mGameInt = RollGameType.STAR;
+    }
+}
