@@ -161,7 +161,7 @@ public class CoroutineTool
 
                 var a = GCOptimize.X_IntToString(AssetBundleWorker.mInstance.activeRequests.Count);
 
-                FWDebugUtil.LogNote("Waiting for UnloadUnusedAssets long time : activeRequests.Count={1}", a);
+                FWDebugUtil.LogNote("Waiting for UnloadUnusedAssets long time : activeRequests.Count={0}", a);
             }
 
             if (AssetBundleManager.unloadUnusedAssetsPosted == false)

@@ -930,4 +930,121 @@ unsafe public partial class LuaToCString {
 			return n;
 		}
 	}
+
+	/*
+	算法：格式串每个字母后可跟十进制数n: b/B h/H i/I 有/无符号 1/2/4 字节整数, f/d 4/8 字节浮点, 重复 n 次;
+	s 为 2 字节长度加字节串, sN 为 N 字节定长串(补0); x/xN 为 N 个 0 字节; 小端
+	*/
+	const int cUnpackMax = 20;	//算法：C函数栈上保证的空位(LUA_MINSTACK)
+
+	static int pack_size(IntPtr L, char ch) {
+		switch(ch) {
+			case 'b': case 'B': return 1;
+			case 'h': case 'H': return 2;
+			case 'i': case 'I': case 'f': return 4;
+			case 'd': return 8;
+		}
+		LuaDLL.luaL_error(L, "bad pack format " + ch);
+		return 0;
+	}
+
+	static int pack_func(IntPtr L, byte* p) {
+		int flen = 0;
+		byte* f = SLuaDLL.lua_tolstring(L, 1, out flen);
+		byte* fend = f + flen;
+		byte* ptr = p;
+		byte* end = p + pack_buffer.Length;
+		int arg = 2;
+		while(f < fend) {
+			char ch = (char)(*f ++);
+			int n = 0;
+			f = unpack_format_int(f, ref n);
+			if(ch == 's') {
+				int len = 0;
+				byte* s = SLuaDLL.lua_tolstring(L, arg ++, out len);
+				if(n == 0) {
+					ushort l = (ushort)len;
+					ptr = pack_save(L, ptr, end, &l, 2);
+					ptr = pack_save(L, ptr, end, s, len);
+				}
+				else {
+					int c = len < n ? len : n;
+					ptr = pack_save(L, ptr, end, s, c);
+					ptr = pack_fill(L, ptr, end, n - c);
+				}
+				continue;
+			}
+			if(ch == 'x') {
+				ptr = pack_fill(L, ptr, end, n > 0 ? n : 1);
+				continue;
+			}
+			int size = pack_size(L, ch);
+			for(int k = n > 0 ? n : 1; k > 0; k --) {
+				double v = LuaDLL.lua_tonumber(L, arg ++);
+				float fv = (float)v;
+				long lv = (long)v;
+				ptr = pack_save(L, ptr, end, ch == 'd' ? (void*)&v : ch == 'f' ? (void*)&fv : (void*)&lv, size);
+			}
+		}
+		SLuaDLL.lua_pushlstring(L, p, (int)(ptr - p));
+		return 1;
+	}
+
+	[MonoPInvokeCallback(typeof(LuaCSFunction))]
+	static int unpack(IntPtr L) {
+		int flen = 0;
+		int len = 0;
+		byte* f = SLuaDLL.lua_tolstring(L, 1, out flen);
+		byte* ptr = SLuaDLL.lua_tolstring(L, 2, out len);
+		byte* fend = f + flen;
+		byte* end = ptr + len;
+		int c = 0;
+		while(f < fend) {
+			char ch = (char)(*f ++);
+			int n = 0;
+			f = unpack_format_int(f, ref n);
+			if(ch == 'x') {
+				ptr += n > 0 ? n : 1;
+				continue;
+			}
+			int size = ch == 's' ? 0 : pack_size(L, ch);
+			for(int k = (n > 0 && ch != 's') ? n : 1; k > 0; k --) {
+				if(++ c > cUnpackMax) {
+					LuaDLL.luaL_error(L, "unpack too many values");
+				}
+				if(ch == 's') {
+					if(n == 0) {
+						ushort l = 0;
+						ptr = unpack_load(ptr, end, &l, 2);
+						ptr = unpack_push_string(ptr, end, l);
+					}
+					else {
+						if(end - ptr < n) {
+							LuaDLL.luaL_error(L, "unpack push_string overflow");
+						}
+						int j = 0;
+						while(j < n && *(ptr + j) != 0) {
+							j ++;
+						}
+						unpack_push_string(ptr, end, j);
+						ptr += n;
+					}
+					continue;
+				}
+				long lv = 0;
+				ptr = unpack_load(ptr, end, &lv, size);
+				if(ch == 'd') {
+					LuaDLL.lua_pushnumber(L, *(double*)&lv);
+				}
+				else if(ch == 'f') {
+					LuaDLL.lua_pushnumber(L, *(float*)&lv);
+				}
+				else {
+					int shift = 64 - size * 8;
+					LuaDLL.lua_pushnumber(L, ch >= 'a' ? (lv << shift) >> shift : lv);
+				}
+			}
+		}
+		return c;
+	}
 }

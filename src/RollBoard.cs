@@ -22,7 +22,7 @@ public class RollBoard : MonoBehaviour
 	internal RollTile    mVacuityTile = null;
 	internal List<RollBall>    mBalls = null;
 	internal int mCellSize = 0;
-	internal RollPathPlay    mPathPlay = RollPathPlay.None;
+	internal RollPathPlay    mPathPlay = RollPathPlay.NORMAL;
 	internal int mGainStars = 0;
 	internal int mWalkingCount = 0;
 	internal int mInitWalkingCount = 0;
@@ -345,7 +345,7 @@ public class RollBoard : MonoBehaviour
 		mWalkingCount = 0;
 
 		mCellSize = RollGlobal.GuessSize(footprint);
-		mPathPlay = footprint.IL_303AE_GuessPlay();
+		mPathPlay = footprint.GuessPlay();
 		
 		if (mCellSize == 7) {
 			RollTile.zoom = SCALE7X7;

@@ -345,7 +345,7 @@ public class RollPuzzle : MonoBehaviour
 		undoSoon = false;
 		
 		var rblk = RollGlobal.GetBlockInfo(packageName,levelIndex);
-		if(rblk.IL_303AE_GetHome()!=null){
+		if(rblk.GetHome()!=null){
 			mBoard.LoadLevel(rblk,isTuto,OnCompleteLoadLevel);
 		}else{
 			mBoard.CreateLevel(rblk);

@@ -1253,7 +1253,7 @@ public class RollTile : MonoBehaviour
 		if (UICamera.currentTouchID == -2 || UICamera.currentTouchID == -3) { return; }
 		if (mBoard.GetStateIsClear || mBoard.GetStateIsComplete) { return; }
 		if (!this.IsLocked && this.CanRotate) {
-			mBoard.PlzRotate( this );
+			mBoard.PlzRotate( this, false );
 		}
 	}
 

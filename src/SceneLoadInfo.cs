@@ -133,7 +133,7 @@ internal class SceneLoadInfo {
 
 	static T GetAsset<T>(string name) where T : UnityEngine.Object
 	{
-		var o = mCacheDict.TryGetValue(name);
+		var o = GCOptimize.X_TryGetValue(mCacheDict, name);
 		return o as T;
 	}
 	

@@ -31,6 +31,7 @@ namespace NGUI.ToLua
 				LuaRgsHelper.FunctionX("GetPosition", LuaToGameObject.GO_GetPosition);
 				LuaRgsHelper.FunctionX("SetDrawFlip", LuaToTexture.SetDrawFlip);
 				LuaRgsHelper.FunctionX("SetBaseOnWidth", LuaToScriptObject.SetBaseOnWidth);
+				LuaRgsHelper.FunctionX("NGUIPlayAnimation", LuaToTexture.NGUIPlayAnimation);
 				LuaRgsHelper.FunctionX("SetBaseOnHeight", LuaToScriptObject.SetBaseOnHeight);
 				LuaRgsHelper.FunctionX("Enable", LuaToInteractable.Enable);
 				LuaRgsHelper.FunctionX("Disable", LuaToInteractable.Disable);
@@ -187,6 +188,7 @@ namespace NGUI.ToLua
 				LuaRgsHelper.FunctionX("SetBaseOnWidth", LuaToScriptObject.SetBaseOnWidth);
 				LuaRgsHelper.FunctionX("SetBaseOnHeight", LuaToScriptObject.SetBaseOnHeight);
 				LuaRgsHelper.FunctionX("SetGrayscale", LuaToNGUILazyTexture.TOLUA_SetGrayscale);
+				LuaRgsHelper.FunctionX("SetNGUIGrayscale", LuaToNGUILazyTexture.SetNGUIGrayscale);
 				LuaRgsHelper.FunctionX("GetLeftPad", LuaToNGUILazyTexture.TOLUA_GetLeftPad);
 				LuaRgsHelper.PropertyX("GO_index", LuaToGameObject.get_GO_gameId, LuaToGameObject.set_GO_gameId);
 			}

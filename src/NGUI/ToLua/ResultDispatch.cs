@@ -207,6 +207,8 @@ namespace NGUI.ToLua {
 				LuaRgsHelper.FunctionX("ConstrainOffset", ConstrainOffset);
 				LuaRgsHelper.FunctionX("SetRestrictBounds", SetRestrictBounds);
 				LuaRgsHelper.FunctionX("RestrainScroll", RestrainScroll);
+				LuaRgsHelper.FunctionX("GetCellCount", GetCellCount);
+				LuaRgsHelper.FunctionX("GetCell", GetCell);
 				LuaRgsHelper.PropertyX("OnDragWithinBounds", null, set_OnDragWithinBounds);
 				LuaRgsHelper.PropertyX("OnDragWhenFinished", null, set_OnDragWhenFinished);
 				LuaRgsHelper.PropertyX("OnDragWhenStarted", null, set_OnDragWhenStarted);
@@ -375,6 +377,7 @@ namespace NGUI.ToLua {
 				LuaRgsHelper.FunctionX ("SetVisible", NGUI.ToLua.LuaToScriptObject.SetVisible);
 				LuaRgsHelper.FunctionX ("GetFontString", NGUI.ToLua.LuaToFontString.GetFontString);
 				LuaRgsHelper.FunctionX ("GetTexture", NGUI.ToLua.LuaToTexture.GetTexture);
+				LuaRgsHelper.FunctionX ("GetSlider", GetSlider);
 				LuaRgsHelper.FunctionX ("Enable", NGUI.ToLua.LuaToInteractable.Enable);
 				LuaRgsHelper.FunctionX ("Disable", NGUI.ToLua.LuaToInteractable.Disable);
 

@@ -109,7 +109,7 @@ namespace Waste.Excel
                     JsonData field = fields[i];
                     Field f = new Field();
                     f.Index = i;
-                    f.Name = field["name"].AsString;
+                    f.Name = field["name"].ToString();
                     Fields.Fields[i] = f;
                     Field[] nameFields = GCOptimize.X_TryGetValue(Fields.NameFields, f.Name);
                     if (nameFields == null)
@@ -130,7 +130,7 @@ namespace Waste.Excel
                 Int32 fileCnt = files.Count;
                 for (Int32 i = 0; i < fileCnt; ++i)
                 {
-                    String file = files[i].AsString;
+                    String file = files[i].ToString();
                     String txtPath = rootPath + file;
                     if (!LoadText(txtPath))
                     {

@@ -58,5 +58,10 @@ namespace DG.Tweening.NGUI
 			DOTween.Complete(go.transform);
 			return go.transform.DOPunchPosition(punch, dur, 0);
 		}
+		
+		public static Tweener DOSpriteFade(this UIWidget sprite, float endValue, float dur)
+		{
+			return DOTween.To(sprite.AlphaGetter, sprite.AlphaSetter, endValue, dur).SetTarget(sprite);
+		}
 	}
 }

@@ -1,0 +1,4 @@
+public static class AssetBundleUri
+{
+	public static string m_app_platform = "android";
+}

@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Waste;
+
+/// <summary>
+/// A level's tutorial: the moves rollfun/<package>/tuto-<level>.json lists (RollData.History records), to be
+/// made one after another; other moves are refused while it is on (force lets any move through).
+/// </summary>
+public class RollTutorial : MonoBehaviour
+{
+	internal static List<RollData.History> mHistory;
+	internal static int mStep;
+	internal static bool force;
+
+	public GameObject pointer;
+
+	internal RollBoard mBoard;
+
+	public static bool IsOnTutorial
+	{
+		get { return mHistory != null; }
+	}
+
+	public static List<RollData.History> GetLevelTutos(string package, int index)
+	{
+		string text = AssetBundleManager.ABLoadText("rollfun/" + package + "/tuto-" + index.X_IntToString(), ".json");
+		if (string.IsNullOrEmpty(text))
+		{
+			return null;
+		}
+		return new List<RollData.History>(JsonHelper.GetJsonArray<RollData.History>(text));
+	}
+
+	public static bool IsCorrectMoveLikeTuto(RollData.History his)
+	{
+		if (force)
+		{
+			return true;
+		}
+		if (mHistory == null || mStep >= mHistory.Count)
+		{
+			return false;
+		}
+		return mHistory[mStep].ToString() == his.ToString();
+	}
+
+	public void InitTuto(string package, int index, bool free)
+	{
+		ResetTuto();
+		if (mBoard == null)
+		{
+			return;
+		}
+		mHistory = GetLevelTutos(package, index);
+		if (mHistory == null)
+		{
+			return;
+		}
+		force = free;
+		RollToyBar.instance.SetTuto(mBoard);
+		ShowStep();
+	}
+
+	public void ResetTuto()
+	{
+		mHistory = null;
+		mStep = 0;
+		force = false;
+		if (pointer != null)
+		{
+			pointer.SetActive(false);
+		}
+	}
+
+	// hisStr: "x,y,x2,y2" for a drag, "x,y" for a rotation or a placed road
+	public void DetectMove(string hisStr)
+	{
+		if (mStep >= mHistory.Count)
+		{
+			return;
+		}
+		var his = mHistory[mStep];
+		string move = his.dir == "DRAGDROP" ? string.Format("{0},{1},{2},{3}", his.sx, his.sy, his.ex, his.ey) : string.Format("{0},{1}", his.ex, his.ey);
+		if (hisStr != move)
+		{
+			return;
+		}
+		mStep++;
+		ShowStep();
+	}
+
+	// the pointer on the tile of the next move; BLOCKFUN_TUTORIAL_STEP with its number (all done: the count)
+	void ShowStep()
+	{
+		bool more = mStep < mHistory.Count;
+		if (pointer != null)
+		{
+			pointer.SetActive(more);
+			if (more)
+			{
+				var his = mHistory[mStep];
+				bool drag = his.dir == "DRAGDROP";
+				var tile = mBoard.GetAt(drag ? his.sx : his.ex, drag ? his.sy : his.ey);
+				pointer.transform.position = tile.transform.position;
+			}
+		}
+		M5UI2DParent.CallOnEvent("BLOCKFUN_TUTORIAL_STEP", mStep);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Waste
+{
+	/// <summary>
+	/// A line of an MBTable, which finds its lines by id.
+	/// </summary>
+	public class MBLine
+	{
+		public int id;
+	}
+}

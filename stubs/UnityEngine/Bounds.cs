@@ -1,0 +1,29 @@
+// Stand-in for Unity's engine: Bounds, an axis-aligned 3D box (center and extents).
+namespace UnityEngine
+{
+	public struct Bounds
+	{
+		Vector3 m_Center;
+		Vector3 m_Extents;
+
+		public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size => m_Extents * 2f;
+		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			m_Extents = (max - min) * 0.5f;
+			m_Center = min + m_Extents;
+		}
+
+		public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+		public void Encapsulate(Bounds bounds)
+		{
+			Encapsulate(bounds.m_Center - bounds.m_Extents);
+			Encapsulate(bounds.m_Center + bounds.m_Extents);
+		}
+	}
+}

@@ -1,0 +1,33 @@
+// Stand-in for Unity's engine: Rect, an axis-aligned 2D rectangle.
+using System;
+
+namespace UnityEngine
+{
+	public struct Rect : IEquatable<Rect>
+	{
+		float m_XMin, m_YMin, m_Width, m_Height;
+
+		public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
+
+		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+		public float x { get { return m_XMin; } set { m_XMin = value; } }
+		public float y { get { return m_YMin; } set { m_YMin = value; } }
+		public float width { get { return m_Width; } set { m_Width = value; } }
+		public float height { get { return m_Height; } set { m_Height = value; } }
+
+		// the min setters keep the opposite edge where it is
+		public float xMin { get { return m_XMin; } set { float old = xMax; m_XMin = value; m_Width = old - m_XMin; } }
+		public float yMin { get { return m_YMin; } set { float old = yMax; m_YMin = value; m_Height = old - m_YMin; } }
+		public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }
+		public float yMax { get { return m_Height + m_YMin; } set { m_Height = value - m_YMin; } }
+
+		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
+		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
+
+		public bool Equals(Rect other) => m_XMin == other.m_XMin && m_YMin == other.m_YMin && m_Width == other.m_Width && m_Height == other.m_Height;
+		public override bool Equals(object other) => other is Rect r && Equals(r);
+		public override int GetHashCode() => HashCode.Combine(m_XMin, m_YMin, m_Width, m_Height);
+		public override string ToString() => string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+	}
+}

@@ -1,0 +1,28 @@
+// Stand-in for Unity's engine: Vector4, a 4D vector.
+using System;
+
+namespace UnityEngine
+{
+	public struct Vector4 : IEquatable<Vector4>
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+		public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
+
+		public float sqrMagnitude => x * x + y * y + z * z + w * w;
+
+		public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
+		public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
+		public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
+
+		public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;
+		public override bool Equals(object other) => other is Vector4 v && Equals(v);
+		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+		public override string ToString() => string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+	}
+}

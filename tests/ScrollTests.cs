@@ -1,0 +1,221 @@
+using System;
+using LuaInterface;
+using UnityEngine;
+using Xunit;
+
+public class ScrollTests
+{
+	// runs a chunk on the game's state: its first result as a string; a Lua error is thrown
+	internal static string Lua(string chunk)
+	{
+		IntPtr L = LuaToAddonMgr.m_L;
+		int top = LuaDLL.lua_gettop(L);
+		bool ok = LuaDLL.luaL_loadstring(L, chunk) == 0 && LuaDLL.lua_pcall(L, 0, 1, 0) == 0;
+		string result = LuaDLL.lua_tostring(L, -1);
+		LuaDLL.lua_settop(L, top);
+		return ok ? result : throw new Exception(result);
+	}
+
+	// a Lua global holding o
+	internal static void Global(string name, object o)
+	{
+		LuaToAddonMgr.PushObject(o);
+		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, name);
+	}
+
+	// a camera mapping one screen pixel to one world unit, screen centre at the origin
+	internal static void Camera()
+	{
+		GameObject go = new GameObject("cam");
+		go.transform.position = new Vector3(0f, 0f, -100f);
+		Camera cam = go.AddComponent<Camera>();
+		cam.orthographicSize = Screen.height * 0.5f;
+		UICamera.currentCamera = cam;
+	}
+
+	// a touch pressing go at the screen centre, moved by `by` in steps, released over dropOn
+	internal static void Drag(GameObject go, Vector2 by, int steps, GameObject dropOn = null)
+	{
+		UICamera.currentTouchID = 0;
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) };
+		UICamera.hoveredObject = go;
+		UICamera.lastHit = new RaycastHit { point = go.transform.position };
+		UICamera.Notify(go, "OnPress", true);
+		Vector2 d = by * (1f / steps);
+		for (int i = 0; i < steps; ++i)
+		{
+			UICamera.currentTouch.delta = d;
+			UICamera.currentTouch.totalDelta += d;
+			UICamera.currentTouch.pos += d;
+			if (i == 0)
+				UICamera.Notify(go, "OnDragStart", null);
+			UICamera.Notify(go, "OnDrag", d);
+		}
+		UICamera.hoveredObject = dropOn;
+		UICamera.Notify(go, "OnDragEnd", null);
+		UICamera.Notify(go, "OnPress", false);
+	}
+
+	internal static UIWidget Widget(GameObject parent, string name, int w, int h)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.parent = parent.transform;
+		UIWidget wd = go.AddComponent<UIWidget>();
+		wd.width = w;
+		wd.height = h;
+		return wd;
+	}
+
+	// a clipped scroll view "sv" (its M3SVSettings points at the content "tab") with a drag collider
+	static M3UIScrollView View(M3UIScrollView.Movement side, float w, float h, out GameObject tab)
+	{
+		Camera();
+		GameObject go = new GameObject("sv");
+		UIPanel panel = go.AddComponent<UIPanel>();
+		panel.baseClipRegion = new Vector4(0f, 0f, w, h);
+		panel.clipSoftness = Vector2.zero;
+		M3UIScrollView sv = go.AddComponent<M3UIScrollView>();
+		sv.side = side;
+		go.AddComponent<BoxCollider>();
+		tab = new GameObject("tab");
+		tab.transform.parent = go.transform;
+		go.AddComponent<M3SVSettings>().tabGo = tab.transform;
+		return sv;
+	}
+
+	[Fact]
+	public void ScrollObjectsStackDragGlideAndSpringBack()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		GameObject tab;
+		M3UIScrollView sv = View(M3UIScrollView.Movement.Vertical, 200f, 300f, out tab);
+		M3UIScrollObjects so = tab.AddComponent<M3UIScrollObjects>();
+		so.padding = 5;
+		for (int i = 0; i < 4; ++i)
+			Widget(tab, "cell" + i, 100, 100);
+		Global("cell1", tab.transform.GetChild(1).gameObject);
+		Global("frame", sv.gameObject);
+		Global("plain", new GameObject("plain"));
+		Assert.Equal("nil 4 true nil", Lua(@"
+			so = ScrollView.GetScrollObjects(frame)
+			so:Init()
+			so:RepositionNow()
+			starts, moves, ends = 0, 0, 0
+			so.OnDragWhenStarted = function() starts = starts + 1 end
+			so.OnDragWithinBounds = function() moves = moves + 1 end
+			so.OnDragWhenFinished = function() ends = ends + 1 end
+			so:SetRestrictBounds(true)
+			return tostring(ScrollView.GetScrollObjects(plain)) .. ' ' .. so:GetCellCount() .. ' ' .. tostring(so:GetCell(1) == cell1) .. ' ' .. tostring(so:GetCell(4))"));
+		Transform t = tab.transform;
+		Assert.Equal(new[] { 0f, -115f, -225f, -335f }, new[] { t.GetChild(0).localPosition.y, t.GetChild(1).localPosition.y, t.GetChild(2).localPosition.y, t.GetChild(3).localPosition.y });
+		// the content (50 .. -385) is pulled up within the clip (150 .. -150)
+		Assert.Equal(100f, t.localPosition.y);
+		Assert.Equal("0", Lua("return so:ConstrainOffset().y"));
+
+		Drag(sv.gameObject, new Vector2(40f, 60f), 3);
+		Assert.Equal(160f, t.localPosition.y, 3);
+		Assert.Equal(0f, t.localPosition.x);
+		Support.Frames(60);
+		float glided = t.localPosition.y;
+		Assert.True(glided > 170f && glided < 200f, "glide " + glided);
+
+		// dragged past the end: springs back until the last cell's edge meets the clip's
+		Drag(sv.gameObject, new Vector2(0f, 150f), 5);
+		Support.Frames(90);
+		Assert.Equal(235f, t.localPosition.y, 1);
+		// each move of the content reaches Lua, the drags' and the glide's
+		Assert.Equal("2 true 2", Lua("return starts .. ' ' .. tostring(moves > 8) .. ' ' .. ends"));
+
+		Lua("so:RestrainScroll(2)");
+		Assert.Equal(225f, t.localPosition.y);
+		Lua("so:ResetPosition()");
+		Assert.Equal(0f, t.localPosition.y);
+	}
+
+	static M3UIScrollEndless Endless(out M3UIScrollView sv)
+	{
+		GameObject tab;
+		sv = View(M3UIScrollView.Movement.Horizontal, 400f, 300f, out tab);
+		GameObject surf = new GameObject("surf");
+		surf.AddComponent<ScrollSurface>();
+		Widget(surf, "card", 180, 250);
+		Widget(surf, "badge", 10, 10).gameObject.SetActive(false);
+		M3UIScrollEndless se = tab.AddComponent<M3UIScrollEndless>();
+		se.PrefabSurf = surf;
+		se.SURFACE_NUM = 5;
+		Global("frame", sv.gameObject);
+		return se;
+	}
+
+	static string Gids(M3UIScrollEndless se)
+	{
+		string s = "";
+		foreach (ScrollSurface surf in se.GetTab())
+			s += surf.gid + (surf.gameObject.activeSelf ? " " : "- ");
+		return s.Trim();
+	}
+
+	[Fact]
+	public void ScrollEndlessPagesCentresAndRestrains()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		M3UIScrollView sv;
+		M3UIScrollEndless se = Endless(out sv);
+		Assert.Equal("5 3 nil", Lua(@"
+			ScrollView.SetCardSpacing(frame, 200)
+			ScrollView.SetScrollWheelFactor(frame, 0.5)
+			se = ScrollView.GetScrollEndless(frame)
+			se:Init()
+			se:SetCapacity(3)
+			se.OnDragingPage = function(page) centred = page end
+			se:SetDragMomentum(50)
+			se:SetGapOnSurface(30)
+			return #se:GetTab() .. ' ' .. se.GO_capa .. ' ' .. tostring(centred)"));
+		Assert.Equal(0.5f, sv.scrollWheelFactor);
+		Assert.Equal(50f, sv.momentumAmount);
+		Assert.Equal(30, se.GapOnSurf);
+		Assert.Equal("0 1 2 3- 4-", Gids(se));
+		Transform s2 = se.GetTab()[2].transform;
+		Assert.Equal(400f, s2.localPosition.x);
+
+		Assert.Equal("2", Lua("se:SetCenterOnIndex(2) return centred"));
+		Support.Frames(60);
+		Assert.Equal(0f, s2.localPosition.x, 1);
+		Lua("se:ResetPosition()");
+		Assert.Equal(400f, s2.localPosition.x);
+
+		// a capacity past the surfaces pages them; a restrained page sits in the middle, at 0
+		se.GetTab()[1].transform.GetChild(0).gameObject.SetActive(false);
+		Lua("se:SetCapacity(20) se:RestrainScroll(10)");
+		Assert.Equal("8 9 10 11 12", Gids(se));
+		Assert.Equal(0f, s2.localPosition.x);
+		Assert.True(se.GetTab()[1].transform.GetChild(0).gameObject.activeSelf);
+		Assert.False(se.GetTab()[1].transform.GetChild(1).gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ScrollEndlessRecyclesSurfacesWhileDragged()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		M3UIScrollView sv;
+		M3UIScrollEndless se = Endless(out sv);
+		se.spacing = 200;
+		Lua("se = ScrollView.GetScrollEndless(frame) se:Init() se:SetCapacity(20)");
+		// the first surface passes two pages beyond the left edge: it goes after the last as page 5
+		Drag(sv.gameObject, new Vector2(-750f, 0f), 15);
+		Assert.Equal("5 1 2 3 4", Gids(se));
+		Assert.Equal(250f, se.GetTab()[0].transform.localPosition.x, 1);
+		Assert.Equal(-550f, se.GetTab()[1].transform.localPosition.x, 1);
+
+		// the glide pages on; the wheel pushes the content back to the start, where it stops at the edge
+		Support.Frames(60);
+		Lua("se:SetDragScroll(-48)");
+		Support.Frames(120);
+		Assert.Equal("0 1 2 3 4", Gids(se));
+		Assert.Equal(-110f, se.GetTab()[0].transform.localPosition.x, 1);
+	}
+}

@@ -1,0 +1,329 @@
+using System;
+using DG.Tweening;
+using DG.Tweening.NGUI;
+using UnityEngine;
+using Xunit;
+
+public class WidgetsTests
+{
+	static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.parent = parent.transform;
+		go.transform.localPosition = new Vector3(x, y, 0f);
+		return go;
+	}
+
+	[Fact]
+	public void SliderAndTextureGraphicFromLua()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		GameObject root = new GameObject("root");
+		BoxCollider col = root.AddComponent<BoxCollider>();
+		UISlider slider = root.AddComponent<UISlider>();
+		GameObject icon = Child(root, "Icon");
+		UISprite sprite = icon.AddComponent<UISprite>();
+		icon.AddComponent<UISpriteAnimation>().spriteNames.AddRange(new[] { "run1", "run2", "run3" });
+		GameObject sub = Child(root, "Sub");
+		sub.AddComponent<UISlider>();
+		ScrollTests.Global("slider", slider);
+		ScrollTests.Global("sub", sub.GetComponent<UISlider>());
+		Assert.Equal("true nil nil nil true true", ScrollTests.Lua(@"
+			slider.value = 0.25
+			slider.OnValueChanged = function() changed = slider.value end
+			slider:Disable()
+			tex = slider:GetTexture('Icon')
+			tex:SetTexture('star', true)
+			tex:SetDrawFlip(7)
+			return table.concat({ tostring(tex == slider:GetTexture(0)), tostring(slider:GetTexture(1)), tostring(slider:GetTexture(2)),
+				tostring(slider:GetTexture('None')), tostring(slider:GetSlider('Sub') == sub), tostring(slider:GetSlider(1) == sub) }, ' ')"));
+		Assert.Equal(0.25f, slider.value);
+		Assert.False(col.enabled);
+		Assert.Equal("star", sprite.spriteName);
+		Assert.Equal(UIBasicSprite.Flip.Both, sprite.flip);
+
+		slider.value = 0.75f;
+		Assert.Equal("0.75 true", ScrollTests.Lua("slider:Enable() return changed .. ' ' .. slider.value"));
+		Assert.True(col.enabled);
+
+		Support.Frames(3);
+		Assert.NotEqual("run1", sprite.spriteName);
+		ScrollTests.Lua("tex:NGUIPlayAnimation()");
+		Assert.Equal("run1", sprite.spriteName);
+	}
+
+	[Fact]
+	public void LazyAndHttpTexturesFromLua()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		GameObject root = new GameObject("root");
+		NGUILazyTexture lazy = root.AddComponent<NGUILazyTexture>();
+		NGUILazyTexture inner = Child(root, "inner").AddComponent<NGUILazyTexture>();
+		NGUIHttpTexture http = Child(root, "http").AddComponent<NGUIHttpTexture>();
+		ScrollTests.Global("lazy", lazy);
+		ScrollTests.Global("http", http);
+		string png = System.IO.Path.Combine(Support.AssetRoot, "test", "blank-33x21.png");
+		Assert.Equal("17", ScrollTests.Lua(@"
+			lazy:SetTexture('test/blank-33x21', true)
+			lazy:SetTextureColor({ r = 1, g = 0, b = 0, a = 1 })
+			lazy:SetDrawDepth(7)
+			lazy:SetDrawAlpha(0.5)
+			lazy:SetNGUIGrayscale(true)
+			lazy:SetGrayscale(false)
+			lazy:SetFlowLight()
+			http:SetHttpTexture('" + png.Replace("\\", "/") + @"', false)
+			return lazy:GetLeftPad()"));
+		Assert.Equal(34, lazy.width);
+		Assert.Equal(22, lazy.height);
+		Assert.Equal(new Color(1f, 0f, 0f, 0.5f), lazy.color);
+		Assert.Equal(7, lazy.depth);
+		Assert.Equal("Unlit/Transparent Colored", lazy.shader.name);
+		Assert.Equal("Unlit/GrayShader", inner.shader.name);
+		Assert.NotNull(root.GetComponent<NGUIFlowTexture>());
+
+		Support.Frames(2);
+		Assert.Equal(33, http.mainTexture.width);
+		ScrollTests.Lua("http:SetHttpTexture('', false)");
+		Assert.Null(http.mainTexture);
+	}
+
+	[Fact]
+	public void StickersFitTheScreenOnce()
+	{
+		Support.FreshWorld();
+		GameObject camGo = new GameObject("cam");
+		Camera cam = camGo.AddComponent<Camera>();
+		cam.orthographicSize = 1f;
+		GameObject root = new GameObject("root");
+		root.SetActive(false);
+		root.AddComponent<UIRoot>();
+		StretchedSticker st = Child(root, "stretch").AddComponent<StretchedSticker>();
+		st.uiCamera = cam;
+
+		DelegateSticker ds = Child(root, "corner").AddComponent<DelegateSticker>();
+		ds.widgetContainer = st.gameObject;
+		ds.side = DelegateSticker.Side.BottomLeft;
+		ds.borderPadding = new Vector2(0.5f, 10f);
+
+		GameObject box = Child(root, "box");
+		BoxCollider boxCol = box.AddComponent<BoxCollider>();
+		UIWidget boxW = box.AddComponent<UIWidget>();
+		ResizeBoxSticker rb = box.AddComponent<ResizeBoxSticker>();
+		rb.widgetContainer = st.gameObject;
+		rb.autoResizeBoxCollider = true;
+		rb.borderPadding = new Vector2(5f, 20f);
+
+		GameObject tack = Child(root, "tack", 10f, 20f);
+		NGUIPhotoTack pt = tack.AddComponent<NGUIPhotoTack>();
+		pt.widgetContainer = st.gameObject;
+		pt.tackPosition = Child(root, "tackAt", -100f, 300f);
+		pt.tackingInt = NGUIPhotoTack.Tacking.Vertical;
+
+		GameObject fill = Child(root, "fill");
+		UIWidget fillW = fill.AddComponent<UIWidget>();
+		NGUIPhotoFill pf = fill.AddComponent<NGUIPhotoFill>();
+		pf.Container = st.gameObject;
+		pf.topPosition = Child(fill, "top", 0f, 300.3f);
+		pf.bottomPosition = Child(fill, "bottom", 0f, -200.3f);
+		pf.scalingInt = NGUIPhotoFill.ScalingUI.Portrait;
+
+		// a horizontal scroll view fitted between two marks
+		GameObject cs = Child(root, "cs");
+		M3SVSettings svs = cs.AddComponent<M3SVSettings>();
+		GameObject sv = Child(cs, "sv");
+		UIPanel panel = sv.AddComponent<UIPanel>();
+		sv.AddComponent<M3UIScrollView>();
+		svs.tabGo = Child(sv, "tab", 7f, 7f).transform;
+		svs.tabGo.localScale = new Vector3(2f, 2f, 1f);
+		ScrollTests.Widget(svs.tabGo.gameObject, "card", 100, 100);
+		svs.TopSticker = Child(cs, "topSticker", 5f, 5f).transform;
+		svs.dragInst = sv.AddComponent<BoxCollider>();
+		svs.hideBarIn = ScrollTests.Widget(cs, "hideBar", 10, 10);
+		ConstraintSticker con = cs.AddComponent<ConstraintSticker>();
+		con.widgetContainer = st.gameObject;
+		con.kConstraint = ConstraintSticker.Constraint.Horizontal;
+		con.kTopPosition = Child(cs, "topMark", -150.2f, 100.4f);
+		con.kBottomPosition = Child(cs, "bottomMark", 150.4f, -100.2f);
+
+		root.SetActive(true);
+		Support.Frames(1);
+		// 720 x 1280 pixels seen by a root 720 high: 405 x 720
+		Assert.Equal(405, st.rawWidth);
+		Assert.Equal(720, st.rawHeight);
+		Assert.False(st.enabled);
+		Assert.Equal(new Vector3(-202f, -350f, 0f), ds.transform.localPosition);
+		Assert.Equal(new Vector3(408f, 708f, 1f), boxCol.size);
+		Assert.Equal(408, boxW.width);
+		Assert.Equal(300f, tack.transform.localPosition.y, 2);
+		Assert.Equal(10f, tack.transform.localPosition.x, 2);
+		Assert.False(pt.tackPosition.activeSelf);
+		Assert.Equal(502, fillW.height);
+		Assert.False(pf.topPosition.activeSelf);
+
+		Assert.Equal(new Vector4(0f, 0f, 300f, 200f), panel.baseClipRegion);
+		Assert.Equal(new Vector3(300f, 220f, 0f), svs.dragInst.size);
+		Assert.Equal(new Vector3(-45f, 0f, 0f), svs.tabGo.localPosition);
+		Assert.Equal(Vector3.one, svs.tabGo.localScale);
+		Assert.Equal(new Vector3(-103f, 0f, 0f), svs.hideBarIn.cachedTransform.localPosition);
+		Assert.Equal(300, svs.hideBarIn.width);
+		Assert.Equal(Vector3.zero, svs.TopSticker.localPosition);
+		Assert.False(con.kTopPosition.activeSelf);
+
+		// the callbacks were one-shot: a resize stretches again but moves nothing
+		ds.transform.localPosition = Vector3.zero;
+		UICamera.onScreenResize();
+		Assert.Equal(Vector3.zero, ds.transform.localPosition);
+
+		// vertical, centred
+		con.kConstraint = ConstraintSticker.Constraint.VerticalCenter;
+		con.DoSticker();
+		Assert.Equal(new Vector3(320f, 200f, 0f), svs.dragInst.size);
+		Assert.Equal(Vector3.zero, svs.tabGo.localPosition);
+		Assert.Equal(new Vector3(0f, 3f, 0f), svs.hideBarIn.cachedTransform.localPosition);
+	}
+
+	[Fact]
+	public void DragDropItemMovesAndLands()
+	{
+		Support.FreshWorld();
+		ScrollTests.Camera();
+		GameObject dragRoot = new GameObject("dragRoot");
+		dragRoot.AddComponent<DragDropRoot>();
+		GameObject grid = new GameObject("grid");
+		UIPanel panel = grid.AddComponent<UIPanel>();
+		panel.clipping = UIDrawCall.Clipping.SoftClip;
+		panel.baseClipRegion = new Vector4(0f, 0f, 200f, 200f);
+		panel.clipSoftness = Vector2.zero;
+		GameObject go = Child(grid, "item", 10f, 20f);
+		BoxCollider col = go.AddComponent<BoxCollider>();
+		go.AddComponent<UIWidget>().SetDimensions(50, 50);
+		DragDropItem item = DragDropItem.GetScript(go);
+		GameObject surface = new GameObject("surface");
+		surface.AddComponent<DragDropSurface>();
+		DragDropContainer box = surface.AddComponent<DragDropContainer>();
+		GameObject landed = null;
+		int started = 0;
+		item.onDragDropStart = g => ++started;
+		item.onDragDropRelease = (g, on) => landed = on;
+		Support.Frames(1);
+		Assert.Equal(surface.transform, box.reparentTarget);
+
+		// dropped on a surface: reported, and back home
+		ScrollTests.Drag(go, new Vector2(30f, 40f), 2, surface);
+		Assert.Equal(surface, landed);
+		Assert.Equal(1, started);
+		Assert.Equal(grid.transform, go.transform.parent);
+		Assert.Equal(new Vector3(10f, 20f, 0f), go.transform.localPosition);
+		Assert.True(col.enabled);
+		Assert.Empty(DragDropItem.draggedItems);
+
+		// staying where released, on the drag root, until recycled
+		landed = null;
+		item.StayWhenRelease = true;
+		ScrollTests.Drag(go, new Vector2(30f, 40f), 2);
+		Assert.Null(landed);
+		Assert.True(item.Staying);
+		Assert.Equal(new Vector3(25f, 40f, 0f), go.transform.localPosition);
+		item.RecycleStation();
+		Assert.Equal(grid.transform, go.transform.parent);
+		Assert.Equal(new Vector3(10f, 20f, 0f), go.transform.localPosition);
+
+		// dragged free out of the clip: the new home is inside it
+		item.StayDragFree = true;
+		ScrollTests.Drag(go, new Vector2(300f, 0f), 2);
+		Assert.Equal(new Vector3(75f, 20f, 0f), go.transform.localPosition);
+
+		// losing the focus mid-drag drops it on nothing
+		UICamera.currentTouch = new UICamera.MouseOrTouch { totalDelta = new Vector2(1f, 1f) };
+		UICamera.Notify(go, "OnPress", true);
+		UICamera.Notify(go, "OnDragStart", null);
+		Assert.Single(DragDropItem.draggedItems);
+		go.SendMessage("OnApplicationFocus", false);
+		Assert.Empty(DragDropItem.draggedItems);
+		Assert.True(col.enabled);
+		Assert.Equal(grid.transform, go.transform.parent);
+	}
+
+	[Fact]
+	public void LanguagesAndFrameStrata()
+	{
+		Support.FreshWorld();
+		LuaToAddonMgr.Init();
+		Support.AssetsWith("Localization.txt", "KEY,English,Korean\nHello,Hello,Annyeong\n");
+		Localization.language = null;
+		UIPopupList list = new GameObject("lang").AddComponent<UIPopupList>();
+		list.gameObject.AddComponent<LanguageSelection>();
+		Assert.Equal(new[] { "English", "Korean" }, list.items.ToArray());
+		Assert.Equal("English", list.value);
+		Support.Frames(1);
+		list.value = "Korean";
+		Assert.Equal("Korean", Localization.language);
+
+		// depth = each panel's own + strata + level; a frame's strata goes back to the pool cleared
+		GameObject a = new GameObject("a");
+		a.SetActive(false);
+		UIPanel p1 = Child(a, "p1").AddComponent<UIPanel>();
+		UIPanel p2 = Child(a, "p2").AddComponent<UIPanel>();
+		p1.depth = 3;
+		p2.depth = 5;
+		LuaCSFrame fa = a.AddComponent<LuaCSFrame>();
+		a.SetActive(true);
+		fa.SetFrameStrata(100);
+		fa.SetFrameLevel(5);
+		Assert.Equal(108, p1.depth);
+		Assert.Equal(110, p2.depth);
+		fa.SetFrameLevel(1);
+		Assert.Equal(104, p1.depth);
+		fa.DOFadeInDestroy();
+		Assert.Equal(1, fa.GetFrameStrata());
+
+		GameObject b = new GameObject("b");
+		b.SetActive(false);
+		UIPanel p3 = Child(b, "p3").AddComponent<UIPanel>();
+		LuaCSFrame fb = b.AddComponent<LuaCSFrame>();
+		b.SetActive(true);
+		Assert.Equal(0, fb.GetFrameLevel());
+		fb.SetFrameStrata(200);
+		Assert.Equal(200, p3.depth);
+		Assert.Equal(104, p1.depth);
+	}
+
+	[Fact]
+	public void TweenExtensionsRunOverFrames()
+	{
+		Support.FreshWorld();
+		GameObject go = new GameObject("go");
+		UISprite sprite = go.AddComponent<UISprite>();
+		bool faded = false;
+		sprite.DOSpriteFade(0f, 0.5f).OnComplete(() => faded = true);
+		Support.Frames(15);
+		Assert.InRange(sprite.alpha, 0.1f, 0.9f);
+		Support.Frames(20);
+		Assert.Equal(0f, sprite.alpha);
+		Assert.True(faded);
+
+		Transform t = go.transform;
+		t.localPosition = new Vector3(5f, 0f, 3f);
+		t.SlideY(100f, 0.5f);
+		Support.Frames(10);
+		// a second slide first completes the first one
+		t.SlideY(-50f, 0.5f);
+		Assert.Equal(new Vector3(0f, 100f, 0f), t.localPosition);
+		Support.Frames(40);
+		Assert.Equal(new Vector3(0f, -50f, 0f), t.localPosition);
+
+		go.Rotate(90f, 0.25f);
+		Support.Frames(20);
+		Vector3 x = t.localRotation * Vector3.right;
+		Assert.Equal(1f, x.y, 3);
+
+		go.DOSpritePunch(new Vector3(10f, 0f, 0f), 0.3f);
+		Support.Frames(5);
+		Assert.NotEqual(-50f * 0f, t.localPosition.x);
+		Support.Frames(30);
+		Assert.Equal(new Vector3(0f, -50f, 0f), t.localPosition);
+	}
+}
