@@ -84,7 +84,6 @@ unsafe public partial class LuaToCString {
 				LuaDLL.lua_pushvalue(L, idx);
 				LuaDLL.lua_call(L, 1, 1);
 				LuaDLL.lua_rawseti(L, 1, ++ i);
-				LuaDLL.lua_pop(L, 1);
 			}
 		}
 

@@ -173,7 +173,7 @@ public class M3UIScrollView : MonoBehaviour
 		Vector3 offset = mTrans.InverseTransformPoint(pos) - mTrans.InverseTransformPoint(mLastPos);
 		mLastPos = pos;
 		offset.Scale(scale);
-		currentMomentum = Vector3.Lerp(currentMomentum, currentMomentum + offset * (0.01f * momentumAmount), 0.67f);
+		currentMomentum += offset * (0.01f * momentumAmount);
 		MoveRelative(offset);
 	}
 

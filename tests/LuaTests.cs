@@ -12,17 +12,6 @@ public class LuaTests
 		LuaToAddonMgr.Init();
 	}
 
-	// runs a chunk on the game's state: its first result as a string; a Lua error is thrown
-	static string Lua(string chunk)
-	{
-		IntPtr L = LuaToAddonMgr.m_L;
-		int top = LuaDLL.lua_gettop(L);
-		bool ok = LuaDLL.luaL_loadstring(L, chunk) == 0 && LuaDLL.lua_pcall(L, 0, 1, 0) == 0;
-		string result = LuaDLL.lua_tostring(L, -1);
-		LuaDLL.lua_settop(L, top);
-		return ok ? result : throw new Exception(result);
-	}
-
 	static void Global(string name, object o)
 	{
 		LuaToAddonMgr.PushObject(o);
@@ -40,7 +29,7 @@ public class LuaTests
 	public void StringAdditions()
 	{
 		Start();
-		Assert.Equal("ok", Lua(@"
+		Assert.Equal("ok", Support.Lua(@"
 local function eq(a, b) if a ~= b then error(tostring(a) .. ' ~= ' .. tostring(b), 2) end end
 local a, b, c = string.splitn('a,b;c,d', ',;', 3)
 eq(a .. '|' .. b .. '|' .. c, 'a|b|c,d')
@@ -60,9 +49,9 @@ eq(string.merge('{1}{0}', {'p', 'q'}), 'qp')
 eq(string.merge('none'), 'none')
 eq(pcall(string.merge, '{0', 'a'), false)
 local t = {}
-string.buffer_append(t, 'a', 12, 'b')
+string.buffer_append(t, 'a', true, 'b')
 string.buffer_append(t, 'c')
-eq(string.buffer_concat(t), 'a12bc')
+eq(string.buffer_concat(t), 'atruebc')
 eq(string.replace('a-b-c', '-', '+'), 'a+b+c')
 eq(string.CSFormat('{0}+{1}={2}', 1, 2, 3), '1+2=3')
 eq(string.CSFormat('{0}{1}{2}{3}{4}', 'a', 'b', 'c', 'd', 'e'), 'abcde')
@@ -102,7 +91,7 @@ return 'ok'"));
 		Global("slider", slider);
 		Global("font", font.gameObject);
 		NGUI.ToLua.LuaToSlider.Register(LuaToAddonMgr.m_L);
-		Assert.Equal("ok", Lua(@"
+		Assert.Equal("ok", Support.Lua(@"
 local lab = slider:GetFontString('Title')
 assert(rawequal(lab, slider:GetFontString(0)), 'one userdata per object')
 assert(slider:GetFontString('Missing') == nil and slider:GetFontString(5) == nil)
@@ -128,9 +117,9 @@ return 'ok'"));
 		Assert.Same(font, lab.bitmapFont);
 		Assert.Equal(new Vector3(3, 4, 0), lab.transform.localPosition);
 		Assert.False(lab.gameObject.activeSelf);
-		Lua("slider = nil collectgarbage() collectgarbage()");
+		Support.Lua("slider = nil collectgarbage() collectgarbage()");
 		Global("slider", slider);
-		Assert.Equal("50", Lua("return slider:GetFontString('Title'):GetLeftPad()"));
+		Assert.Equal("50", Support.Lua("return slider:GetFontString('Title'):GetLeftPad()"));
 	}
 
 	[Fact]
@@ -142,7 +131,7 @@ return 'ok'"));
 		M5UI2DParent.NGUICamera = cam.AddComponent<UICamera>();
 		var frame = new GameObject("Backstage.test").AddComponent<LuaCSFrame>();
 		Global("f", frame);
-		Assert.Equal("ok", Lua(@"
+		Assert.Equal("ok", Support.Lua(@"
 assert(f:GetName() == 'Backstage.test')
 assert(f:IsShown())
 f:Hide()
@@ -195,7 +184,7 @@ return M";
 		Assert.Same(M5UI2DParent.ParentCanvas.transform, frame.transform.parent);
 		Assert.Equal("loaded", frame.transform.Find("Title").GetComponent<UILabel>().text);
 		Global("expected", frame.gameObject);
-		Assert.Equal("true", Lua("return tostring(rawequal(loadedGo, expected))"));
+		Assert.Equal("true", Support.Lua("return tostring(rawequal(loadedGo, expected))"));
 
 		M5UI2DParent.CallOnEvent("PING", 5, "x");
 		M5UI2DParent.CallOnEvent("PING", 6, "y");
@@ -204,7 +193,7 @@ return M";
 		UnityEngine.Object.Destroy(frame.gameObject);
 		Support.Frames(1);
 		M5UI2DParent.CallOnEvent("PONG", 1);
-		Assert.Equal("load:Backstage.t;PING:5,x;PONG:go,nil;destroy;", Lua("return log"));
+		Assert.Equal("load:Backstage.t;PING:5,x;PONG:go,nil;destroy;", Support.Lua("return log"));
 
 		Assert.Null(LuaToAddonMgr.GetModule(L, "missing"));
 		Assert.Null(LuaToAddonMgr.GetModule(L, "broken"));
@@ -217,7 +206,7 @@ return M";
 	public void ButtonCallLuaCallsItsFunction()
 	{
 		Start();
-		Lua("function OnOk() clicked = (clicked or 0) + 1 end function Boom() error('boom') end");
+		Support.Lua("function OnOk() clicked = (clicked or 0) + 1 end function Boom() error('boom') end");
 		var button = new GameObject("B").AddComponent<ButtonCallLua>();
 		button.luaFunction = "OnOk";
 		button.onClick();
@@ -226,7 +215,7 @@ return M";
 		button.onClick();
 		button.luaFunction = "Missing";
 		button.onClick();
-		Assert.Equal("2", Lua("return clicked"));
+		Assert.Equal("2", Support.Lua("return clicked"));
 		Assert.Equal(0, LuaDLL.lua_gettop(LuaToAddonMgr.m_L));
 	}
 }

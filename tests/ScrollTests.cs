@@ -33,13 +33,13 @@ public class ScrollTests
 		UICamera.currentCamera = cam;
 	}
 
-	// a touch pressing go at the screen centre, moved by `by` in steps, released over dropOn
+	// a touch pressing go at the screen centre (the world origin), moved by `by` in steps, released over dropOn
 	internal static void Drag(GameObject go, Vector2 by, int steps, GameObject dropOn = null)
 	{
-		UICamera.currentTouchID = 0;
+		UICamera.currentTouchID = -1;
 		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) };
 		UICamera.hoveredObject = go;
-		UICamera.lastHit = new RaycastHit { point = go.transform.position };
+		UICamera.lastHit = new RaycastHit { point = Vector3.zero };
 		UICamera.Notify(go, "OnPress", true);
 		Vector2 d = by * (1f / steps);
 		for (int i = 0; i < steps; ++i)

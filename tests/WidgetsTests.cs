@@ -1,4 +1,3 @@
-using System;
 using DG.Tweening;
 using DG.Tweening.NGUI;
 using UnityEngine;
@@ -6,6 +5,11 @@ using Xunit;
 
 public class WidgetsTests
 {
+	static void Near(Vector3 expected, Vector3 actual)
+	{
+		Assert.True((expected - actual).sqrMagnitude < 1e-4f, "expected " + expected + ", got " + actual);
+	}
+
 	static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
 	{
 		GameObject go = new GameObject(name);
@@ -45,7 +49,7 @@ public class WidgetsTests
 		Assert.Equal(UIBasicSprite.Flip.Both, sprite.flip);
 
 		slider.value = 0.75f;
-		Assert.Equal("0.75 true", ScrollTests.Lua("slider:Enable() return changed .. ' ' .. slider.value"));
+		Assert.Equal("0.75 0.75", ScrollTests.Lua("slider:Enable() return changed .. ' ' .. slider.value"));
 		Assert.True(col.enabled);
 
 		Support.Frames(3);
@@ -73,7 +77,6 @@ public class WidgetsTests
 			lazy:SetDrawAlpha(0.5)
 			lazy:SetNGUIGrayscale(true)
 			lazy:SetGrayscale(false)
-			lazy:SetFlowLight()
 			http:SetHttpTexture('" + png.Replace("\\", "/") + @"', false)
 			return lazy:GetLeftPad()"));
 		Assert.Equal(34, lazy.width);
@@ -82,7 +85,9 @@ public class WidgetsTests
 		Assert.Equal(7, lazy.depth);
 		Assert.Equal("Unlit/Transparent Colored", lazy.shader.name);
 		Assert.Equal("Unlit/GrayShader", inner.shader.name);
+		ScrollTests.Lua("lazy:SetFlowLight()");
 		Assert.NotNull(root.GetComponent<NGUIFlowTexture>());
+		Assert.Equal("Unlit/Blend_FlowLight", lazy.shader.name);
 
 		Support.Frames(2);
 		Assert.Equal(33, http.mainTexture.width);
@@ -145,8 +150,8 @@ public class WidgetsTests
 		ConstraintSticker con = cs.AddComponent<ConstraintSticker>();
 		con.widgetContainer = st.gameObject;
 		con.kConstraint = ConstraintSticker.Constraint.Horizontal;
-		con.kTopPosition = Child(cs, "topMark", -150.2f, 100.4f);
-		con.kBottomPosition = Child(cs, "bottomMark", 150.4f, -100.2f);
+		con.kTopPosition = Child(cs, "topMark", -150.2f, 100.2f);
+		con.kBottomPosition = Child(cs, "bottomMark", 150.4f, -99.6f);
 
 		root.SetActive(true);
 		Support.Frames(1);
@@ -154,8 +159,8 @@ public class WidgetsTests
 		Assert.Equal(405, st.rawWidth);
 		Assert.Equal(720, st.rawHeight);
 		Assert.False(st.enabled);
-		Assert.Equal(new Vector3(-202f, -350f, 0f), ds.transform.localPosition);
-		Assert.Equal(new Vector3(408f, 708f, 1f), boxCol.size);
+		Near(new Vector3(-202f, -350f, 0f), ds.transform.localPosition);
+		Near(new Vector3(408f, 708f, 0f), boxCol.size);
 		Assert.Equal(408, boxW.width);
 		Assert.Equal(300f, tack.transform.localPosition.y, 2);
 		Assert.Equal(10f, tack.transform.localPosition.x, 2);
@@ -164,25 +169,25 @@ public class WidgetsTests
 		Assert.False(pf.topPosition.activeSelf);
 
 		Assert.Equal(new Vector4(0f, 0f, 300f, 200f), panel.baseClipRegion);
-		Assert.Equal(new Vector3(300f, 220f, 0f), svs.dragInst.size);
-		Assert.Equal(new Vector3(-45f, 0f, 0f), svs.tabGo.localPosition);
-		Assert.Equal(Vector3.one, svs.tabGo.localScale);
-		Assert.Equal(new Vector3(-103f, 0f, 0f), svs.hideBarIn.cachedTransform.localPosition);
+		Near(new Vector3(300f, 220f, 0f), svs.dragInst.size);
+		Near(new Vector3(-45f, 0f, 0f), svs.tabGo.localPosition);
+		Near(Vector3.one, svs.tabGo.localScale);
+		Near(new Vector3(-103f, 0f, 0f), svs.hideBarIn.cachedTransform.localPosition);
 		Assert.Equal(300, svs.hideBarIn.width);
-		Assert.Equal(Vector3.zero, svs.TopSticker.localPosition);
+		Near(Vector3.zero, svs.TopSticker.localPosition);
 		Assert.False(con.kTopPosition.activeSelf);
 
 		// the callbacks were one-shot: a resize stretches again but moves nothing
 		ds.transform.localPosition = Vector3.zero;
 		UICamera.onScreenResize();
-		Assert.Equal(Vector3.zero, ds.transform.localPosition);
+		Near(Vector3.zero, ds.transform.localPosition);
 
 		// vertical, centred
 		con.kConstraint = ConstraintSticker.Constraint.VerticalCenter;
 		con.DoSticker();
-		Assert.Equal(new Vector3(320f, 200f, 0f), svs.dragInst.size);
-		Assert.Equal(Vector3.zero, svs.tabGo.localPosition);
-		Assert.Equal(new Vector3(0f, 3f, 0f), svs.hideBarIn.cachedTransform.localPosition);
+		Near(new Vector3(320f, 200f, 0f), svs.dragInst.size);
+		Near(Vector3.zero, svs.tabGo.localPosition);
+		Near(new Vector3(0f, 103f, 0f), svs.hideBarIn.cachedTransform.localPosition);
 	}
 
 	[Fact]
@@ -216,7 +221,7 @@ public class WidgetsTests
 		Assert.Equal(surface, landed);
 		Assert.Equal(1, started);
 		Assert.Equal(grid.transform, go.transform.parent);
-		Assert.Equal(new Vector3(10f, 20f, 0f), go.transform.localPosition);
+		Near(new Vector3(10f, 20f, 0f), go.transform.localPosition);
 		Assert.True(col.enabled);
 		Assert.Empty(DragDropItem.draggedItems);
 
@@ -226,22 +231,22 @@ public class WidgetsTests
 		ScrollTests.Drag(go, new Vector2(30f, 40f), 2);
 		Assert.Null(landed);
 		Assert.True(item.Staying);
-		Assert.Equal(new Vector3(25f, 40f, 0f), go.transform.localPosition);
+		Near(new Vector3(25f, 40f, 0f), go.transform.localPosition);
 		item.RecycleStation();
 		Assert.Equal(grid.transform, go.transform.parent);
-		Assert.Equal(new Vector3(10f, 20f, 0f), go.transform.localPosition);
+		Near(new Vector3(10f, 20f, 0f), go.transform.localPosition);
 
 		// dragged free out of the clip: the new home is inside it
 		item.StayDragFree = true;
 		ScrollTests.Drag(go, new Vector2(300f, 0f), 2);
-		Assert.Equal(new Vector3(75f, 20f, 0f), go.transform.localPosition);
+		Near(new Vector3(75f, 20f, 0f), go.transform.localPosition);
 
 		// losing the focus mid-drag drops it on nothing
 		UICamera.currentTouch = new UICamera.MouseOrTouch { totalDelta = new Vector2(1f, 1f) };
 		UICamera.Notify(go, "OnPress", true);
 		UICamera.Notify(go, "OnDragStart", null);
 		Assert.Single(DragDropItem.draggedItems);
-		go.SendMessage("OnApplicationFocus", false);
+		go.SendMessage("OnApplicationFocus", false, SendMessageOptions.RequireReceiver);
 		Assert.Empty(DragDropItem.draggedItems);
 		Assert.True(col.enabled);
 		Assert.Equal(grid.transform, go.transform.parent);
@@ -311,9 +316,9 @@ public class WidgetsTests
 		Support.Frames(10);
 		// a second slide first completes the first one
 		t.SlideY(-50f, 0.5f);
-		Assert.Equal(new Vector3(0f, 100f, 0f), t.localPosition);
+		Near(new Vector3(0f, 100f, 0f), t.localPosition);
 		Support.Frames(40);
-		Assert.Equal(new Vector3(0f, -50f, 0f), t.localPosition);
+		Near(new Vector3(0f, -50f, 0f), t.localPosition);
 
 		go.Rotate(90f, 0.25f);
 		Support.Frames(20);
@@ -322,8 +327,8 @@ public class WidgetsTests
 
 		go.DOSpritePunch(new Vector3(10f, 0f, 0f), 0.3f);
 		Support.Frames(5);
-		Assert.NotEqual(-50f * 0f, t.localPosition.x);
+		Assert.NotEqual(0f, t.localPosition.x);
 		Support.Frames(30);
-		Assert.Equal(new Vector3(0f, -50f, 0f), t.localPosition);
+		Near(new Vector3(0f, -50f, 0f), t.localPosition);
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
 		public string text { get { return new StreamReader(new MemoryStream(m_Bytes), Encoding.UTF8, true).ReadToEnd(); } }
-		public override string ToString() { return text; }
 	}
 
 	public static class Resources
