@@ -15,7 +15,7 @@ public class RollToyBar : MonoBehaviour
 		internal RollBoard mBoard;
 	}
 
-	public float space = 150f;
+	public float space = 140f;
 	public float scale = 0.7f;
 
 	internal ToyHint mToyHint = new ToyHint();

@@ -12,12 +12,6 @@ public class LuaTests
 		LuaToAddonMgr.Init();
 	}
 
-	static void Global(string name, object o)
-	{
-		LuaToAddonMgr.PushObject(o);
-		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, name);
-	}
-
 	static GameObject Child(GameObject parent, string name)
 	{
 		var go = new GameObject(name);
@@ -88,8 +82,8 @@ return 'ok'"));
 		Child(root, "Box");
 		lab.width = 101;
 		var font = new GameObject("Font").AddComponent<UIFont>();
-		Global("slider", slider);
-		Global("font", font.gameObject);
+		Support.Global("slider", slider);
+		Support.Global("font", font.gameObject);
 		NGUI.ToLua.LuaToSlider.Register(LuaToAddonMgr.m_L);
 		Assert.Equal("ok", Support.Lua(@"
 local lab = slider:GetFontString('Title')
@@ -118,7 +112,7 @@ return 'ok'"));
 		Assert.Equal(new Vector3(3, 4, 0), lab.transform.localPosition);
 		Assert.False(lab.gameObject.activeSelf);
 		Support.Lua("slider = nil collectgarbage() collectgarbage()");
-		Global("slider", slider);
+		Support.Global("slider", slider);
 		Assert.Equal("50", Support.Lua("return slider:GetFontString('Title'):GetLeftPad()"));
 	}
 
@@ -130,7 +124,7 @@ return 'ok'"));
 		cam.AddComponent<Camera>();
 		M5UI2DParent.NGUICamera = cam.AddComponent<UICamera>();
 		var frame = new GameObject("Backstage.test").AddComponent<LuaCSFrame>();
-		Global("f", frame);
+		Support.Global("f", frame);
 		Assert.Equal("ok", Support.Lua(@"
 assert(f:GetName() == 'Backstage.test')
 assert(f:IsShown())
@@ -183,7 +177,7 @@ return M";
 		Assert.Same(frame, M5UI2DParent.GetOrCreateFrame("Backstage.t", prefab));
 		Assert.Same(M5UI2DParent.ParentCanvas.transform, frame.transform.parent);
 		Assert.Equal("loaded", frame.transform.Find("Title").GetComponent<UILabel>().text);
-		Global("expected", frame.gameObject);
+		Support.Global("expected", frame.gameObject);
 		Assert.Equal("true", Support.Lua("return tostring(rawequal(loadedGo, expected))"));
 
 		M5UI2DParent.CallOnEvent("PING", 5, "x");

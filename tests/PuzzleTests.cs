@@ -5,7 +5,6 @@ using UnityEngine;
 using Xunit;
 
 // the puzzle: from Lua (module RollPuzzle, class RollPackagePage) and through touches as UICamera sends them
-public class PuzzleTestsAccess { public static void Open1() { PuzzleTests.Open1(); } }
 public class PuzzleTests
 {
 	const string Watch = @"local M = {}
@@ -68,8 +67,8 @@ return M";
 		UICamera.Notify(go, "OnClick", null);
 	}
 
-	// drags tile (a board tile or a toy) so that it comes to lie over the cell (x, y), and lets it go
-	static void Drag(RollTile tile, int x, int y)
+	// drags tile (a board tile or a toy) so that it comes to lie over the cell (x, y), and lets it go (after held)
+	static void Drag(RollTile tile, int x, int y, Action held = null)
 	{
 		var go = tile.gameObject;
 		var cam = UICamera.currentCamera;
@@ -87,6 +86,8 @@ return M";
 			UICamera.Notify(go, "OnDrag", UICamera.currentTouch.delta);
 			aim += target - go.transform.position;
 		}
+		if (held != null)
+			held();
 		UICamera.Notify(go, "OnDragEnd", null);
 		UICamera.Notify(go, "OnPress", false);
 	}
@@ -116,8 +117,6 @@ return M";
 		Support.Frames(10);
 	}
 
-	internal static void Open1() { Open(1); }
-
 	[Fact]
 	public void LoadLevel_BuildsTheBoardWithHomeGoalBallAndToys()
 	{
@@ -136,8 +135,14 @@ return M";
 		Assert.Equal(Vector3.one, At(1, 0).transform.localScale);
 		Assert.Contains("BLOCKFUN_WALKING:0;", Log());
 		Assert.Equal(5, RollRoadWay.mGainRoadSel.Count);
-		foreach (var toy in RollToyBar.instance.mToys)
-			Assert.True(toy.GetIsHaveToy && toy.gameObject.activeSelf);
+		for (int batch = 0; batch < 2; batch++, Support.Lua("RollPuzzle.ClickSwitchBatch()"))
+			for (int i = 0; i < 5; i++)
+			{
+				var toy = RollToyBar.instance.mToys[i];
+				Assert.True(toy.GetIsHaveToy && toy.gameObject.activeSelf);
+				Assert.Equal(RollRoadWay.SOURCES[RollRoadWay.mGainRoadSel[i]].pipeOrientation, toy.GetOrientation());
+			}
+		Assert.Same(Board, RollToyBar.instance.mToyHint.mBoard);
 
 		Support.Lua("RollPuzzle.LoadLevel(2, 0)");
 		Assert.Equal(5, Board.mCellSize);
@@ -152,9 +157,18 @@ return M";
 	{
 		Open(1);
 		var toy = Toy(2);
+		Log();
 		var sel = RollRoadWay.mGainRoadSel;
 		var kept = Enumerable.Range(0, 5).Where(i => RollToyBar.instance.mToys[i] != toy).Select(i => sel[i]).ToArray();
-		Drag(toy, 1, 0);
+		Drag(toy, 1, 0, () =>
+		{
+			Assert.True(RollPuzzle.main.dashBoard.activeSelf);
+			var dash = Board.mDashLine.X_GetComponent<NGUILazyTexture>();
+			float u = dash.uvRect.x;
+			Support.Frames(10);
+			Assert.NotEqual(u, dash.uvRect.x);
+		});
+		Assert.False(RollPuzzle.main.dashBoard.activeSelf);
 		var road = At(1, 0);
 		Assert.Equal(2, road.GetOrientation());
 		Assert.False(road.GetIsHaveToy);
@@ -300,6 +314,8 @@ return M";
 		Drag(Toy(2), 1, 1);
 		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
 		Assert.Equal("BLOCKFUN_TUTORIAL_STEP:1;BLOCKFUN_SWAP_TUTORIAL:nil;", Log());
+		Support.Lua("RollPuzzle.ClickSwitchBatch()");
+		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
 		Drag(At(1, 1), 2, 0);
 		Assert.Equal(1, RollTutorial.mStep);
 		Drag(At(1, 1), 1, 0);

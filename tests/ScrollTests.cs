@@ -5,24 +5,6 @@ using Xunit;
 
 public class ScrollTests
 {
-	// runs a chunk on the game's state: its first result as a string; a Lua error is thrown
-	internal static string Lua(string chunk)
-	{
-		IntPtr L = LuaToAddonMgr.m_L;
-		int top = LuaDLL.lua_gettop(L);
-		bool ok = LuaDLL.luaL_loadstring(L, chunk) == 0 && LuaDLL.lua_pcall(L, 0, 1, 0) == 0;
-		string result = LuaDLL.lua_tostring(L, -1);
-		LuaDLL.lua_settop(L, top);
-		return ok ? result : throw new Exception(result);
-	}
-
-	// a Lua global holding o
-	internal static void Global(string name, object o)
-	{
-		LuaToAddonMgr.PushObject(o);
-		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, name);
-	}
-
 	// a camera mapping one screen pixel to one world unit, screen centre at the origin
 	internal static void Camera()
 	{
@@ -95,10 +77,10 @@ public class ScrollTests
 		so.padding = 5;
 		for (int i = 0; i < 4; ++i)
 			Widget(tab, "cell" + i, 100, 100);
-		Global("cell1", tab.transform.GetChild(1).gameObject);
-		Global("frame", sv.gameObject);
-		Global("plain", new GameObject("plain"));
-		Assert.Equal("nil 4 true nil", Lua(@"
+		Support.Global("cell1", tab.transform.GetChild(1).gameObject);
+		Support.Global("frame", sv.gameObject);
+		Support.Global("plain", new GameObject("plain"));
+		Assert.Equal("nil 4 true nil", Support.Lua(@"
 			so = ScrollView.GetScrollObjects(frame)
 			so:Init()
 			so:RepositionNow()
@@ -112,7 +94,7 @@ public class ScrollTests
 		Assert.Equal(new[] { 0f, -115f, -225f, -335f }, new[] { t.GetChild(0).localPosition.y, t.GetChild(1).localPosition.y, t.GetChild(2).localPosition.y, t.GetChild(3).localPosition.y });
 		// the content (50 .. -385) is pulled up within the clip (150 .. -150)
 		Assert.Equal(100f, t.localPosition.y);
-		Assert.Equal("0", Lua("return so:ConstrainOffset().y"));
+		Assert.Equal("0", Support.Lua("return so:ConstrainOffset().y"));
 
 		Drag(sv.gameObject, new Vector2(40f, 60f), 3);
 		Assert.Equal(160f, t.localPosition.y, 3);
@@ -126,11 +108,11 @@ public class ScrollTests
 		Support.Frames(90);
 		Assert.Equal(235f, t.localPosition.y, 1);
 		// each move of the content reaches Lua, the drags' and the glide's
-		Assert.Equal("2 true 2", Lua("return starts .. ' ' .. tostring(moves > 8) .. ' ' .. ends"));
+		Assert.Equal("2 true 2", Support.Lua("return starts .. ' ' .. tostring(moves > 8) .. ' ' .. ends"));
 
-		Lua("so:RestrainScroll(2)");
+		Support.Lua("so:RestrainScroll(2)");
 		Assert.Equal(225f, t.localPosition.y);
-		Lua("so:ResetPosition()");
+		Support.Lua("so:ResetPosition()");
 		Assert.Equal(0f, t.localPosition.y);
 	}
 
@@ -145,7 +127,7 @@ public class ScrollTests
 		M3UIScrollEndless se = tab.AddComponent<M3UIScrollEndless>();
 		se.PrefabSurf = surf;
 		se.SURFACE_NUM = 5;
-		Global("frame", sv.gameObject);
+		Support.Global("frame", sv.gameObject);
 		return se;
 	}
 
@@ -164,7 +146,7 @@ public class ScrollTests
 		LuaToAddonMgr.Init();
 		M3UIScrollView sv;
 		M3UIScrollEndless se = Endless(out sv);
-		Assert.Equal("5 3 nil", Lua(@"
+		Assert.Equal("5 3 nil", Support.Lua(@"
 			ScrollView.SetCardSpacing(frame, 200)
 			ScrollView.SetScrollWheelFactor(frame, 0.5)
 			se = ScrollView.GetScrollEndless(frame)
@@ -181,15 +163,15 @@ public class ScrollTests
 		Transform s2 = se.GetTab()[2].transform;
 		Assert.Equal(400f, s2.localPosition.x);
 
-		Assert.Equal("2", Lua("se:SetCenterOnIndex(2) return centred"));
+		Assert.Equal("2", Support.Lua("se:SetCenterOnIndex(2) return centred"));
 		Support.Frames(60);
 		Assert.Equal(0f, s2.localPosition.x, 1);
-		Lua("se:ResetPosition()");
+		Support.Lua("se:ResetPosition()");
 		Assert.Equal(400f, s2.localPosition.x);
 
 		// a capacity past the surfaces pages them; a restrained page sits in the middle, at 0
 		se.GetTab()[1].transform.GetChild(0).gameObject.SetActive(false);
-		Lua("se:SetCapacity(20) se:RestrainScroll(10)");
+		Support.Lua("se:SetCapacity(20) se:RestrainScroll(10)");
 		Assert.Equal("8 9 10 11 12", Gids(se));
 		Assert.Equal(0f, s2.localPosition.x);
 		Assert.True(se.GetTab()[1].transform.GetChild(0).gameObject.activeSelf);
@@ -204,7 +186,7 @@ public class ScrollTests
 		M3UIScrollView sv;
 		M3UIScrollEndless se = Endless(out sv);
 		se.spacing = 200;
-		Lua("se = ScrollView.GetScrollEndless(frame) se:Init() se:SetCapacity(20)");
+		Support.Lua("se = ScrollView.GetScrollEndless(frame) se:Init() se:SetCapacity(20)");
 		// the first surface passes two pages beyond the left edge: it goes after the last as page 5
 		Drag(sv.gameObject, new Vector2(-750f, 0f), 15);
 		Assert.Equal("5 1 2 3 4", Gids(se));
@@ -213,7 +195,7 @@ public class ScrollTests
 
 		// the glide pages on; the wheel pushes the content back to the start, where it stops at the edge
 		Support.Frames(60);
-		Lua("se:SetDragScroll(-48)");
+		Support.Lua("se:SetDragScroll(-48)");
 		Support.Frames(120);
 		Assert.Equal("0 1 2 3 4", Gids(se));
 		Assert.Equal(-110f, se.GetTab()[0].transform.localPosition.x, 1);

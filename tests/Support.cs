@@ -61,6 +61,13 @@ public static class Support
 		return ok ? result : throw new Exception(result);
 	}
 
+	// a Lua global holding o
+	public static void Global(string name, object o)
+	{
+		LuaToAddonMgr.PushObject(o);
+		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, name);
+	}
+
 	public static void Frames(int n)
 	{
 		for (int i = 0; i < n; ++i)

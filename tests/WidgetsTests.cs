@@ -32,9 +32,9 @@ public class WidgetsTests
 		icon.AddComponent<UISpriteAnimation>().spriteNames.AddRange(new[] { "run1", "run2", "run3" });
 		GameObject sub = Child(root, "Sub");
 		sub.AddComponent<UISlider>();
-		ScrollTests.Global("slider", slider);
-		ScrollTests.Global("sub", sub.GetComponent<UISlider>());
-		Assert.Equal("true nil nil nil true true", ScrollTests.Lua(@"
+		Support.Global("slider", slider);
+		Support.Global("sub", sub.GetComponent<UISlider>());
+		Assert.Equal("true nil nil nil true true", Support.Lua(@"
 			slider.value = 0.25
 			slider.OnValueChanged = function() changed = slider.value end
 			slider:Disable()
@@ -49,12 +49,12 @@ public class WidgetsTests
 		Assert.Equal(UIBasicSprite.Flip.Both, sprite.flip);
 
 		slider.value = 0.75f;
-		Assert.Equal("0.75 0.75", ScrollTests.Lua("slider:Enable() return changed .. ' ' .. slider.value"));
+		Assert.Equal("0.75 0.75", Support.Lua("slider:Enable() return changed .. ' ' .. slider.value"));
 		Assert.True(col.enabled);
 
 		Support.Frames(3);
 		Assert.NotEqual("run1", sprite.spriteName);
-		ScrollTests.Lua("tex:NGUIPlayAnimation()");
+		Support.Lua("tex:NGUIPlayAnimation()");
 		Assert.Equal("run1", sprite.spriteName);
 	}
 
@@ -67,10 +67,10 @@ public class WidgetsTests
 		NGUILazyTexture lazy = root.AddComponent<NGUILazyTexture>();
 		NGUILazyTexture inner = Child(root, "inner").AddComponent<NGUILazyTexture>();
 		NGUIHttpTexture http = Child(root, "http").AddComponent<NGUIHttpTexture>();
-		ScrollTests.Global("lazy", lazy);
-		ScrollTests.Global("http", http);
+		Support.Global("lazy", lazy);
+		Support.Global("http", http);
 		string png = System.IO.Path.Combine(Support.AssetRoot, "test", "blank-33x21.png");
-		Assert.Equal("17", ScrollTests.Lua(@"
+		Assert.Equal("17", Support.Lua(@"
 			lazy:SetTexture('test/blank-33x21', true)
 			lazy:SetTextureColor({ r = 1, g = 0, b = 0, a = 1 })
 			lazy:SetDrawDepth(7)
@@ -85,13 +85,13 @@ public class WidgetsTests
 		Assert.Equal(7, lazy.depth);
 		Assert.Equal("Unlit/Transparent Colored", lazy.shader.name);
 		Assert.Equal("Unlit/GrayShader", inner.shader.name);
-		ScrollTests.Lua("lazy:SetFlowLight()");
+		Support.Lua("lazy:SetFlowLight()");
 		Assert.NotNull(root.GetComponent<NGUIFlowTexture>());
 		Assert.Equal("Unlit/Blend_FlowLight", lazy.shader.name);
 
 		Support.Frames(2);
 		Assert.Equal(33, http.mainTexture.width);
-		ScrollTests.Lua("http:SetHttpTexture('', false)");
+		Support.Lua("http:SetHttpTexture('', false)");
 		Assert.Null(http.mainTexture);
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for ToLua's LuaInterface.LuaDLL: the Lua 5.1 names the game calls, mapped onto KeraLua's native Lua 5.4 (liblua54).
-// Errors raised from C# (luaL_error, lua_error, luaL_argerror, a failing lua_call, any exception) never longjmp across managed
+// Errors raised from C# (luaL_error, an error inside lua_call, any exception) never longjmp across managed
 // frames: every C function pushed here runs in a managed trampoline that catches the exception and returns a sentinel plus the
 // error value, and is wrapped in a small Lua closure that re-raises it with error(value, 0), so pcall in the script catches it.
 using System;
@@ -28,12 +28,10 @@ namespace LuaInterface
 		{
 			[DllImport(LIB)] public static extern IntPtr luaL_newstate();
 			[DllImport(LIB)] public static extern void luaL_openlibs(IntPtr L);
-			[DllImport(LIB)] public static extern void lua_close(IntPtr L);
 			[DllImport(LIB)] public static extern int lua_gettop(IntPtr L);
 			[DllImport(LIB)] public static extern void lua_settop(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern void lua_pushvalue(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern void lua_rotate(IntPtr L, int idx, int n);
-			[DllImport(LIB)] public static extern void lua_copy(IntPtr L, int from, int to);
 			[DllImport(LIB)] public static extern int lua_checkstack(IntPtr L, int n);
 			[DllImport(LIB)] public static extern int lua_type(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern int lua_isstring(IntPtr L, int idx);
@@ -66,7 +64,6 @@ namespace LuaInterface
 			[DllImport(LIB)] public static extern int lua_getmetatable(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern int lua_setmetatable(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern int luaL_newmetatable(IntPtr L, [MarshalAs(UnmanagedType.LPUTF8Str)] string tname);
-			[DllImport(LIB)] public static extern int lua_next(IntPtr L, int idx);
 			[DllImport(LIB)] public static extern void lua_callk(IntPtr L, int nargs, int nresults, IntPtr ctx, IntPtr k);
 			[DllImport(LIB)] public static extern int lua_pcallk(IntPtr L, int nargs, int nresults, int errfunc, IntPtr ctx, IntPtr k);
 			[DllImport(LIB)] public static extern int luaL_loadbufferx(IntPtr L, byte* buff, nuint sz, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, IntPtr mode);
@@ -78,7 +75,6 @@ namespace LuaInterface
 		// state
 		public static IntPtr luaL_newstate() { return N.luaL_newstate(); }
 		public static void luaL_openlibs(IntPtr L) { N.luaL_openlibs(L); }
-		public static void lua_close(IntPtr L) { N.lua_close(L); }
 		public static int lua_gc(IntPtr L, LuaGCOptions what, int data) { return N.lua_gc(L, (int)what, data); }
 
 		// stack
@@ -88,7 +84,6 @@ namespace LuaInterface
 		public static void lua_pushvalue(IntPtr L, int idx) { N.lua_pushvalue(L, idx); }
 		public static void lua_insert(IntPtr L, int idx) { N.lua_rotate(L, idx, 1); }
 		public static void lua_remove(IntPtr L, int idx) { N.lua_rotate(L, idx, -1); N.lua_settop(L, -2); }
-		public static void lua_replace(IntPtr L, int idx) { N.lua_copy(L, -1, idx); N.lua_settop(L, -2); }
 		public static int lua_upvalueindex(int i) { return REG - i; }
 
 		// access
@@ -100,7 +95,6 @@ namespace LuaInterface
 		public static bool lua_isfunction(IntPtr L, int idx) { return N.lua_type(L, idx) == (int)LuaTypes.LUA_TFUNCTION; }
 		public static bool lua_toboolean(IntPtr L, int idx) { return N.lua_toboolean(L, idx) != 0; }
 		public static double lua_tonumber(IntPtr L, int idx) { return N.lua_tonumberx(L, idx, IntPtr.Zero); }
-		public static int lua_tointeger(IntPtr L, int idx) { return (int)N.lua_tonumberx(L, idx, IntPtr.Zero); }
 		public static IntPtr lua_touserdata(IntPtr L, int idx) { return N.lua_touserdata(L, idx); }
 		// as in 5.1, a number counts as its string form (converted in place)
 		public static int lua_objlen(IntPtr L, int idx) {
@@ -138,7 +132,6 @@ namespace LuaInterface
 		}
 		public static void lua_pushinteger(IntPtr L, long n) { N.lua_pushinteger(L, n); }
 		public static void lua_pushboolean(IntPtr L, bool b) { N.lua_pushboolean(L, b ? 1 : 0); }
-		public static void lua_pushlightuserdata(IntPtr L, IntPtr p) { N.lua_pushlightuserdata(L, p); }
 		public static void lua_pushstring(IntPtr L, string s) {
 			if (s == null) { N.lua_pushnil(L); return; }
 			byte[] b = Encoding.UTF8.GetBytes(s);
@@ -228,7 +221,7 @@ namespace LuaInterface
 			N.lua_rotate(L, -2, 1);
 			lua_settable(L, idx);
 		}
-		public static void lua_gettable(IntPtr L, int idx) {
+		static void lua_gettable(IntPtr L, int idx) {
 			if (Plain(L, idx)) { N.lua_gettable(L, idx); return; }
 			idx = AbsIndex(L, idx);
 			Helper(L, "LuaDLL.get");
@@ -236,7 +229,7 @@ namespace LuaInterface
 			N.lua_rotate(L, -3, 2);
 			lua_call(L, 2, 1);
 		}
-		public static void lua_settable(IntPtr L, int idx) {
+		static void lua_settable(IntPtr L, int idx) {
 			if (Plain(L, idx)) { N.lua_settable(L, idx); return; }
 			idx = AbsIndex(L, idx);
 			Helper(L, "LuaDLL.set");
@@ -257,9 +250,7 @@ namespace LuaInterface
 		public static void lua_rawset(IntPtr L, int idx) { N.lua_rawset(L, idx); }
 		public static void lua_rawgeti(IntPtr L, int idx, int n) { N.lua_rawgeti(L, idx, n); }
 		public static void lua_rawseti(IntPtr L, int idx, int n) { N.lua_rawseti(L, idx, n); }
-		public static int lua_next(IntPtr L, int idx) { return N.lua_next(L, idx); }
 		public static IntPtr lua_newuserdata(IntPtr L, int size) { return N.lua_newuserdatauv(L, (nuint)size, 1); }
-		public static int lua_getmetatable(IntPtr L, int idx) { return N.lua_getmetatable(L, idx); }
 		public static void lua_setmetatable(IntPtr L, int idx) { N.lua_setmetatable(L, idx); }
 		public static int luaL_newmetatable(IntPtr L, string tname) { return N.luaL_newmetatable(L, tname); }
 		public static void luaL_getmetatable(IntPtr L, string tname) { N.lua_getfield(L, REG, tname); }
@@ -281,39 +272,12 @@ namespace LuaInterface
 			byte[] b = Encoding.UTF8.GetBytes(chunk);
 			return luaL_loadbuffer(L, b, b.Length, chunk);
 		}
-		public static int luaL_dostring(IntPtr L, string chunk) {
-			int r = luaL_loadstring(L, chunk);
-			return r != 0 ? r : lua_pcall(L, 0, -1, 0);
-		}
 
 		// errors: thrown as LuaException, turned into a Lua error by the trampoline of the running C function
-		public static int lua_error(IntPtr L) {
+		static int lua_error(IntPtr L) {
 			string msg = N.lua_type(L, -1) == (int)LuaTypes.LUA_TSTRING ? lua_tostring(L, -1) : ToDisplay(L, -1);
 			throw new LuaException(msg, N.luaL_ref(L, REG));
 		}
 		public static int luaL_error(IntPtr L, string message) { throw new LuaException(message); }
-		public static int luaL_argerror(IntPtr L, int narg, string extramsg) {
-			throw new LuaException("bad argument #" + narg + " (" + extramsg + ")");
-		}
-		static void ArgCheck(IntPtr L, int narg, LuaTypes t, bool ok) {
-			if (!ok)
-				luaL_argerror(L, narg, t.ToString().Substring(5).ToLowerInvariant() + " expected, got " + TypeName(L, narg));
-		}
-		static string TypeName(IntPtr L, int idx) {
-			LuaTypes t = lua_type(L, idx);
-			return t == LuaTypes.LUA_TNONE ? "no value" : t.ToString().Substring(5).ToLowerInvariant();
-		}
-		public static double luaL_checknumber(IntPtr L, int narg) {
-			ArgCheck(L, narg, LuaTypes.LUA_TNUMBER, lua_isnumber(L, narg));
-			return lua_tonumber(L, narg);
-		}
-		public static int luaL_checkinteger(IntPtr L, int narg) {
-			ArgCheck(L, narg, LuaTypes.LUA_TNUMBER, lua_isnumber(L, narg));
-			return lua_tointeger(L, narg);
-		}
-		public static string luaL_checkstring(IntPtr L, int narg) {
-			ArgCheck(L, narg, LuaTypes.LUA_TSTRING, lua_isstring(L, narg));
-			return lua_tostring(L, narg);
-		}
 	}
 }

@@ -10,8 +10,6 @@ namespace LuaInterface
 
 		protected LuaBase(int reference, IntPtr luaState) { mRef = reference; L = luaState; }
 
-		public int GetReference() { return mRef; }
-
 		public void Push(IntPtr luaState) { LuaDLL.lua_rawgeti(luaState, LuaIndexes.LUA_REGISTRYINDEX, mRef); }
 
 		public void Dispose() {
