@@ -246,6 +246,7 @@ internal class SceneLoadInfo {
 				tick = Environment.TickCount;
 			}
 		}
+		CheckAssets(preloadAssets);
 		using (new TinyPerf("GameGlobal", true)) {
 			GameGlobal.OnBeginScene();
 		}

@@ -72,7 +72,7 @@ return M";
 	}
 
 	[Fact]
-	public void SceneLoad_BuildsRootsRaisesFinishedAndASecondLoadUnloadsTheFirst()
+	public void SceneLoad_BuildsRootsRaisesFinishedAndASecondLoadBehindBlackUnloadsTheFirstAndServesPreloads()
 	{
 		Support.FreshWorld();
 		Support.AssetsWith("lua/watch.lua", Watch,
@@ -85,8 +85,12 @@ return M";
 		Assert.Contains("load:Rock(Clone);", log);
 		Assert.Contains("SCENE_LOAD_FINISHED:Thing:plain;", log);
 
-		SceneLoad.Load("plain", false);
+		SceneLoad.Preload("addons/glue/GlueScreen");
+		SceneLoad.Preload("font-stable/WORDART-1001");
+		SceneLoad.Load("plain", true);
 		RunUntilLoaded();
+		Assert.NotNull(SceneLoad.GetPreloadAsset<GameObject>("addons/glue/GlueScreen", null));
+		Assert.Contains("preload not hit : font-stable/WORDART-1001", Captured(SceneLoad.PreloadClear));
 		log = Support.Lua("return log");
 		Assert.Contains("SCENE_UNLOAD:Rock:plain;", log);
 		Assert.Contains("destroy:Thing;", log);
