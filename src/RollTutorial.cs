@@ -12,8 +12,6 @@ public class RollTutorial : MonoBehaviour
 	internal static int mStep;
 	internal static bool force;
 
-	public GameObject pointer;
-
 	internal RollBoard mBoard;
 
 	public static bool IsOnTutorial
@@ -58,7 +56,6 @@ public class RollTutorial : MonoBehaviour
 		}
 		force = free;
 		RollToyBar.instance.SetTuto(mBoard);
-		ShowStep();
 	}
 
 	public void ResetTuto()
@@ -66,10 +63,6 @@ public class RollTutorial : MonoBehaviour
 		mHistory = null;
 		mStep = 0;
 		force = false;
-		if (pointer != null)
-		{
-			pointer.SetActive(false);
-		}
 	}
 
 	// hisStr: "x,y,x2,y2" for a drag, "x,y" for a rotation or a placed road
@@ -86,24 +79,5 @@ public class RollTutorial : MonoBehaviour
 			return;
 		}
 		mStep++;
-		ShowStep();
-	}
-
-	// the pointer on the tile of the next move; BLOCKFUN_TUTORIAL_STEP with its number (all done: the count)
-	void ShowStep()
-	{
-		bool more = mStep < mHistory.Count;
-		if (pointer != null)
-		{
-			pointer.SetActive(more);
-			if (more)
-			{
-				var his = mHistory[mStep];
-				bool drag = his.dir == "DRAGDROP";
-				var tile = mBoard.GetAt(drag ? his.sx : his.ex, drag ? his.sy : his.ey);
-				pointer.transform.position = tile.transform.position;
-			}
-		}
-		M5UI2DParent.CallOnEvent("BLOCKFUN_TUTORIAL_STEP", mStep);
 	}
 }

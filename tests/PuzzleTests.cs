@@ -9,7 +9,7 @@ public class PuzzleTests
 {
 	const string Watch = @"local M = {}
 local evts = {'BLOCKFUN_WALKING', 'BLOCKFUN_SWAP_TILE', 'BLOCKFUN_SWAP_TUTORIAL', 'BLOCKFUN_STATE_CLEARED', 'BLOCKFUN_PUZZLE_CLEARED',
-	'BLOCKFUN_PUZZLE_FAILED', 'BLOCKFUN_GAINSTAR', 'BLOCKFUN_INIT_TUTORIAL', 'BLOCKFUN_TUTORIAL_STEP', 'BLOCKFUN_COMBAT_TEXT'}
+	'BLOCKFUN_PUZZLE_FAILED', 'BLOCKFUN_GAINSTAR', 'BLOCKFUN_INIT_TUTORIAL', 'BLOCKFUN_COMBAT_TEXT'}
 function M.OnLoad(self) for _, e in ipairs(evts) do self.Component:RegisterEvent(e) end end
 function M.OnEvent(self, e, a) log = (log or '') .. e .. ':' .. tostring(a) .. ';' end
 return M";
@@ -299,11 +299,8 @@ return M";
 		Log();
 		Support.Lua("RollPuzzle.LoadLevel(3, 0, true)");
 		Support.Lua("RollPuzzle.StartTutorial(3)");
-		Assert.Equal("BLOCKFUN_INIT_TUTORIAL:nil;BLOCKFUN_WALKING:0;BLOCKFUN_TUTORIAL_STEP:0;", Log());
+		Assert.Equal("BLOCKFUN_INIT_TUTORIAL:nil;BLOCKFUN_WALKING:0;", Log());
 		Assert.True(RollTutorial.IsOnTutorial);
-		var hand = RollPuzzle.main.mTutoControl.pointer;
-		Assert.True(hand.activeSelf);
-		Assert.True((At(1, 1).transform.position - hand.transform.position).magnitude < 1e-4f);
 		Assert.Equal(2, RollRoadWay.mGainRoadSel.Count);
 		Assert.Equal("0", Support.Lua("return RollPuzzle.ClickUseHint()"));
 
@@ -313,7 +310,7 @@ return M";
 		Assert.Equal(2, RollRoadWay.mGainRoadSel.Count);
 		Drag(Toy(2), 1, 1);
 		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
-		Assert.Equal("BLOCKFUN_TUTORIAL_STEP:1;BLOCKFUN_SWAP_TUTORIAL:nil;", Log());
+		Assert.Equal("BLOCKFUN_SWAP_TUTORIAL:nil;", Log());
 		Support.Lua("RollPuzzle.ClickSwitchBatch()");
 		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
 		Drag(At(1, 1), 2, 0);
@@ -321,7 +318,6 @@ return M";
 		Drag(At(1, 1), 1, 0);
 		Drag(Toy(2), 2, 0);
 		Assert.Equal(3, RollTutorial.mStep);
-		Assert.False(hand.activeSelf);
 		Support.Lua("RollPuzzle.ClickCheckPath()");
 		for (int n = 0; n < 600 && RollTutorial.IsOnTutorial; n++)
 			Support.Frames(1);
