@@ -7,7 +7,7 @@ using UnityEngine;
 public class GameApp : MonoBehaviour
 {
 	public static GameApp mInstance = null;
-	public static int mSaveFPS = 60;
+	public static int mSaveFPS;
 
 	[SerializeField]
 	public string mFirstScene = "glue";

@@ -13,7 +13,6 @@ unsafe public static class LuaToAddonMgr
 {
 	public class AddonStruct
 	{
-		public string m_name;
 		public int m_ref;
 	}
 
@@ -138,7 +137,7 @@ return setmetatable({}, {__mode = 'v'}), setup";
 		AddonStruct m;
 		if (mModules.TryGetValue(addon, out m))
 			return m;
-		string path = Path.Combine(EngineHost.AssetRoot, "lua", addon + ".lua");
+		string path = Path.Combine(Application.streamingAssetsPath, "lua", addon + ".lua");
 		using (Guard guard = new Guard(0))
 		{
 			if (!File.Exists(path))
@@ -151,7 +150,7 @@ return setmetatable({}, {__mode = 'v'}), setup";
 				else if (LuaDLL.lua_istable(L, -1) == 0)
 					FWDebugUtil.LogError("lua module [{0}] returned no table", addon);
 				else
-					m = new AddonStruct { m_name = addon, m_ref = LuaDLL.luaL_ref(L, REG) };
+					m = new AddonStruct { m_ref = LuaDLL.luaL_ref(L, REG) };
 			}
 		}
 		mModules[addon] = m;

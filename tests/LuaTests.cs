@@ -84,7 +84,6 @@ return 'ok'"));
 		var font = new GameObject("Font").AddComponent<UIFont>();
 		Support.Global("slider", slider);
 		Support.Global("font", font.gameObject);
-		NGUI.ToLua.LuaToSlider.Register(LuaToAddonMgr.m_L);
 		Assert.Equal("ok", Support.Lua(@"
 local lab = slider:GetFontString('Title')
 assert(rawequal(lab, slider:GetFontString(0)), 'one userdata per object')

@@ -13,7 +13,7 @@ namespace Waste
 				src += 3;
 				srcCount -= 3;
 			}
-			int n = System.Text.Encoding.UTF8.GetChars(src, srcCount, dst, dstCount);
+			int n = srcCount > 0 ? System.Text.Encoding.UTF8.GetChars(src, srcCount, dst, dstCount) : 0;
 			if (n < dstCount)
 			{
 				dst[n] = '\0';

@@ -296,9 +296,9 @@ namespace Waste.Excel
 
         public unsafe void LoadBytes(byte* data, Int32 size)
         {
-            IntPtr newData = Marshal.AllocHGlobal(size * 2);
+            IntPtr newData = Marshal.AllocHGlobal((size + 1) * 2);
             char* text = (char*)newData.ToPointer();
-            Int32 txtCnt = UTF8.Decode(text, size, data, size);
+            Int32 txtCnt = UTF8.Decode(text, size + 1, data, size);
             LoadChars(text, txtCnt);
             Marshal.FreeHGlobal(newData);
         }
