@@ -171,7 +171,12 @@ public static class LuaRgsHelper
 
 	public static GameObject GetGameObject(int stackPos)
 	{
-		object o = LuaToAddonMgr.ToObject(stackPos);
+		return GameObjectOf(LuaToAddonMgr.ToObject(stackPos));
+	}
+
+	// the GameObject itself, or the one a component is on
+	internal static GameObject GameObjectOf(object o)
+	{
 		return o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
 	}
 

@@ -273,7 +273,7 @@ return setmetatable({}, {__mode = 'v'}), setup";
 		List<object> gone = new List<object>();
 		foreach (object o in mObjIds.Keys)
 		{
-			GameObject go = o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
+			GameObject go = LuaRgsHelper.GameObjectOf(o);
 			if (go != null && go.name == name)
 				gone.Add(o);
 		}

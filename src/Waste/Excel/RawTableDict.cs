@@ -12,16 +12,17 @@ namespace Waste.Excel
 		public partial class Dict
 		{
 			int mCapacity;
+			int mIdField;
 
 			public unsafe void Load(RawTable table, RawAsset[] files)
 			{
 				this.mTable = table;
 				table.mTitleSize = 0;
-				int idField = table.Fields.IdField != null ? table.Fields.IdField.Index : 0;
+				this.mIdField = table.Fields.IdField != null ? table.Fields.IdField.Index : 0;
 				for (RawLine* line = table.mHead; line != null; line = line->GetNext())
 				{
 					int id;
-					if (ParseId(line->GetText(idField), out id))
+					if (ParseId(line->GetText(this.mIdField), out id))
 					{
 						this.AddItem(id, line);
 					}
@@ -96,11 +97,10 @@ namespace Waste.Excel
 				RawTable table = this.mTable;
 				if (this.mTitleIndex++ == 0)
 				{
-					int idField = table.Fields.IdField != null ? table.Fields.IdField.Index : 0;
 					for (int c = 0; c < n; c++)
 					{
 						this.mMapping[c] = Field.FindField(table.Fields.Fields, new string(this.mTexts[c].mData, 0, this.mTexts[c].mSize));
-						if (this.mMapping[c] == idField)
+						if (this.mMapping[c] == this.mIdField)
 						{
 							this.mIdCol = c;
 						}
