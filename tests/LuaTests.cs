@@ -12,13 +12,6 @@ public class LuaTests
 		LuaToAddonMgr.Init();
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		var go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
 	[Fact]
 	public void StringAdditions()
 	{
@@ -78,8 +71,8 @@ return 'ok'"));
 		Start();
 		var root = new GameObject("Root");
 		var slider = root.AddComponent<UISlider>();
-		var lab = Child(root, "Title").AddComponent<UILabel>();
-		Child(root, "Box");
+		var lab = Support.Child(root, "Title").AddComponent<UILabel>();
+		Support.Child(root, "Box");
 		lab.width = 101;
 		var font = new GameObject("Font").AddComponent<UIFont>();
 		Support.Global("slider", slider);

@@ -31,7 +31,7 @@ return M";
 	{
 		Support.FreshWorld();
 		Support.AssetsWith("lua/watch.lua", Watch,
-			"addons/watch/Watch.prefab.json", "{\"name\":\"Watch\",\"components\":[{\"type\":\"LuaCSFrame\",\"m_addon\":\"watch\",\"m_vars\":[]}]}");
+			"addons/watch/Watch.prefab.json", "{\"name\":\"Watch\",\"components\":[{\"type\":\"LuaCSFrame\",\"m_addon\":\"watch\"}]}");
 		if (scene)
 		{
 			var app = new GameObject("GameApp").AddComponent<GameApp>();

@@ -68,6 +68,16 @@ public static class Support
 		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, name);
 	}
 
+	// a new object under parent (none: at the root) at local x, y
+	public static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+			go.transform.parent = parent.transform;
+		go.transform.localPosition = new Vector3(x, y, 0f);
+		return go;
+	}
+
 	public static void Frames(int n)
 	{
 		for (int i = 0; i < n; ++i)

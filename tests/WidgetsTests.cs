@@ -10,15 +10,6 @@ public class WidgetsTests
 		Assert.True((expected - actual).sqrMagnitude < 1e-4f, "expected " + expected + ", got " + actual);
 	}
 
-	static GameObject Child(GameObject parent, string name, float x = 0f, float y = 0f)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-			go.transform.parent = parent.transform;
-		go.transform.localPosition = new Vector3(x, y, 0f);
-		return go;
-	}
-
 	[Fact]
 	public void SliderAndTextureGraphicFromLua()
 	{
@@ -27,10 +18,10 @@ public class WidgetsTests
 		GameObject root = new GameObject("root");
 		BoxCollider col = root.AddComponent<BoxCollider>();
 		UISlider slider = root.AddComponent<UISlider>();
-		GameObject icon = Child(root, "Icon");
+		GameObject icon = Support.Child(root, "Icon");
 		UISprite sprite = icon.AddComponent<UISprite>();
 		icon.AddComponent<UISpriteAnimation>().spriteNames.AddRange(new[] { "run1", "run2", "run3" });
-		GameObject sub = Child(root, "Sub");
+		GameObject sub = Support.Child(root, "Sub");
 		sub.AddComponent<UISlider>();
 		Support.Global("slider", slider);
 		Support.Global("sub", sub.GetComponent<UISlider>());
@@ -65,8 +56,8 @@ public class WidgetsTests
 		LuaToAddonMgr.Init();
 		GameObject root = new GameObject("root");
 		NGUILazyTexture lazy = root.AddComponent<NGUILazyTexture>();
-		NGUILazyTexture inner = Child(root, "inner").AddComponent<NGUILazyTexture>();
-		NGUIHttpTexture http = Child(root, "http").AddComponent<NGUIHttpTexture>();
+		NGUILazyTexture inner = Support.Child(root, "inner").AddComponent<NGUILazyTexture>();
+		NGUIHttpTexture http = Support.Child(root, "http").AddComponent<NGUIHttpTexture>();
 		Support.Global("lazy", lazy);
 		Support.Global("http", http);
 		string png = System.IO.Path.Combine(Support.AssetRoot, "test", "blank-33x21.png");
@@ -105,15 +96,15 @@ public class WidgetsTests
 		GameObject root = new GameObject("root");
 		root.SetActive(false);
 		root.AddComponent<UIRoot>();
-		StretchedSticker st = Child(root, "stretch").AddComponent<StretchedSticker>();
+		StretchedSticker st = Support.Child(root, "stretch").AddComponent<StretchedSticker>();
 		st.uiCamera = cam;
 
-		DelegateSticker ds = Child(root, "corner").AddComponent<DelegateSticker>();
+		DelegateSticker ds = Support.Child(root, "corner").AddComponent<DelegateSticker>();
 		ds.widgetContainer = st.gameObject;
 		ds.side = DelegateSticker.Side.BottomLeft;
 		ds.borderPadding = new Vector2(0.5f, 10f);
 
-		GameObject box = Child(root, "box");
+		GameObject box = Support.Child(root, "box");
 		BoxCollider boxCol = box.AddComponent<BoxCollider>();
 		UIWidget boxW = box.AddComponent<UIWidget>();
 		ResizeBoxSticker rb = box.AddComponent<ResizeBoxSticker>();
@@ -121,37 +112,37 @@ public class WidgetsTests
 		rb.autoResizeBoxCollider = true;
 		rb.borderPadding = new Vector2(5f, 20f);
 
-		GameObject tack = Child(root, "tack", 10f, 20f);
+		GameObject tack = Support.Child(root, "tack", 10f, 20f);
 		NGUIPhotoTack pt = tack.AddComponent<NGUIPhotoTack>();
 		pt.widgetContainer = st.gameObject;
-		pt.tackPosition = Child(root, "tackAt", -100f, 300f);
+		pt.tackPosition = Support.Child(root, "tackAt", -100f, 300f);
 		pt.tackingInt = NGUIPhotoTack.Tacking.Vertical;
 
-		GameObject fill = Child(root, "fill");
+		GameObject fill = Support.Child(root, "fill");
 		UIWidget fillW = fill.AddComponent<UIWidget>();
 		NGUIPhotoFill pf = fill.AddComponent<NGUIPhotoFill>();
 		pf.Container = st.gameObject;
-		pf.topPosition = Child(fill, "top", 0f, 300.3f);
-		pf.bottomPosition = Child(fill, "bottom", 0f, -200.3f);
+		pf.topPosition = Support.Child(fill, "top", 0f, 300.3f);
+		pf.bottomPosition = Support.Child(fill, "bottom", 0f, -200.3f);
 		pf.scalingInt = NGUIPhotoFill.ScalingUI.Portrait;
 
 		// a horizontal scroll view fitted between two marks
-		GameObject cs = Child(root, "cs");
+		GameObject cs = Support.Child(root, "cs");
 		M3SVSettings svs = cs.AddComponent<M3SVSettings>();
-		GameObject sv = Child(cs, "sv");
+		GameObject sv = Support.Child(cs, "sv");
 		UIPanel panel = sv.AddComponent<UIPanel>();
 		sv.AddComponent<M3UIScrollView>();
-		svs.tabGo = Child(sv, "tab", 7f, 7f).transform;
+		svs.tabGo = Support.Child(sv, "tab", 7f, 7f).transform;
 		svs.tabGo.localScale = new Vector3(2f, 2f, 1f);
 		ScrollTests.Widget(svs.tabGo.gameObject, "card", 100, 100);
-		svs.TopSticker = Child(cs, "topSticker", 5f, 5f).transform;
+		svs.TopSticker = Support.Child(cs, "topSticker", 5f, 5f).transform;
 		svs.dragInst = sv.AddComponent<BoxCollider>();
 		svs.hideBarIn = ScrollTests.Widget(cs, "hideBar", 10, 10);
 		ConstraintSticker con = cs.AddComponent<ConstraintSticker>();
 		con.widgetContainer = st.gameObject;
 		con.kConstraint = ConstraintSticker.Constraint.Horizontal;
-		con.kTopPosition = Child(cs, "topMark", -150.2f, 100.2f);
-		con.kBottomPosition = Child(cs, "bottomMark", 150.4f, -99.6f);
+		con.kTopPosition = Support.Child(cs, "topMark", -150.2f, 100.2f);
+		con.kBottomPosition = Support.Child(cs, "bottomMark", 150.4f, -99.6f);
 
 		root.SetActive(true);
 		Support.Frames(1);
@@ -202,7 +193,7 @@ public class WidgetsTests
 		panel.clipping = UIDrawCall.Clipping.SoftClip;
 		panel.baseClipRegion = new Vector4(0f, 0f, 200f, 200f);
 		panel.clipSoftness = Vector2.zero;
-		GameObject go = Child(grid, "item", 10f, 20f);
+		GameObject go = Support.Child(grid, "item", 10f, 20f);
 		BoxCollider col = go.AddComponent<BoxCollider>();
 		go.AddComponent<UIWidget>().SetDimensions(50, 50);
 		DragDropItem item = DragDropItem.GetScript(go);
@@ -270,8 +261,8 @@ public class WidgetsTests
 		// depth = each panel's own + strata + level; a frame's strata goes back to the pool cleared
 		GameObject a = new GameObject("a");
 		a.SetActive(false);
-		UIPanel p1 = Child(a, "p1").AddComponent<UIPanel>();
-		UIPanel p2 = Child(a, "p2").AddComponent<UIPanel>();
+		UIPanel p1 = Support.Child(a, "p1").AddComponent<UIPanel>();
+		UIPanel p2 = Support.Child(a, "p2").AddComponent<UIPanel>();
 		p1.depth = 3;
 		p2.depth = 5;
 		LuaCSFrame fa = a.AddComponent<LuaCSFrame>();
@@ -287,7 +278,7 @@ public class WidgetsTests
 
 		GameObject b = new GameObject("b");
 		b.SetActive(false);
-		UIPanel p3 = Child(b, "p3").AddComponent<UIPanel>();
+		UIPanel p3 = Support.Child(b, "p3").AddComponent<UIPanel>();
 		LuaCSFrame fb = b.AddComponent<LuaCSFrame>();
 		b.SetActive(true);
 		Assert.Equal(0, fb.GetFrameLevel());
