@@ -135,7 +135,7 @@ public static class LuaRgsHelper
 		IntPtr L = LuaToAddonMgr.m_L;
 		LuaTypes lt = LuaDLL.lua_type(L, pos);
 		if (lt == LuaTypes.LUA_TUSERDATA)
-			return LuaToAddonMgr.ToObject(pos);
+			return ObjectAs(t, LuaToAddonMgr.ToObject(pos));
 		if (t == typeof(int))
 			return (int)LuaDLL.lua_tonumber(L, pos);
 		if (t == typeof(float))
@@ -162,11 +162,16 @@ public static class LuaRgsHelper
 
 	public static T GetComponent<T>(int stackPos) where T : Component
 	{
-		object o = LuaToAddonMgr.ToObject(stackPos);
-		if (o is T)
-			return (T)o;
-		GameObject go = GetGameObject(stackPos);
-		return go != null ? go.GetComponent<T>() : null;
+		return ObjectAs(typeof(T), LuaToAddonMgr.ToObject(stackPos)) as T;
+	}
+
+	// o itself; where t is a component type that o is not, the t on o's GameObject
+	static object ObjectAs(Type t, object o)
+	{
+		if (t.IsInstanceOfType(o) || !typeof(Component).IsAssignableFrom(t))
+			return o;
+		GameObject go = GameObjectOf(o);
+		return go != null ? go.GetComponent(t) : null;
 	}
 
 	public static GameObject GetGameObject(int stackPos)
@@ -196,7 +201,7 @@ public static class LuaRgsHelper
 			case LuaTypes.LUA_TBOOLEAN: return t == typeof(bool);
 			case LuaTypes.LUA_TSTRING: return t == typeof(string);
 			case LuaTypes.LUA_TFUNCTION: return t == typeof(LuaFunction);
-			case LuaTypes.LUA_TUSERDATA: return t.IsInstanceOfType(LuaToAddonMgr.ToObject(stackPos));
+			case LuaTypes.LUA_TUSERDATA: return t.IsInstanceOfType(ObjectAs(t, LuaToAddonMgr.ToObject(stackPos)));
 		}
 		return false;
 	}

@@ -21,6 +21,9 @@ public class ScrollSurface : MonoBehaviour
 	/// </summary>
 	public void ResetItem()
 	{
+		// a surface cloned from an inactive prefab has had no Awake yet
+		if (mShown == null)
+			Awake();
 		Transform t = transform;
 		for (int i = 0; i < mShown.Length && i < t.childCount; ++i)
 			t.GetChild(i).gameObject.SetActive(mShown[i]);

@@ -5,25 +5,15 @@ using Xunit;
 
 public class ScrollTests
 {
-	// a camera mapping one screen pixel to one world unit, screen centre at the origin
-	internal static void Camera()
-	{
-		GameObject go = new GameObject("cam");
-		go.transform.position = new Vector3(0f, 0f, -100f);
-		Camera cam = go.AddComponent<Camera>();
-		cam.orthographicSize = Screen.height * 0.5f;
-		UICamera.currentCamera = cam;
-	}
-
-	// a touch pressing go at the screen centre (the world origin), moved by `by` in steps, released over dropOn
+	// a touch pressing go at the screen centre, moved by `by` UI units in steps, released over dropOn
 	internal static void Drag(GameObject go, Vector2 by, int steps, GameObject dropOn = null)
 	{
 		UICamera.currentTouchID = -1;
 		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f) };
 		UICamera.hoveredObject = go;
-		UICamera.lastHit = new RaycastHit { point = Vector3.zero };
+		UICamera.lastHit = new RaycastHit { point = UICamera.currentCamera.transform.position };
 		UICamera.Notify(go, "OnPress", true);
-		Vector2 d = by * (1f / steps);
+		Vector2 d = by * (1f / steps / M5UI2DParent.GetNGUIRoot().pixelSizeAdjustment);
 		for (int i = 0; i < steps; ++i)
 		{
 			UICamera.currentTouch.delta = d;
@@ -38,50 +28,31 @@ public class ScrollTests
 		UICamera.Notify(go, "OnPress", false);
 	}
 
-	internal static UIWidget Widget(GameObject parent, string name, int w, int h)
+	// the glue frame with a vertical list of four cells (u_list, u_cell1) and a horizontal endless view (u_pages) whose
+	// surface prefab is an inactive child
+	static LuaCSFrame Open()
 	{
-		GameObject go = new GameObject(name);
-		if (parent != null)
-			go.transform.parent = parent.transform;
-		UIWidget wd = go.AddComponent<UIWidget>();
-		wd.width = w;
-		wd.height = h;
-		return wd;
-	}
-
-	// a clipped scroll view "sv" (its M3SVSettings points at the content "tab") with a drag collider
-	static M3UIScrollView View(M3UIScrollView.Movement side, float w, float h, out GameObject tab)
-	{
-		Camera();
-		GameObject go = new GameObject("sv");
-		UIPanel panel = go.AddComponent<UIPanel>();
-		panel.baseClipRegion = new Vector4(0f, 0f, w, h);
-		panel.clipSoftness = Vector2.zero;
-		M3UIScrollView sv = go.AddComponent<M3UIScrollView>();
-		sv.side = side;
-		go.AddComponent<BoxCollider>();
-		tab = new GameObject("tab");
-		tab.transform.parent = go.transform;
-		go.AddComponent<M3SVSettings>().tabGo = tab.transform;
-		return sv;
+		return StartTests.Glue(new[] { "u_list", "sv", "u_cell1", "sv/tab/cell1", "u_pages", "pages" }, @"
+			{""name"":""sv"",""components"":[{""type"":""UIPanel"",""mClipRange"":[0,0,200,300],""mClipSoftness"":[0,0]},
+				{""type"":""M3UIScrollView"",""side"":""Vertical""},{""type"":""BoxCollider""},{""type"":""M3SVSettings"",""tabGo"":""sv/tab""}],
+				""children"":[{""name"":""tab"",""components"":[{""type"":""M3UIScrollObjects"",""padding"":5}],""children"":[
+					{""name"":""cell0"",""components"":[{""type"":""UIWidget""}]},{""name"":""cell1"",""components"":[{""type"":""UIWidget""}]},
+					{""name"":""cell2"",""components"":[{""type"":""UIWidget""}]},{""name"":""cell3"",""components"":[{""type"":""UIWidget""}]}]}]},
+			{""name"":""pages"",""components"":[{""type"":""UIPanel"",""mClipRange"":[0,0,400,300],""mClipSoftness"":[0,0]},
+				{""type"":""M3UIScrollView"",""side"":""Horizontal""},{""type"":""BoxCollider""},{""type"":""M3SVSettings"",""tabGo"":""pages/tab""}],
+				""children"":[{""name"":""tab"",""components"":[{""type"":""M3UIScrollEndless"",""PrefabSurf"":""surf"",""SURFACE_NUM"":5}]}]},
+			{""name"":""surf"",""active"":false,""components"":[{""type"":""ScrollSurface""}],""children"":[
+				{""name"":""card"",""components"":[{""type"":""UIWidget"",""mWidth"":180,""mHeight"":250}]},
+				{""name"":""badge"",""active"":false,""components"":[{""type"":""UIWidget"",""mWidth"":10,""mHeight"":10}]}]}");
 	}
 
 	[Fact]
 	public void ScrollObjectsStackDragGlideAndSpringBack()
 	{
-		Support.FreshWorld();
-		LuaToAddonMgr.Init();
-		GameObject tab;
-		M3UIScrollView sv = View(M3UIScrollView.Movement.Vertical, 200f, 300f, out tab);
-		M3UIScrollObjects so = tab.AddComponent<M3UIScrollObjects>();
-		so.padding = 5;
-		for (int i = 0; i < 4; ++i)
-			Widget(tab, "cell" + i, 100, 100);
-		Support.Global("cell1", tab.transform.GetChild(1).gameObject);
-		Support.Global("frame", sv.gameObject);
-		Support.Global("plain", new GameObject("plain"));
+		M3UIScrollView sv = Open().transform.Find("sv").GetComponent<M3UIScrollView>();
+		GameObject tab = sv.transform.Find("tab").gameObject;
 		Assert.Equal("nil 4 true nil", Support.Lua(@"
-			so = ScrollView.GetScrollObjects(frame)
+			so = ScrollView.GetScrollObjects(F.u_list)
 			so:Init()
 			so:RepositionNow()
 			starts, moves, ends = 0, 0, 0
@@ -89,7 +60,7 @@ public class ScrollTests
 			so.OnDragWithinBounds = function() moves = moves + 1 end
 			so.OnDragWhenFinished = function() ends = ends + 1 end
 			so:SetRestrictBounds(true)
-			return tostring(ScrollView.GetScrollObjects(plain)) .. ' ' .. so:GetCellCount() .. ' ' .. tostring(so:GetCell(1) == cell1) .. ' ' .. tostring(so:GetCell(4))"));
+			return tostring(ScrollView.GetScrollObjects(F.gameObject)) .. ' ' .. so:GetCellCount() .. ' ' .. tostring(so:GetCell(1) == F.u_cell1) .. ' ' .. tostring(so:GetCell(4))"));
 		Transform t = tab.transform;
 		Assert.Equal(new[] { 0f, -115f, -225f, -335f }, new[] { t.GetChild(0).localPosition.y, t.GetChild(1).localPosition.y, t.GetChild(2).localPosition.y, t.GetChild(3).localPosition.y });
 		// the content (50 .. -385) is pulled up within the clip (150 .. -150)
@@ -118,17 +89,8 @@ public class ScrollTests
 
 	static M3UIScrollEndless Endless(out M3UIScrollView sv)
 	{
-		GameObject tab;
-		sv = View(M3UIScrollView.Movement.Horizontal, 400f, 300f, out tab);
-		GameObject surf = new GameObject("surf");
-		surf.AddComponent<ScrollSurface>();
-		Widget(surf, "card", 180, 250);
-		Widget(surf, "badge", 10, 10).gameObject.SetActive(false);
-		M3UIScrollEndless se = tab.AddComponent<M3UIScrollEndless>();
-		se.PrefabSurf = surf;
-		se.SURFACE_NUM = 5;
-		Support.Global("frame", sv.gameObject);
-		return se;
+		sv = Open().transform.Find("pages").GetComponent<M3UIScrollView>();
+		return sv.transform.Find("tab").GetComponent<M3UIScrollEndless>();
 	}
 
 	static string Gids(M3UIScrollEndless se)
@@ -142,14 +104,12 @@ public class ScrollTests
 	[Fact]
 	public void ScrollEndlessPagesCentresAndRestrains()
 	{
-		Support.FreshWorld();
-		LuaToAddonMgr.Init();
 		M3UIScrollView sv;
 		M3UIScrollEndless se = Endless(out sv);
 		Assert.Equal("5 3 nil", Support.Lua(@"
-			ScrollView.SetCardSpacing(frame, 200)
-			ScrollView.SetScrollWheelFactor(frame, 0.5)
-			se = ScrollView.GetScrollEndless(frame)
+			ScrollView.SetCardSpacing(F.u_pages, 200)
+			ScrollView.SetScrollWheelFactor(F.u_pages, 0.5)
+			se = ScrollView.GetScrollEndless(F.u_pages)
 			se:Init()
 			se:SetCapacity(3)
 			se.OnDragingPage = function(page) centred = page end
@@ -181,14 +141,11 @@ public class ScrollTests
 	[Fact]
 	public void ScrollEndlessRecyclesSurfacesWhileDragged()
 	{
-		Support.FreshWorld();
-		LuaToAddonMgr.Init();
 		M3UIScrollView sv;
 		M3UIScrollEndless se = Endless(out sv);
-		se.spacing = 200;
-		Support.Lua("se = ScrollView.GetScrollEndless(frame) se:Init() se:SetCapacity(20)");
+		Support.Lua("ScrollView.SetCardSpacing(F.u_pages, 200) se = ScrollView.GetScrollEndless(F.u_pages) se:Init() se:SetCapacity(20)");
 		// the first surface passes two pages beyond the left edge: it goes after the last as page 5
-		Drag(sv.gameObject, new Vector2(-750f, 0f), 15);
+		Drag(sv.gameObject, new Vector2(-750f, 0f), 16);
 		Assert.Equal("5 1 2 3 4", Gids(se));
 		Assert.Equal(250f, se.GetTab()[0].transform.localPosition.x, 1);
 		Assert.Equal(-550f, se.GetTab()[1].transform.localPosition.x, 1);

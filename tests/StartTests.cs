@@ -25,6 +25,20 @@ return M";
 		return "{\"name\":\"" + name + "\",\"components\":[{\"type\":\"LuaCSFrame\",\"m_addon\":\"" + addon + "\"}]}";
 	}
 
+	// the game started on the glue scene, whose screen opens its frame: a LuaCSFrame with the given u_ variables
+	// (name, path: GameObjects) and children; the frame's Lua table is the global F
+	internal static LuaCSFrame Glue(string[] vars, string children)
+	{
+		Support.FreshWorld();
+		string v = "";
+		for (int i = 0; i + 1 < vars.Length; i += 2)
+			v += (v == "" ? "" : ",") + "{\"script\":\"GameObject\",\"m_name\":\"" + vars[i] + "\",\"m_object\":\"" + vars[i + 1] + "\"}";
+		Support.AssetsWith("lua/glued.lua", "local M = {} function M.OnLoad(self) F = self end return M",
+			"addons/glue/GlueScreen.prefab.json", "{\"name\":\"GlueScreen\",\"components\":[{\"type\":\"LuaCSFrame\",\"m_addon\":\"glued\",\"m_vars\":[" + v + "]}],\"children\":[" + children + "]}");
+		StartApp(null);
+		return M5UI2DParent.GetOrCreateFrame("Backstage.glue", null);
+	}
+
 	static GameApp StartApp(string firstScene)
 	{
 		var app = new GameObject("GameApp").AddComponent<GameApp>();

@@ -10,6 +10,14 @@ public class WidgetsTests
 		Assert.True((expected - actual).sqrMagnitude < 1e-4f, "expected " + expected + ", got " + actual);
 	}
 
+	internal static UIWidget Widget(GameObject parent, string name, int w, int h)
+	{
+		UIWidget wd = Support.Child(parent, name).AddComponent<UIWidget>();
+		wd.width = w;
+		wd.height = h;
+		return wd;
+	}
+
 	[Fact]
 	public void SliderAndTextureGraphicFromLua()
 	{
@@ -134,10 +142,10 @@ public class WidgetsTests
 		sv.AddComponent<M3UIScrollView>();
 		svs.tabGo = Support.Child(sv, "tab", 7f, 7f).transform;
 		svs.tabGo.localScale = new Vector3(2f, 2f, 1f);
-		ScrollTests.Widget(svs.tabGo.gameObject, "card", 100, 100);
+		Widget(svs.tabGo.gameObject, "card", 100, 100);
 		svs.TopSticker = Support.Child(cs, "topSticker", 5f, 5f).transform;
 		svs.dragInst = sv.AddComponent<BoxCollider>();
-		svs.hideBarIn = ScrollTests.Widget(cs, "hideBar", 10, 10);
+		svs.hideBarIn = Widget(cs, "hideBar", 10, 10);
 		ConstraintSticker con = cs.AddComponent<ConstraintSticker>();
 		con.widgetContainer = st.gameObject;
 		con.kConstraint = ConstraintSticker.Constraint.Horizontal;
@@ -184,22 +192,16 @@ public class WidgetsTests
 	[Fact]
 	public void DragDropItemMovesAndLands()
 	{
-		Support.FreshWorld();
-		ScrollTests.Camera();
-		GameObject dragRoot = new GameObject("dragRoot");
-		dragRoot.AddComponent<DragDropRoot>();
-		GameObject grid = new GameObject("grid");
-		UIPanel panel = grid.AddComponent<UIPanel>();
-		panel.clipping = UIDrawCall.Clipping.SoftClip;
-		panel.baseClipRegion = new Vector4(0f, 0f, 200f, 200f);
-		panel.clipSoftness = Vector2.zero;
-		GameObject go = Support.Child(grid, "item", 10f, 20f);
-		BoxCollider col = go.AddComponent<BoxCollider>();
-		go.AddComponent<UIWidget>().SetDimensions(50, 50);
-		DragDropItem item = DragDropItem.GetScript(go);
-		GameObject surface = new GameObject("surface");
-		surface.AddComponent<DragDropSurface>();
-		DragDropContainer box = surface.AddComponent<DragDropContainer>();
+		Transform frame = StartTests.Glue(new string[0], @"{""name"":""dragRoot"",""components"":[{""type"":""DragDropRoot""}]},
+			{""name"":""grid"",""components"":[{""type"":""UIPanel"",""mClipping"":""SoftClip"",""mClipRange"":[0,0,200,200],""mClipSoftness"":[0,0]}],
+				""children"":[{""name"":""item"",""position"":[10,20,0],""components"":[{""type"":""BoxCollider""},{""type"":""UIWidget"",""mWidth"":50,""mHeight"":50},{""type"":""DragDropItem""}]}]},
+			{""name"":""surface"",""components"":[{""type"":""DragDropSurface""},{""type"":""DragDropContainer""}]}").transform;
+		GameObject grid = frame.Find("grid").gameObject;
+		GameObject go = frame.Find("grid/item").gameObject;
+		BoxCollider col = go.GetComponent<BoxCollider>();
+		DragDropItem item = go.GetComponent<DragDropItem>();
+		GameObject surface = frame.Find("surface").gameObject;
+		DragDropContainer box = surface.GetComponent<DragDropContainer>();
 		GameObject landed = null;
 		int started = 0;
 		item.onDragDropStart = g => ++started;

@@ -1,23 +1,40 @@
-// Stand-in for NGUI: EventDelegate, a callback kept in a list that is executed as a whole.
+// Stand-in for NGUI: EventDelegate, a callback kept in a list that is executed as a whole. A prefab sets
+// one as a target script and the name of its method without arguments: {"mTarget":"Path","mMethodName":"..."}.
 using System.Collections.Generic;
+using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
+	[SerializeField] MonoBehaviour mTarget;
+	[SerializeField] string mMethodName;
+
 	// Removed from its list when executed.
 	public bool oneShot;
 
-	Callback mCallback;
+	[System.NonSerialized] Callback mCallback;
+
+	public EventDelegate() { }
 
 	public EventDelegate(Callback call) { mCallback = call; }
 
-	public bool isValid { get { return mCallback != null; } }
+	// the callback given, else the target's method of that name
+	Callback Get()
+	{
+		if (mCallback == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
+			mCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName, false, false);
+		return mCallback;
+	}
+
+	public bool isValid { get { return Get() != null; } }
 
 	public bool Execute()
 	{
-		if (mCallback == null) return false;
-		mCallback();
+		Callback call = Get();
+		if (call == null) return false;
+		call();
 		return true;
 	}
 
