@@ -275,6 +275,9 @@ public class RollPuzzle : MonoBehaviour
 			var hisTyp = RollDirector.mHistory[HisCount-1];
 			
 			main.undoSoon = true;
+			if(RollTutorial.IsOnTutorial){
+				main.mTutoControl.StepBack();
+			}
 			main.mBoard.PlzUndo(hisTyp,true);
 			
 			RollDirector.mHistory.RemoveAt(HisCount-1);

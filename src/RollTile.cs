@@ -1037,7 +1037,7 @@ public class RollTile : MonoBehaviour
 
 	protected virtual void OnEnable() { }
 
-	protected virtual void OnDisable() { if (mIsDragging) StopDragging( UICamera.hoveredObject ); }
+	protected virtual void OnDisable() { if (mIsDragging) StopDragging( UICamera.hoveredObject ); mPressed = false; mDragID = -100; }
 
 	static bool GetIsDragable( RollTile t )
 	{

@@ -65,6 +65,16 @@ public class RollTutorial : MonoBehaviour
 		force = false;
 	}
 
+	// a move undone: its step is to be made again, and the bar deals the roads still to place
+	public void StepBack()
+	{
+		if (mStep > 0)
+		{
+			mStep--;
+		}
+		RollToyBar.instance.SetTuto(mBoard);
+	}
+
 	// hisStr: "x,y,x2,y2" for a drag, "x,y" for a rotation or a placed road
 	public void DetectMove(string hisStr)
 	{

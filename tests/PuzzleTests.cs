@@ -292,7 +292,7 @@ return M";
 	}
 
 	[Fact]
-	public void Tutorial_DealsItsToysRefusesOtherMovesAndEndsWithThePath()
+	public void Tutorial_DealsItsToysRefusesOtherMovesStepsBackOnUndoAndEndsWithThePath()
 	{
 		Open(1);
 		Assert.Equal("true false", Support.Lua("return tostring(RollPuzzle.GetIsTutoLevel('basic', 3)) .. ' ' .. tostring(RollPuzzle.GetIsTutoLevel('basic', 1))"));
@@ -311,6 +311,13 @@ return M";
 		Drag(Toy(2), 1, 1);
 		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
 		Assert.Equal("BLOCKFUN_SWAP_TUTORIAL:nil;", Log());
+		Support.Lua("RollPuzzle.ClickGameUndo()");
+		Assert.True(At(1, 1).GetIsVacuity);
+		Assert.Equal(0, History());
+		Assert.Equal(0, RollTutorial.mStep);
+		Assert.Equal(2, RollRoadWay.mGainRoadSel.Count);
+		Drag(Toy(2), 1, 1);
+		Assert.Equal(1, History());
 		Support.Lua("RollPuzzle.ClickSwitchBatch()");
 		Assert.Equal(1, RollRoadWay.mGainRoadSel.Count);
 		Drag(At(1, 1), 2, 0);
@@ -323,6 +330,12 @@ return M";
 			Support.Frames(1);
 		Assert.Contains("BLOCKFUN_PUZZLE_CLEARED", Log());
 		Assert.False(RollTutorial.IsOnTutorial);
+
+		Support.Lua("RollPuzzle.LoadLevel(1, 0)");
+		var toy = RollToyBar.instance.mToys[0];
+		int road = toy.GetOrientation();
+		Drag(toy, 1, 0);
+		Assert.Equal(road, At(1, 0).GetOrientation());
 	}
 
 	[Fact]
@@ -358,20 +371,20 @@ return M";
 	[Fact]
 	public void Creator_LoadsFromThePackageGivesTheBoardBackAndItsSolvePath()
 	{
-		Open(1);
-		Board.editorBoard = true;
-		var creator = new RollCreator { mBoard = Board };
+		Support.FreshWorld();
+		var board = new GameObject("Editor").AddComponent<RollBoard>();
+		var creator = new RollCreator(board);
 		creator.LoadFromPackage("basic", 2);
-		var info = RollCreator.GetBoard(Board);
+		var info = RollCreator.GetBoard(board);
 		var file = RollGlobal.GetBlockInfo("basic", 2);
 		Assert.Equal(5, info.mCellSize);
 		for (int i = 0; i < 25; i++)
 			Assert.Equal(file.mBlocks[i].pipeOrientation, info.mBlocks[i].pipeOrientation);
 		var list = SharedList<Vector2Int>.GetList();
-		Assert.True(creator.GetReachSolvePath(At(0, 2), ref list, false));
+		Assert.True(creator.GetReachSolvePath(board.GetAt(0, 2), ref list, false));
 		Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Enumerable.Range(0, list.Count).Select(i => list[i].x));
 		list.Clear();
-		Assert.False(creator.GetReachSolvePath(At(1, 1), ref list, false));
+		Assert.False(creator.GetReachSolvePath(board.GetAt(1, 1), ref list, false));
 		Assert.Equal(0, list.Count);
 	}
 }

@@ -7,6 +7,13 @@ public class RollCreator
 	{
 	}
 
+	// board: the level editor's board, which the creator loads and reads
+	public RollCreator(RollBoard board)
+	{
+		mBoard = board;
+		mBoard.editorBoard = true;
+	}
+
 	public static RollBlockInfo GetBoard(RollBoard mboard, int cellSize = 0)
 	{
 		var count = mboard.mCellSize;
