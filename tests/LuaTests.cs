@@ -188,20 +188,30 @@ return M";
 		Assert.Equal(0, LuaDLL.lua_gettop(L));
 	}
 
+	// a button of the glue frame whose onClick list points at its ButtonCallLua, clicked through UICamera
 	[Fact]
-	public void ButtonCallLuaCallsItsFunction()
+	public void ButtonCallLuaCallsItsFunctionOnEachClick()
 	{
-		Start();
+		GameObject ok = StartTests.Glue(new string[0], @"{""name"":""ok"",""components"":[{""type"":""ButtonCallLua""},
+			{""type"":""UIButton"",""onClick"":[{""mTarget"":""ok"",""mMethodName"":""onClick""}]},{""type"":""BoxCollider""}]}").transform.Find("ok").gameObject;
 		Support.Lua("function OnOk() clicked = (clicked or 0) + 1 end function Boom() error('boom') end");
-		var button = new GameObject("B").AddComponent<ButtonCallLua>();
+		ButtonCallLua button = ok.GetComponent<ButtonCallLua>();
+		Action click = () =>
+		{
+			UICamera.currentTouch = new UICamera.MouseOrTouch();
+			UICamera.hoveredObject = ok;
+			UICamera.Notify(ok, "OnPress", true);
+			UICamera.Notify(ok, "OnPress", false);
+			UICamera.Notify(ok, "OnClick", null);
+		};
 		button.luaFunction = "OnOk";
-		button.onClick();
-		button.onClick();
-		button.luaFunction = "Boom";
-		button.onClick();
-		button.luaFunction = "Missing";
-		button.onClick();
+		click();
+		click();
 		Assert.Equal("2", Support.Lua("return clicked"));
+		button.luaFunction = "Boom";
+		Assert.Contains("boom", StartTests.Captured(click));
+		button.luaFunction = "Missing";
+		Assert.Contains("no lua function [Missing]", StartTests.Captured(click));
 		Assert.Equal(0, LuaDLL.lua_gettop(LuaToAddonMgr.m_L));
 	}
 }

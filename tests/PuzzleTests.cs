@@ -339,7 +339,7 @@ return M";
 	}
 
 	[Fact]
-	public void CombatTextBookFontAndPackagePage()
+	public void CombatTextAndBookFont()
 	{
 		Open(1);
 		GameResident.LoadToGame();
@@ -353,19 +353,6 @@ return M";
 		Assert.False(label.gameObject.activeSelf);
 		Assert.Equal("true nil", Support.Lua("return tostring(RollPuzzle.GetBookFont('WORDART-1001') ~= nil) .. ' ' .. tostring(RollPuzzle.GetBookFont('other'))"));
 
-		var page = new GameObject("Page").AddComponent<RollPackagePage>();
-		LuaToAddonMgr.PushObject(page);
-		LuaDLL.lua_setglobal(LuaToAddonMgr.m_L, "page");
-		Support.Lua("page:SetPackageRow(2, 3, 100, 120) page:ReSet()");
-		Assert.Equal(6, page.mLevels.Count);
-		Assert.Equal(new Vector3(0f, 60f, 0f), page.mLevels[4].transform.localPosition);
-		Assert.Equal("true true", Support.Lua("return tostring(page:GetLevelItem(5) ~= nil) .. ' ' .. tostring(page:GetLevelItem(6) == nil)"));
-		Support.Lua("page:SetPackageRow(1, 2, 100, 120) page:ReSet()");
-		Assert.False(page.mLevels[2].activeSelf);
-		var item = page.mLevels[0];
-		Support.Lua("page:GreenRecycle()");
-		Assert.Empty(page.mLevels);
-		Assert.False(item.activeSelf);
 	}
 
 	[Fact]

@@ -58,7 +58,7 @@ return M";
 		Support.Frames(20);
 	}
 
-	static string Captured(Action action)
+	internal static string Captured(Action action)
 	{
 		var old = Console.Out;
 		var oldError = Console.Error;

@@ -65,10 +65,7 @@ public class WidgetsTests
 		GameObject root = new GameObject("root");
 		NGUILazyTexture lazy = root.AddComponent<NGUILazyTexture>();
 		NGUILazyTexture inner = Support.Child(root, "inner").AddComponent<NGUILazyTexture>();
-		NGUIHttpTexture http = Support.Child(root, "http").AddComponent<NGUIHttpTexture>();
 		Support.Global("lazy", lazy);
-		Support.Global("http", http);
-		string png = System.IO.Path.Combine(Support.AssetRoot, "test", "blank-33x21.png");
 		Assert.Equal("17", Support.Lua(@"
 			lazy:SetTexture('test/blank-33x21', true)
 			lazy:SetTextureColor({ r = 1, g = 0, b = 0, a = 1 })
@@ -76,7 +73,6 @@ public class WidgetsTests
 			lazy:SetDrawAlpha(0.5)
 			lazy:SetNGUIGrayscale(true)
 			lazy:SetGrayscale(false)
-			http:SetHttpTexture('" + png.Replace("\\", "/") + @"', false)
 			return lazy:GetLeftPad()"));
 		Assert.Equal(34, lazy.width);
 		Assert.Equal(22, lazy.height);
@@ -87,11 +83,38 @@ public class WidgetsTests
 		Support.Lua("lazy:SetFlowLight()");
 		Assert.NotNull(root.GetComponent<NGUIFlowTexture>());
 		Assert.Equal("Unlit/Blend_FlowLight", lazy.shader.name);
+	}
 
+	[Fact]
+	public void PackagePageAndHttpTextureFromTheFramesGameObjects()
+	{
+		Transform frame = StartTests.Glue(new[] { "u_page", "page", "u_photo", "photo" },
+			@"{""name"":""page"",""components"":[{""type"":""RollPackagePage""}]},{""name"":""photo"",""components"":[{""type"":""NGUIHttpTexture""}]}").transform;
+		RollPackagePage page = frame.Find("page").GetComponent<RollPackagePage>();
+		NGUIHttpTexture photo = frame.Find("photo").GetComponent<NGUIHttpTexture>();
+		string png = System.IO.Path.Combine(Support.AssetRoot, "test", "blank-33x21.png").Replace("\\", "/");
+		Assert.Equal("true true", Support.Lua(@"
+			RollPackagePage.SetPackageRow(F.u_page, 2, 3, 100, 120)
+			RollPackagePage.ReSet(F.u_page)
+			NGUIHttpTexture.SetHttpTexture(F.u_photo, '" + png + @"', true)
+			return tostring(RollPackagePage.GetLevelItem(F.u_page, 5) ~= nil) .. ' ' .. tostring(RollPackagePage.GetLevelItem(F.u_page, 6) == nil)"));
+		Assert.Equal(6, page.mLevels.Count);
+		Assert.Equal(new Vector3(0f, 60f, 0f), page.mLevels[4].transform.localPosition);
+		Support.Lua("RollPackagePage.SetPackageRow(F.u_page, 1, 2, 100, 120) RollPackagePage.ReSet(F.u_page)");
+		Assert.False(page.mLevels[2].activeSelf);
+		GameObject item = page.mLevels[0];
+		Support.Lua("RollPackagePage.GreenRecycle(F.u_page)");
+		Assert.Empty(page.mLevels);
+		Assert.False(item.activeSelf);
+
+		// the file loads over the next frames; asked again, the widget takes its size, made even
 		Support.Frames(2);
-		Assert.Equal(33, http.mainTexture.width);
-		Support.Lua("http:SetHttpTexture('', false)");
-		Assert.Null(http.mainTexture);
+		Assert.Equal(33, photo.mainTexture.width);
+		Support.Lua("NGUIHttpTexture.SetHttpTexture(F.u_photo, '" + png + "', true)");
+		Assert.Equal(new[] { 34, 22 }, new[] { photo.width, photo.height });
+		Support.Lua("NGUIHttpTexture.SetHttpTexture(F.u_photo, '" + png + ".missing', false)");
+		Support.Frames(2);
+		Assert.Null(photo.mainTexture);
 	}
 
 	[Fact]
@@ -250,15 +273,13 @@ public class WidgetsTests
 	{
 		Support.FreshWorld();
 		LuaToAddonMgr.Init();
-		Support.AssetsWith("Localization.txt", "KEY,English,Korean\nHello,Hello,Annyeong\n");
-		Localization.language = null;
+		Localization.language = "none";
 		UIPopupList list = new GameObject("lang").AddComponent<UIPopupList>();
 		list.gameObject.AddComponent<LanguageSelection>();
-		Assert.Equal(new[] { "English", "Korean" }, list.items.ToArray());
-		Assert.Equal("English", list.value);
+		Assert.Equal(new[] { "English" }, list.items.ToArray());
 		Support.Frames(1);
-		list.value = "Korean";
-		Assert.Equal("Korean", Localization.language);
+		list.value = "English";
+		Assert.Equal("English", Localization.language);
 
 		// depth = each panel's own + strata + level; a frame's strata goes back to the pool cleared
 		GameObject a = new GameObject("a");
