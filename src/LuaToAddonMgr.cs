@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using Waste;
 using LuaInterface;
 using UnityEngine;
 using NGUI.ToLua;
@@ -106,7 +106,6 @@ return setmetatable({}, {__mode = 'v'}), setup";
 		LuaToCString.Register(L);
 		LuaToFontString.Register(L);
 		LuaToFrame.Register(L);
-		// the bindings of the scroll views and widgets (issue 5) and of the puzzle (issue 7) are registered here
 		LuaToTexture.Register(L);
 		LuaToNGUILazyTexture.Register(L);
 		LuaToHttpTexture.Register(L);
@@ -137,21 +136,17 @@ return setmetatable({}, {__mode = 'v'}), setup";
 		AddonStruct m;
 		if (mModules.TryGetValue(addon, out m))
 			return m;
-		string path = Path.Combine(Application.streamingAssetsPath, "lua", addon + ".lua");
 		using (Guard guard = new Guard(0))
+		using (RawData chunk = AssetBundleManager.ABLoadRaw("lua/" + addon, ".lua"))
 		{
-			if (!File.Exists(path))
-				FWDebugUtil.LogError("lua module [{0}] not found: {1}", addon, path);
+			if (!chunk.valid)
+				FWDebugUtil.LogError("lua module [{0}] not found", addon);
+			else if (LuaDLL.luaL_loadbuffer(L, chunk.data, chunk.byteCount, "@" + addon + ".lua") != 0 || LuaDLL.lua_pcall(L, 0, 1, 0) != 0)
+				FWDebugUtil.LogError("lua module [{0}] failed: {1}", addon, LuaDLL.lua_tostring(L, -1));
+			else if (LuaDLL.lua_istable(L, -1) == 0)
+				FWDebugUtil.LogError("lua module [{0}] returned no table", addon);
 			else
-			{
-				byte[] chunk = File.ReadAllBytes(path);
-				if (LuaDLL.luaL_loadbuffer(L, chunk, chunk.Length, "@" + addon + ".lua") != 0 || LuaDLL.lua_pcall(L, 0, 1, 0) != 0)
-					FWDebugUtil.LogError("lua module [{0}] failed: {1}", addon, LuaDLL.lua_tostring(L, -1));
-				else if (LuaDLL.lua_istable(L, -1) == 0)
-					FWDebugUtil.LogError("lua module [{0}] returned no table", addon);
-				else
-					m = new AddonStruct { m_ref = LuaDLL.luaL_ref(L, REG) };
-			}
+				m = new AddonStruct { m_ref = LuaDLL.luaL_ref(L, REG) };
 		}
 		mModules[addon] = m;
 		return m;

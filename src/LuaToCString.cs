@@ -1003,7 +1003,11 @@ unsafe public partial class LuaToCString {
 			int n = 0;
 			f = unpack_format_int(f, ref n);
 			if(ch == 'x') {
-				ptr += n > 0 ? n : 1;
+				n = n > 0 ? n : 1;
+				if(end - ptr < n) {
+					LuaDLL.luaL_error(L, "unpack load overflow");
+				}
+				ptr += n;
 				continue;
 			}
 			int size = ch == 's' ? 0 : pack_size(L, ch);

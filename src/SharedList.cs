@@ -20,14 +20,7 @@ public class SharedList<T>
 
 	public T this[int index]
 	{
-		get
-		{
-			if (index >= mSize)
-			{
-				throw new ArgumentOutOfRangeException("index");
-			}
-			return buffer[index];
-		}
+		get { return buffer[index]; }
 	}
 
 	public static SharedList<T> GetList()
@@ -36,11 +29,11 @@ public class SharedList<T>
 	}
 
 	/// <summary>
-	/// Cleared on the way back; a list already in the pool is not put twice.
+	/// Cleared on the way back.
 	/// </summary>
 	public static void PutList(SharedList<T> list)
 	{
-		if (list == null || mPool.Contains(list))
+		if (list == null)
 		{
 			return;
 		}

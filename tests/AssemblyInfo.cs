@@ -2,3 +2,4 @@ using Xunit;
 
 // the engine stand-in is one world per process: tests run one at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Support.DeleteAssetsCopy]

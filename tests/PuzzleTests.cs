@@ -53,9 +53,17 @@ return M";
 	static void Touch(GameObject go, Vector3 world)
 	{
 		UICamera.currentTouchID = 0;
-		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = UICamera.currentCamera.WorldToScreenPoint(world) };
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = ScreenPoint(world) };
 		UICamera.hoveredObject = go;
 		UICamera.lastHit = new RaycastHit { point = world };
+	}
+
+	// the screen pixel whose ray (as the game casts it) starts over world
+	static Vector2 ScreenPoint(Vector3 world)
+	{
+		Vector3 o = UICamera.currentCamera.ScreenPointToRay(Vector3.zero).origin;
+		Vector3 d = UICamera.currentCamera.ScreenPointToRay(Vector3.one).origin - o;
+		return new Vector2((world.x - o.x) / d.x, (world.y - o.y) / d.y);
 	}
 
 	static void Click(RollTile tile)
@@ -71,7 +79,6 @@ return M";
 	static void Drag(RollTile tile, int x, int y, Action held = null)
 	{
 		var go = tile.gameObject;
-		var cam = UICamera.currentCamera;
 		Touch(go, go.transform.position);
 		UICamera.Notify(go, "OnPress", true);
 		UICamera.Notify(go, "OnDragStart", null);
@@ -79,7 +86,7 @@ return M";
 		Vector3 aim = target;
 		for (int i = 0; i < 2; i++)
 		{
-			Vector2 pos = cam.WorldToScreenPoint(aim);
+			Vector2 pos = ScreenPoint(aim);
 			UICamera.currentTouch.delta = pos - UICamera.currentTouch.pos;
 			UICamera.currentTouch.totalDelta += UICamera.currentTouch.delta;
 			UICamera.currentTouch.pos = pos;

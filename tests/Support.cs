@@ -1,13 +1,16 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using LuaInterface;
+using Xunit.Sdk;
 
 // shared by the tests: a fresh engine world over the repository's assets
 public static class Support
 {
 	static string mAssetRoot;
+	static string mCopy;
 
 	public static string AssetRoot
 	{
@@ -30,7 +33,7 @@ public static class Support
 		EngineHost.AssetRoot = AssetRoot;
 	}
 
-	// a copy of the assets with extra files (path, text, path, text ...), made the asset root
+	// a copy of the assets with extra files (path, text, path, text ...), made the asset root until its test ends
 	public static string AssetsWith(params string[] files)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-assets-" + Guid.NewGuid().ToString("N"));
@@ -46,8 +49,19 @@ public static class Support
 			Directory.CreateDirectory(Path.GetDirectoryName(to));
 			File.WriteAllText(to, files[i + 1]);
 		}
-		EngineHost.AssetRoot = dir;
+		EngineHost.AssetRoot = mCopy = dir;
 		return dir;
+	}
+
+	// set on the assembly: the copy that AssetsWith made is deleted when its test ends
+	public class DeleteAssetsCopy : BeforeAfterTestAttribute
+	{
+		public override void After(MethodInfo methodUnderTest)
+		{
+			if (mCopy != null)
+				Directory.Delete(mCopy, true);
+			mCopy = null;
+		}
 	}
 
 	// runs a chunk on the game's Lua state; gives its first result as a string, throws on a Lua error

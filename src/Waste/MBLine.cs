@@ -5,6 +5,5 @@ namespace Waste
 	/// </summary>
 	public class MBLine
 	{
-		public int id;
 	}
 }

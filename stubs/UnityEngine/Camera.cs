@@ -25,28 +25,16 @@ namespace UnityEngine
 		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
 		public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
 
-		// viewport (0..1) to the camera's orthographic view volume in world space, and back
+		// viewport (0..1) to the camera's orthographic view volume in world space
 		Vector3 ViewportToWorldPoint(Vector3 v)
 		{
 			var local = new Vector3((v.x - 0.5f) * 2f * orthographicSize * aspect, (v.y - 0.5f) * 2f * orthographicSize, v.z);
 			return transform.position + transform.rotation * local;
 		}
 
-		Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			return new Vector3(local.x / (2f * orthographicSize * aspect) + 0.5f, local.y / (2f * orthographicSize) + 0.5f, local.z);
-		}
-
 		Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 v = WorldToViewportPoint(position);
-			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
 		}
 
 		public Ray ScreenPointToRay(Vector3 pos)
