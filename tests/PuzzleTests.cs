@@ -359,7 +359,6 @@ return M";
 		Support.Frames(150);
 		Assert.False(label.gameObject.activeSelf);
 		Assert.Equal("true nil", Support.Lua("return tostring(RollPuzzle.GetBookFont('WORDART-1001') ~= nil) .. ' ' .. tostring(RollPuzzle.GetBookFont('other'))"));
-
 	}
 
 	[Fact]
