@@ -277,6 +277,7 @@ public class WidgetsTests
 		UIPopupList list = new GameObject("lang").AddComponent<UIPopupList>();
 		list.gameObject.AddComponent<LanguageSelection>();
 		Assert.Equal(new[] { "English" }, list.items.ToArray());
+		Assert.Equal("none", list.value);
 		Support.Frames(1);
 		list.value = "English";
 		Assert.Equal("English", Localization.language);
