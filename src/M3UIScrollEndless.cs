@@ -223,6 +223,7 @@ public class M3UIScrollEndless : MonoBehaviour
     void HorizontalCenterOnChild(ref int PagedID, ref Transform closest)
     {
         int closestDistance = System.Int32.MaxValue;
+        int slotNum = Mathf.Min(PAGING_NUM, SURFACE_NUM);
         int goDownOrUp = 0;
         int nowIndex = 0;
         if (mCenterOnLastIndex == -1)
@@ -242,7 +243,7 @@ public class M3UIScrollEndless : MonoBehaviour
                 }
                 else
                 {
-                    nowIndex = Mathf.Min(PAGING_NUM - 1, mCenterOnLastIndex + 1);
+                    nowIndex = Mathf.Min(slotNum - 1, mCenterOnLastIndex + 1);
                 }
             }
             else
@@ -271,7 +272,7 @@ public class M3UIScrollEndless : MonoBehaviour
         }
         else
         {
-            for (int i = nowIndex; i < PAGING_NUM; ++i)
+            for (int i = nowIndex; i < slotNum; ++i)
             {
                 Transform tr = mPagedSlots[i].transform;
                 if (NGUITools.GetActive(tr.gameObject) == false)
@@ -292,6 +293,7 @@ public class M3UIScrollEndless : MonoBehaviour
     void VerticalCenterOnChild(ref int PagedID, ref Transform closest)
     {
         int closestDistance = System.Int32.MaxValue;
+        int slotNum = Mathf.Min(PAGING_NUM, SURFACE_NUM);
         int goDownOrUp = 0;
         int nowIndex = 0;
         if (mCenterOnLastIndex == -1)
@@ -307,7 +309,7 @@ public class M3UIScrollEndless : MonoBehaviour
             {
                 if (goDownOrUp > 0)
                 {
-                    nowIndex = Mathf.Min(PAGING_NUM - 1, mCenterOnLastIndex + 1);
+                    nowIndex = Mathf.Min(slotNum - 1, mCenterOnLastIndex + 1);
                 }
                 else
                 {
@@ -322,7 +324,7 @@ public class M3UIScrollEndless : MonoBehaviour
 
         if (goDownOrUp > 0)
         {
-            for (int i = nowIndex; i < PAGING_NUM; ++i)
+            for (int i = nowIndex; i < slotNum; ++i)
             {
                 Transform tr = mPagedSlots[i].transform;
                 int absT = Mathf.FloorToInt(Mathf.Abs(tr.localPosition.y));

@@ -30,7 +30,7 @@ public class ScrollTests
 	// surface prefab is an inactive child
 	static LuaCSFrame Open()
 	{
-		return StartTests.Glue(new[] { "u_list", "sv", "u_cell1", "sv/tab/cell1", "u_pages", "pages" }, @"
+		return StartTests.Glue(new[] { "u_list", "sv", "u_cell1", "sv/tab/cell1", "u_pages", "pages", "u_rows", "rows" }, @"
 			{""name"":""sv"",""components"":[{""type"":""UIPanel"",""mClipRange"":[0,0,200,300],""mClipSoftness"":[0,0]},
 				{""type"":""M3UIScrollView"",""side"":""Vertical""},{""type"":""BoxCollider""},{""type"":""M3SVSettings"",""tabGo"":""sv/tab""}],
 				""children"":[{""name"":""tab"",""components"":[{""type"":""M3UIScrollObjects"",""padding"":5}],""children"":[
@@ -39,6 +39,9 @@ public class ScrollTests
 			{""name"":""pages"",""components"":[{""type"":""UIPanel"",""mClipRange"":[0,0,400,300],""mClipSoftness"":[0,0]},
 				{""type"":""M3UIScrollView"",""side"":""Horizontal""},{""type"":""BoxCollider""},{""type"":""M3SVSettings"",""tabGo"":""pages/tab""}],
 				""children"":[{""name"":""tab"",""components"":[{""type"":""M3UIScrollEndless"",""PrefabSurf"":""surf"",""SURFACE_NUM"":5}]}]},
+			{""name"":""rows"",""components"":[{""type"":""UIPanel"",""mClipRange"":[0,0,300,400],""mClipSoftness"":[0,0]},
+				{""type"":""M3UIScrollView"",""side"":""Vertical""},{""type"":""BoxCollider""},{""type"":""M3SVSettings"",""tabGo"":""rows/tab""}],
+				""children"":[{""name"":""tab"",""components"":[{""type"":""M3UIScrollEndless"",""PrefabSurf"":""surf"",""SURFACE_NUM"":5,""side"":""Vertical""}]}]},
 			{""name"":""surf"",""active"":false,""components"":[{""type"":""ScrollSurface""}],""children"":[
 				{""name"":""card"",""components"":[{""type"":""UIWidget"",""mWidth"":180,""mHeight"":250}]},
 				{""name"":""badge"",""active"":false,""components"":[{""type"":""UIWidget"",""mWidth"":10,""mHeight"":10}]}]}");
@@ -134,6 +137,17 @@ public class ScrollTests
 		Assert.Equal(0f, s2.localPosition.x);
 		Assert.True(se.GetTab()[1].transform.GetChild(0).gameObject.activeSelf);
 		Assert.False(se.GetTab()[1].transform.GetChild(1).gameObject.activeSelf);
+
+		// centred on a child with more pages than surfaces, a drag's end centres the nearest surface
+		Support.Lua("centred = nil se:SetCenterOnChild(true)");
+		Drag(sv.gameObject, new Vector2(-150f, 0f), 4);
+		Assert.Equal("11", Support.Lua("return tostring(centred)"));
+		GameObject rows = sv.transform.parent.Find("rows").gameObject;
+		Support.Lua("ScrollView.SetCardSpacing(F.u_rows, 200) re = ScrollView.GetScrollEndless(F.u_rows) re:Init() re:SetCapacity(20) re:SetCenterOnChild(true) re.OnDragingPage = function(page) row = page end");
+		Drag(rows, new Vector2(0f, -10f), 2);
+		Support.Frames(60);
+		Drag(rows, new Vector2(0f, 150f), 4);
+		Assert.Equal("1", Support.Lua("return tostring(row)"));
 	}
 
 	[Fact]
