@@ -168,11 +168,11 @@ public class DragDropItem : MonoBehaviour
 				Vector3 offset = currentPos - mLastPos;
 				mLastPos = currentPos;
 
-				// Turns the world offset into drag-root space without translation. With a root
-				// scale of 0.5, world (1,0,0) becomes (2,0,0).
+				// Turns the world offset into drag-root space (the item's own parent when there is
+				// no root) without translation. With a root scale of 0.5, world (1,0,0) becomes (2,0,0).
 				if (offset.x != 0f || offset.y != 0f)
 				{
-					Transform container = DragDropRoot.root;
+					Transform container = DragDropRoot.root != null ? DragDropRoot.root : mTrans.parent;
 					offset = container.InverseTransformPoint(offset);
 					Vector3 p = container.InverseTransformPoint(Vector3.zero);
 					offset -= p;

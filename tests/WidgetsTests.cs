@@ -266,6 +266,12 @@ public class WidgetsTests
 		Assert.Empty(DragDropItem.draggedItems);
 		Assert.True(col.enabled);
 		Assert.Equal(grid.transform, go.transform.parent);
+
+		// without a drag root the item moves within its own parent
+		frame.Find("dragRoot").gameObject.SetActive(false);
+		item.StayWhenRelease = true;
+		ScrollTests.Drag(go, new Vector2(30f, 40f), 2);
+		Near(new Vector3(90f, 40f, 0f), go.transform.localPosition);
 	}
 
 	[Fact]
