@@ -24,5 +24,8 @@ public class GameResident {
 
 	static public void Unload() {
 		NGUIFlowTexture.gFLOWLIGHT = null;
+		NGUIFlowCircle.gFLOWCIRCLE = null;
+		WORDART1001 = null;
+		WORDART1004 = null;
 	}
 }

@@ -43,6 +43,7 @@ public class NGUIFlowCircle : MonoBehaviour
 
     void OnDestroy()
     {
+        Destroy(mCurMaterial);
         mCurMaterial = null;
     }
 

@@ -34,6 +34,7 @@ public class NGUIFlowTexture : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		UnityEngine.Object.Destroy(this.mCurMaterial);
 		this.mCurMaterial = null;
 	}
 

@@ -19,6 +19,7 @@ public class NGUIGlowTexture : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		UnityEngine.Object.Destroy(this.mCurMaterial);
 		this.mCurMaterial = null;
 	}
 

@@ -127,6 +127,7 @@ public class NGUIHttpTexture : UIBasicSprite
 			bool flag = this.mUri == value;
 			if (!flag)
 			{
+				UnityEngine.Object.Destroy(this.mHTTPTexture);
 				this.mHTTPTexture = null;
 				bool flag2 = string.IsNullOrEmpty(value);
 				if (flag2)
@@ -569,6 +570,10 @@ public class NGUIHttpTexture : UIBasicSprite
 						tex.MarkRepaint();
 						tex.mState = NGUIHttpTexture.State.Done;
 					}
+				}
+				else
+				{
+					tex.mState = NGUIHttpTexture.State.Faild;
 				}
 			}
 		}

@@ -75,6 +75,16 @@ public class ResizeBoxSticker : MonoBehaviour
                     mCollider.center = new Vector3(center.x * resize_w, center.y * resize_h, z);
                 }
             }
+            else if(mCollider2D != null)
+            {
+                mCollider2D.size = new Vector2(resize_w, resize_h);
+
+                if(mWidget != null)
+                {
+                    Vector2 center = new Vector2(0.5f, 0.5f) - mWidget.pivotOffset;
+                    mCollider2D.offset = new Vector2(center.x * resize_w, center.y * resize_h);
+                }
+            }
         }
 
         if (mWidget != null)

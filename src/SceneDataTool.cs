@@ -28,6 +28,7 @@ public static class SceneDataTool {
 		if (jsonData == null || jsonData.AsObject == null){
 			return false;
 		}
+		mInfo.GUI = mInfo.independent = new string[0];
 		foreach(var kp in jsonData.AsObject) {
 			var jn = kp.Value;
 			var jarray2 = jn["files"];

@@ -76,6 +76,10 @@ public class SceneLoad {
 		if (mCoroutine != null) {
 			GameApp.mInstance.StopCoroutine(mCoroutine);
 			mCoroutine = null;
+			if (mLoadInfo != null) {
+				mLoadInfo.Clear();
+				mLoadInfo = null;
+			}
 		}
 		string scenePath = "scenes/" + nameId;
 		SceneDataTool.mScenePath = scenePath;

@@ -92,7 +92,9 @@ return M";
 		Support.AssetsWith("lua/watch.lua", Watch,
 			"scenes/plain/index.json", "{\"GUI\":{\"files\":[\"Thing\"]},\"independent\":{\"files\":[\"Rock\"]}}",
 			"scenes/plain/gui/Thing.prefab.json", Frame("Thing", "watch"),
-			"scenes/plain/independent/Rock.prefab.json", Frame("Rock", "watch"));
+			"scenes/plain/independent/Rock.prefab.json", Frame("Rock", "watch"),
+			"scenes/bare/index.json", "{\"GUI\":{\"files\":[\"Other\"]}}",
+			"scenes/bare/gui/Other.prefab.json", Frame("Other", "watch"));
 		StartApp("plain");
 		string log = Support.Lua("return log");
 		Assert.Contains("load:Thing(Clone);", log);
@@ -109,6 +111,16 @@ return M";
 		Assert.Contains("SCENE_UNLOAD:Rock:plain;", log);
 		Assert.Contains("destroy:Thing;", log);
 		Assert.Contains("destroy:Rock;", log);
+		Assert.Equal(2, log.Split("load:Thing(Clone);").Length - 1);
+
+		// a load begun while another loads its assets takes its own files alone; a config without independent files has none
+		SceneLoad.Load("plain", false);
+		for (int n = 0; AssetBundleWorker.mInstance.activeRequests.Count == 0 && n < 100; ++n)
+			Support.Frames(1);
+		SceneLoad.Load("bare", false);
+		Assert.DoesNotContain("failed load", Captured(RunUntilLoaded));
+		log = Support.Lua("return log");
+		Assert.Contains("load:Other(Clone);", log);
 		Assert.Equal(2, log.Split("load:Thing(Clone);").Length - 1);
 	}
 

@@ -14,5 +14,9 @@ namespace UnityEngine
 
 	public class Collider2D : Behaviour { }
 
-	public sealed class BoxCollider2D : Collider2D { }
+	public sealed class BoxCollider2D : Collider2D
+	{
+		public Vector2 offset { get; set; }
+		public Vector2 size { get; set; } = Vector2.one;
+	}
 }
