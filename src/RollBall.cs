@@ -360,7 +360,7 @@ public class RollBall : MonoBehaviour {
         // speed changing
         if (mCurrentSpeed != mTargetSpeed)
         {
-            float moving = Mathf.Sign(mTargetSpeed - mCurrentSpeed) * (SPEED_DEFAULT * Time.deltaTime);
+            float moving = Mathf.Sign(mTargetSpeed - mCurrentSpeed) * Mathf.Min(SPEED_DEFAULT * Time.deltaTime, Mathf.Abs(mTargetSpeed - mCurrentSpeed));
             mCurrentSpeed += moving;
         }
 

@@ -846,12 +846,11 @@ public class RollBoard : MonoBehaviour
 			return false;
 		}
 
-		if (firstTile.IsEmpty) mInputState = INPUT_STATE.CANCEL;
-		else if (firstTile.IsEmpty && secondTile.IsEmpty) {
+		if (firstTile.IsEmpty && secondTile.IsEmpty) {
 			mInputState = INPUT_STATE.CANCEL;
 			AudioSourceMgr.PlaySound( 515 );
 			return false;
-		}
+		}else if (firstTile.IsEmpty) mInputState = INPUT_STATE.CANCEL;
 
 		if( !demoBoard ){
 			if( !firstTile.IsEmpty || !secondTile.IsEmpty ){

@@ -545,6 +545,7 @@ public class RollPuzzle : MonoBehaviour
 	{
 		if(mDashSeqs != null && mDashSeqs.IsActive()){
 			DOTween.Complete(pathBoard);
+			mDashSeqs.Kill();
 			mDashSeqs = null;
 		}
 

@@ -116,6 +116,7 @@ public class RollTile : MonoBehaviour
 		this.mProp = 0;
         this.mHaveStarPos = new bool[4];
         this.mHavestar = false;
+        this.mHavestar2 = false;
         this.mPath = Path.NONE;
 		this.mSprite.color = Color.white;
 		this.mBoxDepth = this.mSprite.depth;

@@ -54,6 +54,8 @@ namespace DG.Tweening
 	{
 		public static bool IsActive(this Tween t) { return t.active; }
 
+		public static void Kill(this Tween t) { t.active = false; }
+
 		public static void PlayForward(this Tween t) {
 			if (t.active && !t.complete)
 				t.playing = true;
