@@ -122,6 +122,7 @@ public class ScrollTests
 		Assert.Equal(400f, s2.localPosition.x);
 
 		Assert.Equal("2", Support.Lua("se:SetCenterOnIndex(2) return centred"));
+		Assert.Equal("nil", Support.Lua("centred = nil se.OnDragingPage = nil se:SetCenterOnIndex(2) return tostring(centred)"));
 		Support.Frames(60);
 		Assert.Equal(0f, s2.localPosition.x, 1);
 		Support.Lua("se:ResetPosition()");

@@ -101,6 +101,8 @@ namespace NGUI.ToLua {
 				LuaInterface.LuaFunction func = LuaRgsHelper.Get<LuaInterface.LuaFunction>(3);
 				if (func != null) {
 					inst.onDragingPage = new M3UIScrollEndless.OnDragPageID(LuaRgsHelper.MakeDelegateV<int>(func).Invoke);
+				} else {
+					inst.onDragingPage = null;
 				}
 			} else {
 				LuaInterface.LuaDLL.luaL_error(L, "invalid arguments to method: M3UIScrollEndless.OnDragingPage");
