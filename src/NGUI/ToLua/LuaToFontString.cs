@@ -160,7 +160,7 @@ namespace NGUI.ToLua
             // Argument 2 picks the child. A string is a path for Transform.Find and a number is a
             // zero-based child index. Any other type leaves go as the object passed in.
             GameObject go = LuaRgsHelper.GetGameObject(1);
-            switch (LuaDLL.lua_type(L, 2))
+            switch (go == null ? LuaTypes.LUA_TNIL : LuaDLL.lua_type(L, 2))
             {
                 case LuaTypes.LUA_TSTRING:
                     string strName = LuaDLL.lua_tostring(L, 2);
@@ -178,7 +178,7 @@ namespace NGUI.ToLua
                     // The Lua number is truncated, so 1.7 selects child 1.
                     int nIndex = (int)LuaDLL.lua_tonumber(L, 2);
                     Transform trans = go.transform;
-                    if (nIndex >= trans.childCount)
+                    if (nIndex >= trans.childCount || nIndex < 0)
                     {
                         LuaRgsHelper.PutNil();
                         return 1;

@@ -211,7 +211,7 @@ namespace NGUI.ToLua
                 LuaDLL.luaL_error(L, "invalid arguments to method: Frame:SetFrameLevel");
             }
 
-            return 1;
+            return 0;
         }
 
         [MonoPInvokeCallback(typeof(LuaCSFunction))]

@@ -80,7 +80,7 @@ namespace NGUI.ToLua
 		public static int GetTexture(IntPtr L)
 		{
 			GameObject gameObject = LuaRgsHelper.GetGameObject(1);
-			LuaTypes luaTypes = LuaDLL.lua_type(L, 2);
+			LuaTypes luaTypes = gameObject == null ? LuaTypes.LUA_TNIL : LuaDLL.lua_type(L, 2);
 			if (luaTypes != LuaTypes.LUA_TSTRING)
 			{
 				if (luaTypes == LuaTypes.LUA_TNUMBER)
@@ -88,8 +88,8 @@ namespace NGUI.ToLua
 					// Lua numbers are doubles, so the cast truncates: 1.9 selects child 1.
 					int num = (int)LuaDLL.lua_tonumber(L, 2);
 					Transform transform = gameObject.transform;
-					// An index past the last child returns nil rather than reaching GetChild.
-					if (num >= transform.childCount)
+					// An index past the last child or below 0 returns nil rather than reaching GetChild.
+					if (num >= transform.childCount || num < 0)
 					{
 						LuaRgsHelper.PutNil();
 						return 1;

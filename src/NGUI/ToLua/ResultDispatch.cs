@@ -15,7 +15,7 @@ namespace NGUI.ToLua {
 		static int GO_SetScrollWheelFactor(System.IntPtr L) {
 			UnityEngine.GameObject go_g = LuaRgsHelper.GetGameObject(1);
 			M3SVSettings svs = GCOptimize.X_GetComponent<M3SVSettings>(go_g);
-			if (svs != null) {
+			if (svs != null && svs.tabGo != null) {
 				M3UIScrollView sv = svs.tabGo.GetComponentInParent<M3UIScrollView>();
 				if (sv !=null) {
 					sv.scrollWheelFactor = LuaRgsHelper.Get<float>(2);
@@ -425,7 +425,7 @@ namespace NGUI.ToLua {
 		[LuaInterface.MonoPInvokeCallback (typeof(LuaInterface.LuaCSFunction))]
 		public static int GetSlider(System.IntPtr L) {
 			UnityEngine.GameObject go_self = LuaRgsHelper.GetGameObject(1);
-			switch (LuaInterface.LuaDLL.lua_type(L, 2)) {
+			switch (go_self == null ? LuaInterface.LuaTypes.LUA_TNIL : LuaInterface.LuaDLL.lua_type(L, 2)) {
 			case LuaInterface.LuaTypes.LUA_TSTRING:
 				string path = LuaInterface.LuaDLL.lua_tostring(L, 2);
 				UnityEngine.Transform found = go_self.transform.Find(path);
@@ -438,7 +438,7 @@ namespace NGUI.ToLua {
 			case LuaInterface.LuaTypes.LUA_TNUMBER:
 				int index = (int)LuaInterface.LuaDLL.lua_tonumber(L, 2);
 				UnityEngine.Transform parent = go_self.transform;
-				if (index >= parent.childCount) {
+				if (index >= parent.childCount || index < 0) {
 					LuaRgsHelper.PutNil();
 					return 1;
 				}
