@@ -140,7 +140,7 @@ public class ScrollTests
 		Assert.False(se.GetTab()[1].transform.GetChild(1).gameObject.activeSelf);
 
 		// centred on a child with more pages than surfaces, a drag's end centres the nearest surface
-		Support.Lua("centred = nil se:SetCenterOnChild(true)");
+		Support.Lua("se.OnDragingPage = function(page) centred = page end se:SetCenterOnChild(true)");
 		Drag(sv.gameObject, new Vector2(-150f, 0f), 4);
 		Assert.Equal("11", Support.Lua("return tostring(centred)"));
 		GameObject rows = sv.transform.parent.Find("rows").gameObject;
