@@ -21,12 +21,11 @@ public class NGUIFlowTexture : MonoBehaviour
 	private void Awake()
 	{
 		this.mCurMaterial = NGUIFlowTexture.CreateMaterial();
-		NGUILazyTexture nGUILazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
-		bool flag = nGUILazyTexture != null;
-		if (flag)
+		NGUILazyTexture lazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
+		if (lazyTexture != null)
 		{
-			nGUILazyTexture.onRender += new UIDrawCall.OnRenderCallback(this.UpdateMaterial);
-			nGUILazyTexture.material = this.mCurMaterial;
+			lazyTexture.onRender += new UIDrawCall.OnRenderCallback(this.UpdateMaterial);
+			lazyTexture.material = this.mCurMaterial;
 		}
 		this.mUvAdd = 0f;
 		this.mIsPlaying = true;
@@ -41,9 +40,8 @@ public class NGUIFlowTexture : MonoBehaviour
 	private static Material CreateMaterial()
 	{
 		Shader shader = NGUIShaderMgr.Load("Unlit/Blend_FlowLight", false);
-		bool flag = shader != null;
 		Material result;
-		if (flag)
+		if (shader != null)
 		{
 			Material material = new Material(shader);
 			material.SetTexture("_FlowLightTex", NGUIFlowTexture.gFLOWLIGHT);
@@ -58,14 +56,12 @@ public class NGUIFlowTexture : MonoBehaviour
 
 	private void UpdateMaterial(Material mat)
 	{
-		bool isPlaying = this.mIsPlaying;
-		if (isPlaying)
+		if (this.mIsPlaying)
 		{
 			this.mUvAdd += this.mUvSpeed;
 			mat.SetFloat("_FlowLightOffset", this.mUvStart + this.mUvAdd);
 			mat.SetFloat("_IsOpenFlowLight", 1f);
-			bool flag = this.mUvAdd >= this.mUvXMax;
-			if (flag)
+			if (this.mUvAdd >= this.mUvXMax)
 			{
 				this.mIsPlaying = false;
 				mat.SetFloat("_IsOpenFlowLight", 0f);
@@ -86,19 +82,16 @@ public class NGUIFlowTexture : MonoBehaviour
 
 	public void RetryTexture()
 	{
-		NGUILazyTexture nGUILazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
-		bool flag = nGUILazyTexture != null;
-		if (flag)
+		NGUILazyTexture lazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
+		if (lazyTexture != null)
 		{
-			bool flag2 = this.mCurMaterial == null;
-			if (flag2)
+			if (this.mCurMaterial == null)
 			{
 				this.mCurMaterial = NGUIFlowTexture.CreateMaterial();
 			}
-			bool flag3 = this.mCurMaterial != null;
-			if (flag3)
+			if (this.mCurMaterial != null)
 			{
-				this.mCurMaterial.SetTexture("_MainTex", nGUILazyTexture.mainTexture);
+				this.mCurMaterial.SetTexture("_MainTex", lazyTexture.mainTexture);
 			}
 		}
 	}

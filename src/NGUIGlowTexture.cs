@@ -9,11 +9,10 @@ public class NGUIGlowTexture : MonoBehaviour
 	private void Awake()
 	{
 		this.mCurMaterial = NGUIGlowTexture.CreateMaterial();
-		NGUILazyTexture nGUILazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
-		bool flag = nGUILazyTexture != null;
-		if (flag)
+		NGUILazyTexture lazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
+		if (lazyTexture != null)
 		{
-			nGUILazyTexture.material = this.mCurMaterial;
+			lazyTexture.material = this.mCurMaterial;
 		}
 	}
 
@@ -26,12 +25,10 @@ public class NGUIGlowTexture : MonoBehaviour
 	private static Material CreateMaterial()
 	{
 		Shader shader = NGUIShaderMgr.Load("Unlit/Blend_InnerGlow", false);
-		bool flag = shader != null;
 		Material result;
-		if (flag)
+		if (shader != null)
 		{
-			Material material = new Material(shader);
-			result = material;
+			result = new Material(shader);
 		}
 		else
 		{
@@ -42,19 +39,16 @@ public class NGUIGlowTexture : MonoBehaviour
 
 	public void RetryTexture()
 	{
-		NGUILazyTexture nGUILazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
-		bool flag = nGUILazyTexture != null;
-		if (flag)
+		NGUILazyTexture lazyTexture = GCOptimize.X_GetComponent<NGUILazyTexture>(gameObject);
+		if (lazyTexture != null)
 		{
-			bool flag2 = this.mCurMaterial == null;
-			if (flag2)
+			if (this.mCurMaterial == null)
 			{
 				this.mCurMaterial = NGUIGlowTexture.CreateMaterial();
 			}
-			bool flag3 = this.mCurMaterial != null;
-			if (flag3)
+			if (this.mCurMaterial != null)
 			{
-				this.mCurMaterial.SetTexture("_MainTex", nGUILazyTexture.mainTexture);
+				this.mCurMaterial.SetTexture("_MainTex", lazyTexture.mainTexture);
 				this.mCurMaterial.SetColor("_Color", this.mEdgeColor);
 				this.mCurMaterial.SetFloat("_Factor", 8f);
 			}

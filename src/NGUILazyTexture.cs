@@ -54,8 +54,7 @@ public class NGUILazyTexture : UIBasicSprite
 
 	private void VerifyTexture()
 	{
-		bool flag = this.mUri == null || this.mUri.Length == 0;
-		if (flag)
+		if (this.mUri == null || this.mUri.Length == 0)
 		{
 			this.mState = NGUILazyTexture.State.Done;
 			this.mCache = null;
@@ -63,40 +62,33 @@ public class NGUILazyTexture : UIBasicSprite
 		else
 		{
 			string uri = this.mUri;
-			bool flag2 = !this.mAsync;
-			if (flag2)
+			if (!this.mAsync)
 			{
 				this.mState = NGUILazyTexture.State.Done;
-				AssetPool_Texture mTexturesPool = AssetPoolManager.mTexturesPool;
-				bool flag3 = mTexturesPool != null;
-				if (flag3)
+				AssetPool_Texture texturesPool = AssetPoolManager.mTexturesPool;
+				if (texturesPool != null)
 				{
-					this.mCache = mTexturesPool.Load(uri);
+					this.mCache = texturesPool.Load(uri);
 				}
 			}
 			else
 			{
-				bool flag4 = this.mState == NGUILazyTexture.State.Dirty;
-				if (flag4)
+				if (this.mState == NGUILazyTexture.State.Dirty)
 				{
 					this.mState = NGUILazyTexture.State.Async;
-					AssetPool_Texture mTexturesPool2 = AssetPoolManager.mTexturesPool;
-					bool flag5 = mTexturesPool2 != null;
-					if (flag5)
+					AssetPool_Texture texturesPool = AssetPoolManager.mTexturesPool;
+					if (texturesPool != null)
 					{
-						this.mCache = mTexturesPool2.LoadAsync(uri);
+						this.mCache = texturesPool.LoadAsync(uri);
 					}
 				}
-				bool flag6 = this.mCache == null;
-				if (flag6)
+				if (this.mCache == null)
 				{
 					this.mState = NGUILazyTexture.State.Done;
 				}
 				else
 				{
-					AssetPool.Cache cache = this.mCache;
-					AssetPool.CacheState state = cache.state;
-					AssetPool.CacheState cacheState = state;
+					AssetPool.CacheState cacheState = this.mCache.state;
 					if (cacheState != AssetPool.CacheState.None)
 					{
 						if (cacheState == AssetPool.CacheState.Done || cacheState == AssetPool.CacheState.Fail)
@@ -115,25 +107,21 @@ public class NGUILazyTexture : UIBasicSprite
 
 	private Texture GetTexture()
 	{
-		bool flag = this.mState != NGUILazyTexture.State.Done;
-		if (flag)
+		if (this.mState != NGUILazyTexture.State.Done)
 		{
 			this.VerifyTexture();
-			bool flag2 = this.mState == NGUILazyTexture.State.Done;
-			if (flag2)
+			if (this.mState == NGUILazyTexture.State.Done)
 			{
 				this.mLazyMarkRepaint = true;
 			}
-			bool flag4 = this.mCache == null;
-			if (flag4)
+			if (this.mCache == null)
 			{
 				return null;
 			}
 			return this.mCache.asset as Texture;
 		}
-		bool flag3 = this.mCache == null;
 		Texture result;
-		if (flag3)
+		if (this.mCache == null)
 		{
 			result = null;
 		}
@@ -148,8 +136,7 @@ public class NGUILazyTexture : UIBasicSprite
 	protected override void OnInit()
 	{
 		base.OnInit();
-		bool flag = this.mAsync && this.mState == NGUILazyTexture.State.Done;
-		if (flag)
+		if (this.mAsync && this.mState == NGUILazyTexture.State.Done)
 		{
 			this.mState = NGUILazyTexture.State.Async;
 		}
@@ -163,8 +150,7 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mUri == value;
-			if (!flag)
+			if (this.mUri != value)
 			{
 				this.mUri = value;
 				this.mState = NGUILazyTexture.State.Dirty;
@@ -177,16 +163,14 @@ public class NGUILazyTexture : UIBasicSprite
 		get
 		{
 			Texture texture = this.GetTexture();
-			bool flag = texture != null;
 			Texture result;
-			if (flag)
+			if (texture != null)
 			{
 				result = texture;
 			}
 			else
 			{
-				bool flag2 = this.mMat != null;
-				if (flag2)
+				if (this.mMat != null)
 				{
 					result = this.mMat.mainTexture;
 				}
@@ -210,8 +194,7 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mMat != value;
-			if (flag)
+			if (this.mMat != value)
 			{
 				this.RemoveFromPanel();
 				this.mShader = null;
@@ -226,16 +209,14 @@ public class NGUILazyTexture : UIBasicSprite
 	{
 		get
 		{
-			bool flag = this.mMat != null;
 			Shader result;
-			if (flag)
+			if (this.mMat != null)
 			{
 				result = this.mMat.shader;
 			}
 			else
 			{
-				bool flag2 = this.mShader == null;
-				if (flag2)
+				if (this.mShader == null)
 				{
 					this.mShader = NGUIShaderMgr.Load("Unlit/Transparent Colored", false);
 				}
@@ -245,11 +226,9 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mShader != value;
-			if (flag)
+			if (this.mShader != value)
 			{
-				bool flag2 = this.drawCall != null && this.drawCall.widgetCount == 1 && this.mMat == null;
-				if (flag2)
+				if (this.drawCall != null && this.drawCall.widgetCount == 1 && this.mMat == null)
 				{
 					this.mShader = value;
 					this.drawCall.shader = value;
@@ -270,8 +249,7 @@ public class NGUILazyTexture : UIBasicSprite
 	{
 		get
 		{
-			bool flag = this.mPMA == -1;
-			if (flag)
+			if (this.mPMA == -1)
 			{
 				Material material = this.material;
 				this.mPMA = ((material != null && material.shader != null && material.shader.name.Contains("Premultiplied")) ? 1 : 0);
@@ -288,8 +266,7 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mBorder != value;
-			if (flag)
+			if (this.mBorder != value)
 			{
 				this.mBorder = value;
 				this.MarkAsChanged();
@@ -305,8 +282,7 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mRectUV != value;
-			if (flag)
+			if (this.mRectUV != value)
 			{
 				this.mRectUV = value;
 				this.MarkAsChanged();
@@ -318,79 +294,71 @@ public class NGUILazyTexture : UIBasicSprite
 	{
 		get
 		{
-			Vector2 vector = this.pivotOffset;
-			float num = -vector.x * (float)this.mWidth;
-			float num2 = -vector.y * (float)this.mHeight;
-			float num3 = num + (float)this.mWidth;
-			float num4 = num2 + (float)this.mHeight;
+			Vector2 offset = this.pivotOffset;
+			float x0 = -offset.x * (float)this.mWidth;
+			float y0 = -offset.y * (float)this.mHeight;
+			float x1 = x0 + (float)this.mWidth;
+			float y1 = y0 + (float)this.mHeight;
 			Texture texture = this.GetTexture();
-			bool flag = texture != null && this.mType != UIBasicSprite.Type.Tiled;
-			if (flag)
+			if (texture != null && this.mType != UIBasicSprite.Type.Tiled)
 			{
 				int width = texture.width;
 				int height = texture.height;
-				int num5 = 0;
-				int num6 = 0;
-				float num7 = 1f;
-				float num8 = 1f;
-				bool flag2 = width > 0 && height > 0;
-				if (flag2)
+				int padRight = 0;
+				int padTop = 0;
+				float px = 1f;
+				float py = 1f;
+				if (width > 0 && height > 0)
 				{
-					bool flag3 = this.mType == UIBasicSprite.Type.Simple || this.mType == UIBasicSprite.Type.Filled;
-					if (flag3)
+					if (this.mType == UIBasicSprite.Type.Simple || this.mType == UIBasicSprite.Type.Filled)
 					{
-						bool flag4 = (width & 1) != 0;
-						if (flag4)
+						if ((width & 1) != 0)
 						{
-							num5++;
+							padRight++;
 						}
-						bool flag5 = (height & 1) != 0;
-						if (flag5)
+						if ((height & 1) != 0)
 						{
-							num6++;
+							padTop++;
 						}
-						num7 = 1f / (float)width * (float)this.mWidth;
-						num8 = 1f / (float)height * (float)this.mHeight;
+						px = 1f / (float)width * (float)this.mWidth;
+						py = 1f / (float)height * (float)this.mHeight;
 					}
 				}
-				bool flag6 = this.mFlip == UIBasicSprite.Flip.Horizontally || this.mFlip == UIBasicSprite.Flip.Both;
-				if (flag6)
+				if (this.mFlip == UIBasicSprite.Flip.Horizontally || this.mFlip == UIBasicSprite.Flip.Both)
 				{
-					num += (float)num5 * num7;
+					x0 += (float)padRight * px;
 				}
 				else
 				{
-					num3 -= (float)num5 * num7;
+					x1 -= (float)padRight * px;
 				}
-				bool flag7 = this.mFlip == UIBasicSprite.Flip.Vertically || this.mFlip == UIBasicSprite.Flip.Both;
-				if (flag7)
+				if (this.mFlip == UIBasicSprite.Flip.Vertically || this.mFlip == UIBasicSprite.Flip.Both)
 				{
-					num2 += (float)num6 * num8;
+					y0 += (float)padTop * py;
 				}
 				else
 				{
-					num4 -= (float)num6 * num8;
+					y1 -= (float)padTop * py;
 				}
 			}
-			float num9;
-			float num10;
-			bool flag8 = this.mFixedAspect;
-			if (flag8)
+			float fw;
+			float fh;
+			if (this.mFixedAspect)
 			{
-				num9 = 0f;
-				num10 = 0f;
+				fw = 0f;
+				fh = 0f;
 			}
 			else
 			{
-				Vector4 a = this.border;
-				num9 = a.x + a.z;
-				num10 = a.y + a.w;
+				Vector4 br = this.border;
+				fw = br.x + br.z;
+				fh = br.y + br.w;
 			}
-			float a2 = Mathf.Lerp(num, num3 - num9, this.mDrawRegion.x);
-			float a3 = Mathf.Lerp(num2, num4 - num10, this.mDrawRegion.y);
-			float b = Mathf.Lerp(num + num9, num3, this.mDrawRegion.z);
-			float b2 = Mathf.Lerp(num2 + num10, num4, this.mDrawRegion.w);
-			return new Vector4(a2, a3, b, b2);
+			float vx = Mathf.Lerp(x0, x1 - fw, this.mDrawRegion.x);
+			float vy = Mathf.Lerp(y0, y1 - fh, this.mDrawRegion.y);
+			float vz = Mathf.Lerp(x0 + fw, x1, this.mDrawRegion.z);
+			float vw = Mathf.Lerp(y0 + fh, y1, this.mDrawRegion.w);
+			return new Vector4(vx, vy, vz, vw);
 		}
 	}
 
@@ -402,8 +370,7 @@ public class NGUILazyTexture : UIBasicSprite
 		}
 		set
 		{
-			bool flag = this.mFixedAspect != value;
-			if (flag)
+			if (this.mFixedAspect != value)
 			{
 				this.mFixedAspect = value;
 				this.mDrawRegion = new Vector4(0f, 0f, 1f, 1f);
@@ -415,33 +382,27 @@ public class NGUILazyTexture : UIBasicSprite
 	public override void MakePixelPerfect()
 	{
 		base.MakePixelPerfect();
-		bool flag = this.mType == UIBasicSprite.Type.Tiled;
-		if (!flag)
+		if (this.mType != UIBasicSprite.Type.Tiled)
 		{
 			Texture mainTexture = this.mainTexture;
-			bool flag2 = mainTexture == null;
-			if (!flag2)
+			if (mainTexture != null)
 			{
-				bool flag3 = this.mType == UIBasicSprite.Type.Simple || this.mType == UIBasicSprite.Type.Filled || !base.hasBorder;
-				if (flag3)
+				if (this.mType == UIBasicSprite.Type.Simple || this.mType == UIBasicSprite.Type.Filled || !base.hasBorder)
 				{
-					bool flag4 = mainTexture != null;
-					if (flag4)
+					if (mainTexture != null)
 					{
-						int num = mainTexture.width;
-						int num2 = mainTexture.height;
-						bool flag5 = (num & 1) == 1;
-						if (flag5)
+						int w = mainTexture.width;
+						int h = mainTexture.height;
+						if ((w & 1) == 1)
 						{
-							num++;
+							w++;
 						}
-						bool flag6 = (num2 & 1) == 1;
-						if (flag6)
+						if ((h & 1) == 1)
 						{
-							num2++;
+							h++;
 						}
-						this.width = num;
-						this.height = num2;
+						this.width = w;
+						this.height = h;
 					}
 				}
 			}
@@ -458,55 +419,47 @@ public class NGUILazyTexture : UIBasicSprite
 
 	protected override void OnUpdate()
 	{
-		bool flag = this.mState != NGUILazyTexture.State.Done;
-		if (flag)
+		if (this.mState != NGUILazyTexture.State.Done)
 		{
 			this.VerifyTexture();
-			bool flag2 = this.mState == NGUILazyTexture.State.Done;
-			if (flag2)
+			if (this.mState == NGUILazyTexture.State.Done)
 			{
 				this.mLazyMarkRepaint = true;
 			}
 		}
-		bool flag3 = this.mLazyMarkRepaint;
-		if (flag3)
+		if (this.mLazyMarkRepaint)
 		{
 			this.MarkRepaint();
 		}
 		base.OnUpdate();
-		bool flag4 = this.mFixedAspect;
-		if (flag4)
+		if (this.mFixedAspect)
 		{
 			Texture mainTexture = this.mainTexture;
-			bool flag5 = mainTexture != null;
-			if (flag5)
+			if (mainTexture != null)
 			{
-				int num = mainTexture.width;
-				int num2 = mainTexture.height;
-				bool flag6 = (num & 1) == 1;
-				if (flag6)
+				int w = mainTexture.width;
+				int h = mainTexture.height;
+				if ((w & 1) == 1)
 				{
-					num++;
+					w++;
 				}
-				bool flag7 = (num2 & 1) == 1;
-				if (flag7)
+				if ((h & 1) == 1)
 				{
-					num2++;
+					h++;
 				}
-				float num3 = (float)this.mWidth;
-				float num4 = (float)this.mHeight;
-				float num5 = num3 / num4;
-				float num6 = (float)num / (float)num2;
-				bool flag8 = num6 < num5;
-				if (flag8)
+				float widgetWidth = (float)this.mWidth;
+				float widgetHeight = (float)this.mHeight;
+				float widgetAspect = widgetWidth / widgetHeight;
+				float textureAspect = (float)w / (float)h;
+				if (textureAspect < widgetAspect)
 				{
-					float num7 = (num3 - num4 * num6) / num3 * 0.5f;
-					this.drawRegion = new Vector4(num7, 0f, 1f - num7, 1f);
+					float x = (widgetWidth - widgetHeight * textureAspect) / widgetWidth * 0.5f;
+					this.drawRegion = new Vector4(x, 0f, 1f - x, 1f);
 				}
 				else
 				{
-					float num8 = (num4 - num3 / num6) / num4 * 0.5f;
-					this.drawRegion = new Vector4(0f, num8, 1f, 1f - num8);
+					float y = (widgetHeight - widgetWidth / textureAspect) / widgetHeight * 0.5f;
+					this.drawRegion = new Vector4(0f, y, 1f, 1f - y);
 				}
 			}
 		}
@@ -515,41 +468,38 @@ public class NGUILazyTexture : UIBasicSprite
 	public override void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols)
 	{
 		Texture mainTexture = this.mainTexture;
-		bool flag = mainTexture == null;
-		if (!flag)
+		if (mainTexture != null)
 		{
 			Rect rectUV = this.mRectUV;
-			Rect outter = new Rect(rectUV.x * (float)mainTexture.width, rectUV.y * (float)mainTexture.height, (float)mainTexture.width * rectUV.width, (float)mainTexture.height * rectUV.height);
-			Rect rect = outter;
-			Vector4 a = this.border;
-			rect.xMin += a.x;
-			rect.yMin += a.y;
-			rect.xMax -= a.z;
-			rect.yMax -= a.w;
-			bool samplingOffset = this.mSamplingOffset;
-			if (samplingOffset)
+			Rect outer = new Rect(rectUV.x * (float)mainTexture.width, rectUV.y * (float)mainTexture.height, (float)mainTexture.width * rectUV.width, (float)mainTexture.height * rectUV.height);
+			Rect inner = outer;
+			Vector4 br = this.border;
+			inner.xMin += br.x;
+			inner.yMin += br.y;
+			inner.xMax -= br.z;
+			inner.yMax -= br.w;
+			if (this.mSamplingOffset)
 			{
-				float num = (float)((!this.mSamplingOffset) ? 0 : 1);
-				outter = NGUIMath.ConvertToTexCoords(outter, mainTexture.width, mainTexture.height, num);
-				rect = NGUIMath.ConvertToTexCoords(rect, mainTexture.width, mainTexture.height, num);
+				float offset = (float)((!this.mSamplingOffset) ? 0 : 1);
+				outer = NGUIMath.ConvertToTexCoords(outer, mainTexture.width, mainTexture.height, offset);
+				inner = NGUIMath.ConvertToTexCoords(inner, mainTexture.width, mainTexture.height, offset);
 			}
 			else
 			{
-				float num2 = 1f / (float)mainTexture.width;
-				float num3 = 1f / (float)mainTexture.height;
-				outter.xMin *= num2;
-				outter.xMax *= num2;
-				outter.yMin *= num3;
-				outter.yMax *= num3;
-				rect.xMin *= num2;
-				rect.xMax *= num2;
-				rect.yMin *= num3;
-				rect.yMax *= num3;
+				float w = 1f / (float)mainTexture.width;
+				float h = 1f / (float)mainTexture.height;
+				outer.xMin *= w;
+				outer.xMax *= w;
+				outer.yMin *= h;
+				outer.yMax *= h;
+				inner.xMin *= w;
+				inner.xMax *= w;
+				inner.yMin *= h;
+				inner.yMax *= h;
 			}
 			int size = verts.size;
-			base.Fill(verts, uvs, cols, outter, rect);
-			bool flag2 = this.onPostFill != null;
-			if (flag2)
+			base.Fill(verts, uvs, cols, outer, inner);
+			if (this.onPostFill != null)
 			{
 				this.onPostFill(this, size, verts, uvs, cols);
 			}

@@ -35,12 +35,10 @@ public class NGUIPhotoFill : MonoBehaviour
 		this.mTrans = base.transform;
 		this.mCollider = GCOptimize.X_GetComponent<BoxCollider>(gameObject);
 		this.mDragControl = GCOptimize.X_GetComponent<UIWidget>(this);
-		bool flag = this.Container != null;
-		if (flag)
+		if (this.Container != null)
 		{
 			this.mSticker = GCOptimize.X_GetComponent<StretchedSticker>(this.Container);
-			bool flag2 = this.mSticker != null;
-			if (flag2)
+			if (this.mSticker != null)
 			{
 				bool runOnlyOnce = this.mSticker.runOnlyOnce;
 				this.mSticker.AddOnAfterStretched(new EventDelegate.Callback(this.DoSticker), runOnlyOnce);
@@ -50,53 +48,46 @@ public class NGUIPhotoFill : MonoBehaviour
 
 	private void DoSticker()
 	{
-		bool flag = this.mSticker == null;
-		if (flag)
+		if (this.mSticker == null)
 		{
 			this.mSticker = (this.Container == null) ? null : GCOptimize.X_GetComponent<StretchedSticker>(this.Container);
 		}
 		int rawWidth = 2;
-		bool flag2 = this.Container != null && this.mSticker != null;
-		if (flag2)
+		if (this.Container != null && this.mSticker != null)
 		{
-			Transform transform = this.Container.transform;
-			Vector3 localScale = transform.localScale;
-			float num = (float)this.mSticker.rawWidth;
-			rawWidth = 2 + Mathf.RoundToInt(num * localScale.x);
+			Transform containerTrans = this.Container.transform;
+			Vector3 localScale = containerTrans.localScale;
+			float stickerWidth = (float)this.mSticker.rawWidth;
+			rawWidth = 2 + Mathf.RoundToInt(stickerWidth * localScale.x);
 		}
 		else
 		{
 			return;
 		}
-		bool flag4 = this.mDragControl != null;
-		if (flag4)
+		if (this.mDragControl != null)
 		{
-			Vector3 vector = this.mTrans.InverseTransformPoint(this.topPosition.transform.position);
-			Vector3 vector2 = this.mTrans.InverseTransformPoint(this.bottomPosition.transform.position);
+			Vector3 top = this.mTrans.InverseTransformPoint(this.topPosition.transform.position);
+			Vector3 bottom = this.mTrans.InverseTransformPoint(this.bottomPosition.transform.position);
 			this.mDragControl.keepAspectRatio = UIWidget.AspectRatioSource.Free;
-			bool flag5 = this.scalingInt == NGUIPhotoFill.ScalingUI.Portrait;
-			if (flag5)
+			if (this.scalingInt == NGUIPhotoFill.ScalingUI.Portrait)
 			{
-				int num2 = Mathf.Abs(Mathf.CeilToInt(vector.y - vector2.y));
-				bool flag6 = (num2 & 1) == 1;
-				if (flag6)
+				int height = Mathf.Abs(Mathf.CeilToInt(top.y - bottom.y));
+				if ((height & 1) == 1)
 				{
-					num2++;
+					height++;
 				}
-				this.mDragControl.height = num2;
+				this.mDragControl.height = height;
 			}
 			else
 			{
-				bool flag7 = this.scalingInt == NGUIPhotoFill.ScalingUI.Landscape;
-				if (flag7)
+				if (this.scalingInt == NGUIPhotoFill.ScalingUI.Landscape)
 				{
-					int num3 = Mathf.Abs(Mathf.CeilToInt(vector.x - vector2.x));
-					bool flag8 = (num3 & 1) == 1;
-					if (flag8)
+					int width = Mathf.Abs(Mathf.CeilToInt(top.x - bottom.x));
+					if ((width & 1) == 1)
 					{
-						num3++;
+						width++;
 					}
-					this.mDragControl.width = num3;
+					this.mDragControl.width = width;
 				}
 			}
 			this.topPosition.gameObject.SetActive(false);
