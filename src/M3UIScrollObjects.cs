@@ -91,8 +91,8 @@ public class M3UIScrollObjects : MonoBehaviour
     private void OnDragStarted()
     {
 
-        SharedList<Transform> depth = children;
-        if (depth.Count > 0)
+        SharedList<Transform> childList = children;
+        if (childList.Count > 0)
         {
             if (onDragWhenStarted != null)
                 onDragWhenStarted();
@@ -140,10 +140,10 @@ public class M3UIScrollObjects : MonoBehaviour
 	public void RestrainScroll(int index)
     {
         mChildren.Clear();
-        SharedList<Transform> depth = children;
-        if (depth.Count > 0)
+        SharedList<Transform> childList = children;
+        if (childList.Count > 0)
         {
-            Vector3 t1pos = depth[index].localPosition;
+            Vector3 t1pos = childList[index].localPosition;
             mTrans.localPosition = mBasedOnPos - t1pos;
 
             if (mScroll != null)
@@ -165,10 +165,10 @@ public class M3UIScrollObjects : MonoBehaviour
     public void RepositionNow()
     {
         mChildren.Clear();
-        SharedList<Transform> depth = children;
+        SharedList<Transform> childList = children;
 
-        if (depth.Count > 0)
-            RepositionVariableSize(depth, padding, direction);
+        if (childList.Count > 0)
+            RepositionVariableSize(childList, padding, direction);
     }
 
     ///<summary>
@@ -176,7 +176,7 @@ public class M3UIScrollObjects : MonoBehaviour
     /// </summary>
     public static void RepositionVariableSize(SharedList<Transform>  children, int spacing, Direction direction)
 	{
-        float xOffset = 0;
+        float yOffset = 0;
         int nFirstPos = 0;
 
 		int columns = 1;
@@ -224,15 +224,15 @@ public class M3UIScrollObjects : MonoBehaviour
             Bounds br1 = mBoundsArr[row];
             Vector3 localPos = child.localPosition;
             if (direction == Direction.Down)
-                localPos.y = -xOffset + nFirstPos - borderArr[i];
+                localPos.y = -yOffset + nFirstPos - borderArr[i];
             else
-                localPos.y = xOffset + nFirstPos - borderArr[i];
+                localPos.y = yOffset + nFirstPos - borderArr[i];
             child.localPosition = localPos;
             if (++row >= columns && columns > 0)
             {
                 row = 0;
                 ++col;
-                xOffset = xOffset + Mathf.CeilToInt(b1.size.y) + spacing * 2;
+                yOffset = yOffset + Mathf.CeilToInt(b1.size.y) + spacing * 2;
             }
         }
         

@@ -58,9 +58,7 @@ public static class NGUIShaderMgr
         {
             if (fullPath)
             {
-                var path = name;
-                var t = Waste.AssetBundleManager.Load<Shader>(path);
-                return t;
+                return Waste.AssetBundleManager.Load<Shader>(name);
             }
             else
             {
@@ -68,26 +66,25 @@ public static class NGUIShaderMgr
             }
         }
 
-        var useFuckpath = fullPath;
+        var useBundlePath = fullPath;
         var usedName = name;
-        string testBuddy;
+        string mappedPath;
         // A name already starting with "gl-shader/" is treated as a path and skips the map. It
         // still falls through to Shader.Find.
         if (!fullPath && !name.StartsWith("gl-shader/") &&
-            mShader2Path.TryGetValue(name, out testBuddy))
+            mShader2Path.TryGetValue(name, out mappedPath))
         {
-            usedName = testBuddy;
-            useFuckpath = true;
+            usedName = mappedPath;
+            useBundlePath = true;
         }
 
-        if (useFuckpath)
+        if (useBundlePath)
         {
-            var path = usedName;
-            var t = Waste.AssetBundleManager.Load<Shader>(path);
+            var shader = Waste.AssetBundleManager.Load<Shader>(usedName);
             // If a mapped bundle load fails, the original name is tried with Shader.Find below.
-            if (t != null || fullPath)
+            if (shader != null || fullPath)
             {
-                return t;
+                return shader;
             }
         }
 

@@ -18,7 +18,7 @@ public class SpringScroll : MonoBehaviour
 		if (sp == null)
 			sp = go.AddComponent<SpringScroll>();
 		sp.mScroll = go.GetComponent<M3UIScrollView>();
-		sp.mLeft = side == 0 ? new Vector3(pos.x, 0f, 0f) : new Vector3(0f, pos.y, 0f);
+		sp.mLeft = side == (int)M3UIScrollView.Movement.Horizontal ? new Vector3(pos.x, 0f, 0f) : new Vector3(0f, pos.y, 0f);
 		sp.mStrength = strength;
 		sp.enabled = true;
 	}

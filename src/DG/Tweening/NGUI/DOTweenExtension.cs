@@ -36,14 +36,14 @@ namespace DG.Tweening.NGUI
 		}
 		
 		public static Tweener SlideY(
-			this Transform sprite, float yPos, float dur, Ease ease = Ease.OutQuad, float easeParam = 1.7f
+			this Transform trans, float yPos, float dur, Ease ease = Ease.OutQuad, float easeParam = 1.7f
 		)
 		{
 			// Completing any running tween on this transform first snaps it to its end value, so a
 			// new slide starts from there instead of competing with the old one. The target is
 			// local (0, yPos, 0), so x and z are reset as well.
-			DOTween.Complete(sprite);
-			return sprite.DOLocalMove(new Vector3(0, yPos, 0), dur).SetEase(ease, easeParam).SetTarget(sprite);
+			DOTween.Complete(trans);
+			return trans.DOLocalMove(new Vector3(0, yPos, 0), dur).SetEase(ease, easeParam).SetTarget(trans);
 		}
 		
 		public static Tweener Rotate(this GameObject go, float eulerZ, float dur)
