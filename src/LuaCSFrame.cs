@@ -79,10 +79,10 @@ public class LuaCSFrame : LuaToVariables
     void BeDepthTweening(float val)
     {
         float height = 640;
-        UIRoot rot = M5UI2DParent.GetNGUIRoot();
-        if (rot != null)
+        UIRoot root = M5UI2DParent.GetNGUIRoot();
+        if (root != null)
         {
-            height = rot.activeHeight;
+            height = root.activeHeight;
         }
         // Local z is half the root height times val. For example, height 640 and val 1 give 320.
         float add = height * val * 0.5f;

@@ -147,7 +147,7 @@ unsafe public partial class LuaToCString {
 		else
 		{
 			int value = *(array + index);
-			bool ret = value != (value & (~(1 << (int)offset)));
+			bool ret = value != (value & (~(1 << offset)));
 			LuaDLL.lua_pushboolean(L, ret);
 		}
 		return 1;
@@ -906,7 +906,7 @@ unsafe public partial class LuaToCString {
 			LuaDLL.luaL_error(L, "pack buffer overflow");
 		}
 		for(int i = 0; i < c; i ++) {
-			*((byte*)ptr + i) = *((byte*)p + i);
+			*(ptr + i) = *((byte*)p + i);
 		}
 		return ptr + c;
 	}
@@ -925,8 +925,7 @@ unsafe public partial class LuaToCString {
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
 	static int pack(IntPtr L) {
 		fixed(byte* p = pack_buffer) {
-			int n = pack_func(L, p);
-			return n;
+			return pack_func(L, p);
 		}
 	}
 

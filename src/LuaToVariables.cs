@@ -30,7 +30,7 @@ public class LuaToVariables : MonoBehaviour
     public LuaToAddonMgr.AddonStruct mLuaModule;
 
     [NonSerialized]
-    private bool m_ref_IsInit = false;
+    private bool m_IsInit = false;
     /// <summary>
     /// 自己的引用
     /// </summary>
@@ -71,11 +71,11 @@ public class LuaToVariables : MonoBehaviour
     {
         if (string.IsNullOrEmpty(m_addon))
             return;
-        if (m_ref_IsInit)
+        if (m_IsInit)
             return;
 
         // The flag is set before the module lookup, so a failed lookup is never retried.
-        m_ref_IsInit = true;
+        m_IsInit = true;
         IntPtr L = LuaToAddonMgr.m_L;
 
         mLuaModule = LuaToAddonMgr.GetModule(L, m_addon);

@@ -42,13 +42,13 @@ namespace NGUI.ToLua
             LuaRgsHelper.luaL_argcheck(L, 2, validUsage);
             if (LuaScriptMgr.CheckTypes(L, 1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
                 
                 string strEvent = LuaRgsHelper.Get<string>(2);
                 
 				// The binding is keyed by the event string and the frame, so UnregisterEvent must
 				// be given the identical string to remove it.
-				M5UI2DParent.BindEventAndFrame(strEvent, go);
+				M5UI2DParent.BindEventAndFrame(strEvent, frame);
             }
             else
             {
@@ -64,12 +64,12 @@ namespace NGUI.ToLua
             LuaRgsHelper.luaL_argcheck(L, 2, validUsage);
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
 
                 string strEvent = LuaRgsHelper.Get<string>(2);
                 
                 
-                M5UI2DParent.RemoveEventAndFrame(strEvent, go);
+                M5UI2DParent.RemoveEventAndFrame(strEvent, frame);
             }
             else
             {
@@ -86,13 +86,13 @@ namespace NGUI.ToLua
 
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
 
                 // The value pushed to Lua is true when BACKGROUND is false. IsShown therefore
                 // reports shown exactly when that flag is clear.
-                bool bHide = !go.BACKGROUND;
+                bool bShown = !frame.BACKGROUND;
 
-                LuaRgsHelper.Put(bHide);
+                LuaRgsHelper.Put(bShown);
             }
             else
             {
@@ -111,9 +111,9 @@ namespace NGUI.ToLua
 
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
                 // Hide is carried out by BringToBack on the frame.
-                go.BringToBack();
+                frame.BringToBack();
             }
             else
             {
@@ -129,17 +129,17 @@ namespace NGUI.ToLua
             // Show takes no argument-count check, so a call with only self is valid.
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
-                // An optional second argument is a delay passed to BringToFront. When it is
-                // omitted, the delay is 0.
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
+                // An optional second argument is the depth passed to BringToFront. When it is
+                // omitted, the depth is 0.
                 if (LuaRgsHelper.IsArg(2))
                 {
-                    float afterTime = LuaRgsHelper.Get<float>(2);
-                    go.BringToFront(afterTime);
+                    float depth = LuaRgsHelper.Get<float>(2);
+                    frame.BringToFront(depth);
                 }
                 else
                 {
-                    go.BringToFront(0);
+                    frame.BringToFront(0);
                 }
             }
             else
@@ -155,9 +155,9 @@ namespace NGUI.ToLua
         {
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
                 
-                int nStrata = go.GetFrameStrata();
+                int nStrata = frame.GetFrameStrata();
                 // The strata reaches Lua as the NGUIFrameStrata member name, not the integer. A
                 // value with no matching member comes back as its digits, for example "7".
                 string strRet = Enum.ToObject(typeof(NGUIFrameStrata), nStrata).ToString();
@@ -179,13 +179,13 @@ namespace NGUI.ToLua
             LuaRgsHelper.luaL_argcheck(L, 2, validUsage);
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
                 string strStrata = LuaRgsHelper.Get<string>(2);
                 // Parsing is case-sensitive, so the name must match an NGUIFrameStrata member
                 // exactly. Numeric strings such as "2" also parse, and an unknown name throws
                 // ArgumentException inside this callback.
                 int nStrata = (int)Enum.Parse(typeof(NGUIFrameStrata), strStrata, false);
-                go.SetFrameStrata(nStrata);
+                frame.SetFrameStrata(nStrata);
             }
             else
             {
@@ -201,10 +201,10 @@ namespace NGUI.ToLua
             LuaRgsHelper.luaL_argcheck(L, 2, validUsage);
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
                 // Argument 2 is read as an int and handed to the frame unchanged.
                 int nFrameLevel = LuaRgsHelper.Get<int>(2);
-                go.SetFrameLevel(nFrameLevel);
+                frame.SetFrameLevel(nFrameLevel);
             }
             else
             {
@@ -219,8 +219,8 @@ namespace NGUI.ToLua
         {
             if (LuaRgsHelper.CheckTypes(1, typeof(LuaCSFrame)))
             {
-                LuaCSFrame go = LuaRgsHelper.Get<LuaCSFrame>(1);
-                int nFrameLevel =  go.GetFrameLevel();
+                LuaCSFrame frame = LuaRgsHelper.Get<LuaCSFrame>(1);
+                int nFrameLevel =  frame.GetFrameLevel();
                 LuaRgsHelper.Put(nFrameLevel);
             }
             else

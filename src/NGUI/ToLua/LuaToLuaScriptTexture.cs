@@ -22,7 +22,7 @@ namespace NGUI.ToLua
 		/// </summary>
 		public static void Register(IntPtr L)
 		{
-			using (LuaRgsHelper.RgsObject just = LuaRgsHelper.RgsClass<UISprite, Component>(TypeOfTextureGraphic))
+			using (LuaRgsHelper.RgsObject scope = LuaRgsHelper.RgsClass<UISprite, Component>(TypeOfTextureGraphic))
 			{
 				LuaRgsHelper.ClassType<UISprite>();
 				LuaRgsHelper.FunctionX("SetTexture", LuaToTexture.SetTexture);
@@ -80,34 +80,34 @@ namespace NGUI.ToLua
 		public static int GetTexture(IntPtr L)
 		{
 			GameObject gameObject = LuaRgsHelper.GetGameObject(1);
-			LuaTypes luaTypes = gameObject == null ? LuaTypes.LUA_TNIL : LuaDLL.lua_type(L, 2);
-			if (luaTypes != LuaTypes.LUA_TSTRING)
+			LuaTypes argType = gameObject == null ? LuaTypes.LUA_TNIL : LuaDLL.lua_type(L, 2);
+			if (argType != LuaTypes.LUA_TSTRING)
 			{
-				if (luaTypes == LuaTypes.LUA_TNUMBER)
+				if (argType == LuaTypes.LUA_TNUMBER)
 				{
 					// Lua numbers are doubles, so the cast truncates: 1.9 selects child 1.
-					int num = (int)LuaDLL.lua_tonumber(L, 2);
+					int index = (int)LuaDLL.lua_tonumber(L, 2);
 					Transform transform = gameObject.transform;
 					// An index past the last child or below 0 returns nil rather than reaching GetChild.
-					if (num >= transform.childCount || num < 0)
+					if (index >= transform.childCount || index < 0)
 					{
 						LuaRgsHelper.PutNil();
 						return 1;
 					}
-					transform = transform.GetChild(num);
+					transform = transform.GetChild(index);
 					gameObject = transform.gameObject;
 				}
 			}
 			else
 			{
-				string text = LuaDLL.lua_tostring(L, 2);
-				Transform transform2 = gameObject.transform.Find(text);
-				if (transform2 == null)
+				string path = LuaDLL.lua_tostring(L, 2);
+				Transform child = gameObject.transform.Find(path);
+				if (child == null)
 				{
 					LuaRgsHelper.PutNil();
 					return 1;
 				}
-				gameObject = transform2.gameObject;
+				gameObject = child.gameObject;
 			}
 			if (gameObject == null)
 			{
@@ -116,8 +116,8 @@ namespace NGUI.ToLua
 			}
 			else
 			{
-				UISprite uISprite = GCOptimize.X_GetComponent<UISprite>(gameObject);
-				LuaRgsHelper.Put<UISprite>(uISprite);
+				UISprite sprite = GCOptimize.X_GetComponent<UISprite>(gameObject);
+				LuaRgsHelper.Put<UISprite>(sprite);
 			}
 			return 1;
 		}
@@ -128,14 +128,14 @@ namespace NGUI.ToLua
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
 		public static int SetDrawFlip(IntPtr L)
 		{
-			UIBasicSprite uIBasicSprite = LuaRgsHelper.GetComponent<UIBasicSprite>(1);
-			if (uIBasicSprite == null)
+			UIBasicSprite sprite = LuaRgsHelper.GetComponent<UIBasicSprite>(1);
+			if (sprite == null)
 			{
 				return 0;
 			}
 			// Clamping keeps the cast within 0..3: 7 becomes 3 and -1 becomes 0.
 			int flipEnum = Mathf.Clamp(LuaRgsHelper.Get<int>(2), 0, 3);
-			uIBasicSprite.flip = (UISprite.Flip)flipEnum;
+			sprite.flip = (UISprite.Flip)flipEnum;
 			return 0;
 		}
 
@@ -146,13 +146,13 @@ namespace NGUI.ToLua
 		[MonoPInvokeCallback(typeof(LuaCSFunction))]
 		public static int NGUIPlayAnimation(IntPtr L)
 		{
-			UISpriteAnimation uISpriteAnimation = LuaRgsHelper.GetComponent<UISpriteAnimation>(1);
-			if (uISpriteAnimation == null)
+			UISpriteAnimation anim = LuaRgsHelper.GetComponent<UISpriteAnimation>(1);
+			if (anim == null)
 			{
 				return 0;
 			}
-			uISpriteAnimation.RebuildSpriteList();
-			uISpriteAnimation.ResetToBeginning();
+			anim.RebuildSpriteList();
+			anim.ResetToBeginning();
 			return 0;
 		}
 
@@ -172,7 +172,7 @@ namespace NGUI.ToLua
 
 		public static void Register(IntPtr L)
 		{
-			using (LuaRgsHelper.RgsObject just = LuaRgsHelper.RgsClass<NGUILazyTexture, Component>(TypeOfLazyTexture))
+			using (LuaRgsHelper.RgsObject scope = LuaRgsHelper.RgsClass<NGUILazyTexture, Component>(TypeOfLazyTexture))
 			{
 				LuaRgsHelper.ClassType<NGUILazyTexture>();
 				LuaRgsHelper.FunctionX("SetTexture", LuaToNGUILazyTexture.SetTexture);
@@ -206,8 +206,8 @@ namespace NGUI.ToLua
 				typeof(Color)
 			}))
 			{
-				NGUILazyTexture nGUILazyTexture = LuaRgsHelper.Get<NGUILazyTexture>(1);
-				nGUILazyTexture.color = LuaScriptMgr.GetColor(L, 2);
+				NGUILazyTexture tex = LuaRgsHelper.Get<NGUILazyTexture>(1);
+				tex.color = LuaScriptMgr.GetColor(L, 2);
 			}
 			else
 			{
@@ -228,8 +228,8 @@ namespace NGUI.ToLua
 				typeof(NGUILazyTexture)
 			}))
 			{
-				NGUILazyTexture nGUILazyTexture = LuaRgsHelper.Get<NGUILazyTexture>(1);
-				LuaRgsHelper.Put<int>(nGUILazyTexture.width / 2);
+				NGUILazyTexture tex = LuaRgsHelper.Get<NGUILazyTexture>(1);
+				LuaRgsHelper.Put<int>(tex.width / 2);
 			}
 			else
 			{
@@ -258,8 +258,8 @@ namespace NGUI.ToLua
 			}))
 			{
 				NGUILazyTexture component = LuaRgsHelper.Get<NGUILazyTexture>(1);
-				bool flag = LuaRgsHelper.Get<bool>(2);
-				string shaderName = (!flag) ? STATUS_shader[1] : STATUS_shader[0];
+				bool grayscale = LuaRgsHelper.Get<bool>(2);
+				string shaderName = (!grayscale) ? STATUS_shader[1] : STATUS_shader[0];
 				component.shader = NGUIShaderMgr.Load(shaderName, false);
 				// Notifies NGUI that the hierarchy changed, so the widget is re-evaluated with the
 				// new shader.
@@ -281,15 +281,14 @@ namespace NGUI.ToLua
 		public static int SetNGUIGrayscale(IntPtr L)
 		{
 			GameObject gameObject = LuaRgsHelper.GetGameObject(1);
-			bool flag = LuaRgsHelper.Get<bool>(2);
-			string shaderName = (!flag) ? STATUS_shader[1] : STATUS_shader[0];
-			NGUILazyTexture[] componentsInChildren = gameObject.GetComponentsInChildren<NGUILazyTexture>();
-			NGUILazyTexture[] array = componentsInChildren;
-			for (int i = 0; i < array.Length; i++)
+			bool grayscale = LuaRgsHelper.Get<bool>(2);
+			string shaderName = (!grayscale) ? STATUS_shader[1] : STATUS_shader[0];
+			NGUILazyTexture[] textures = gameObject.GetComponentsInChildren<NGUILazyTexture>();
+			for (int i = 0; i < textures.Length; i++)
 			{
-				NGUILazyTexture nGUILazyTexture = array[i];
-				nGUILazyTexture.shader = NGUIShaderMgr.Load(shaderName, false);
-				NGUITools.MarkParentAsChanged(nGUILazyTexture.gameObject);
+				NGUILazyTexture tex = textures[i];
+				tex.shader = NGUIShaderMgr.Load(shaderName, false);
+				NGUITools.MarkParentAsChanged(tex.gameObject);
 			}
 			return 0;
 		}
@@ -337,7 +336,7 @@ namespace NGUI.ToLua
 
 		public static void Register(IntPtr L)
 		{
-			using (LuaRgsHelper.RgsObject just = LuaRgsHelper.RgsClass<NGUIHttpTexture, Component>(TypeOfHttpTexture))
+			using (LuaRgsHelper.RgsObject scope = LuaRgsHelper.RgsClass<NGUIHttpTexture, Component>(TypeOfHttpTexture))
 			{
 				LuaRgsHelper.ClassType<NGUIHttpTexture>();
 				LuaRgsHelper.FunctionX("SetHttpTexture", LuaToHttpTexture.SetHttpTexture);

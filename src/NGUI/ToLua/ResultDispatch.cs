@@ -490,7 +490,7 @@ namespace NGUI.ToLua {
             }
         }
 
-        internal static InteractableComponent CheckArg(UnityEngine.GameObject GO_self) {
+        internal static InteractableComponent GetOrAdd(UnityEngine.GameObject GO_self) {
             InteractableComponent ic = GCOptimize.X_GetComponent<InteractableComponent>(GO_self);
             if (ic == null) {
                 ic = GO_self.AddComponent<InteractableComponent>();
@@ -503,14 +503,14 @@ namespace NGUI.ToLua {
 		[LuaInterface.MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
         public static int Enable(System.IntPtr L) {
             UnityEngine.GameObject go_self = LuaRgsHelper.GetGameObject(1);
-            InteractableComponent ic = InteractableComponent.CheckArg(go_self);
+            InteractableComponent ic = InteractableComponent.GetOrAdd(go_self);
             ic.interactable = true;
             return 0;
         }
 		[LuaInterface.MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
         public static int Disable(System.IntPtr L) {
             UnityEngine.GameObject go_self = LuaRgsHelper.GetGameObject(1);
-            InteractableComponent ic = InteractableComponent.CheckArg(go_self);
+            InteractableComponent ic = InteractableComponent.GetOrAdd(go_self);
             ic.interactable = false;
             return 0;
         }
