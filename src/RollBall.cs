@@ -83,10 +83,10 @@ public class RollBall : MonoBehaviour {
             mCountHP.text = string.Empty;
         }
     }
-	public void Init(RollBoard mboard, RollTile t, int ballIdx)
+	public void Init(RollBoard board, RollTile t, int ballIdx)
 	{
 		mState = STATE.IDLE;
-		mBoard = mboard;
+		mBoard = board;
 		mTile = t;
 		mHitTile = null;
 		mDir = t.mDirInt;
@@ -100,7 +100,7 @@ public class RollBall : MonoBehaviour {
 		
         mBallSpr.alpha = 1;
 		
-        if (mboard.mPathPlay == RollPathPlay.LONGSTOP)
+        if (board.mPathPlay == RollPathPlay.LONGSTOP)
         {
             mHealth = 0; 
             mPivotSpr.fileUri = "png/block-atk";
@@ -109,7 +109,7 @@ public class RollBall : MonoBehaviour {
             mCountHP.text = mHealth.X_IntToString();
             mCountHP.depth = 11 - mBallIdx * 2;
         }
-        else if (mboard.mPathPlay == RollPathPlay.RUNOFF)
+        else if (board.mPathPlay == RollPathPlay.RUNOFF)
         {
             mHealth = t.mHealth;
             mPivotSpr.fileUri = "png/block-runoff";
@@ -137,7 +137,7 @@ public class RollBall : MonoBehaviour {
 		if(mBallIdx == 1)
 			offset = BallStartPos[(int)mDir];
 		
-		Vector2 pos = (offset + arr[0]) * 132f;		
+		Vector2 pos = (offset + arr[0]) * RollTile.PixelSizeF;		
 		mTrans.localPosition = new Vector3(pos.x, pos.y);
 
         mPlayAnimation.ResetToBeginning();
@@ -175,12 +175,12 @@ public class RollBall : MonoBehaviour {
 				mPathLength[0] = old - ofs.magnitude;
 			}
 			
-			pos = ((Vector3)(ofs + mPathArr[0])) * 132f;
+			pos = (ofs + mPathArr[0]) * RollTile.PixelSizeF;
 			pos.z = 0;
 		}
 		else
 		{
-			pos = mPathArr[0] * 132f;
+			pos = mPathArr[0] * RollTile.PixelSizeF;
 			pos.z = 0;
 		}
 		transform.parent = mTile.transform;
@@ -190,9 +190,9 @@ public class RollBall : MonoBehaviour {
 		{
 			Vector3 v3dir = mPathDir[0];
 			
-			Quaternion temp1 = Quaternion.FromToRotation(Vector3.down, v3dir);
+			Quaternion rotation = Quaternion.FromToRotation(Vector3.down, v3dir);
 			
-			transform.localRotation = temp1;
+			transform.localRotation = rotation;
 		}
 		else
 		{
@@ -289,15 +289,15 @@ public class RollBall : MonoBehaviour {
 	static void PlaySound() {
         if (mCurrentSpeed == SPEED_DEFAULT)
         {
-            mIdSoundRolling = AudioSourceMgr.PlaySound(519, true, 1f);
+            mIdSoundRolling = AudioSourceMgr.PlaySound(RollSound.ROLLING, true, 1f);
         }
         else if (mCurrentSpeed == SPEED_FASTER)
         {
-            mIdSoundRolling = AudioSourceMgr.PlaySound(519, true, 1.5f);
+            mIdSoundRolling = AudioSourceMgr.PlaySound(RollSound.ROLLING, true, 1.5f);
         }
         else if (mCurrentSpeed == SPEED_COMPLETE)
         {
-            mIdSoundRolling = AudioSourceMgr.PlaySound(519, true, 1.5f);
+            mIdSoundRolling = AudioSourceMgr.PlaySound(RollSound.ROLLING, true, 1.5f);
         }
 
     }
@@ -379,7 +379,7 @@ public class RollBall : MonoBehaviour {
 			{
 				float usedDist = Mathf.Min(distance, mPathLength[mPathIndex] - mPathProgress);
 		
-				lp += mPathDir[mPathIndex] * usedDist * 132f;
+				lp += mPathDir[mPathIndex] * usedDist * RollTile.PixelSizeF;
 				
 				distance -= usedDist;
 				mPathProgress += usedDist;
@@ -439,7 +439,7 @@ public class RollBall : MonoBehaviour {
             {
                 if (mTile.IsDestination)
                 {
-                    AudioSourceMgr.PlaySound(518);
+                    AudioSourceMgr.PlaySound(RollSound.REACHED);
                     IsCompleteState = true;
                     StopRoll();
                 }
@@ -460,8 +460,8 @@ public class RollBall : MonoBehaviour {
                         // ValveGate
                         if (mTile.HaveCrossPath)
                         {
-                            bool mValveGate = mTile.mIsValveGate;
-                            mTile.mIsValveGate = !mValveGate;
+                            bool valveGate = mTile.mIsValveGate;
+                            mTile.mIsValveGate = !valveGate;
                             mTile.ToggleValveSprite();
 
                             mBoard.ContinueStillBall(); // continue other
@@ -473,7 +473,7 @@ public class RollBall : MonoBehaviour {
                     }
                     else
                     {
-                        if ((int)RollGameMode.mGameInt == 0)
+                        if (RollGameMode.mGameInt == RollGameType.STAR)
                         {
                             BlockToRoll();
                         }
@@ -501,8 +501,8 @@ public class RollBall : MonoBehaviour {
 		mBallSpr.alpha = 0.32f;
 	}
 	
-	public static GameObject Create(GameObject parent2)
+	public static GameObject Create(GameObject parent)
 	{
-        return PrefabPoolExtensions.SpawnGameObject(parent2, "addons/rollfun/RollBall");
+        return PrefabPoolExtensions.SpawnGameObject(parent, "addons/rollfun/RollBall");
 	}
 }

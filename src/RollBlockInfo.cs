@@ -13,10 +13,10 @@ public class RollBlockInfo
 
     internal void FlipXY() {
         for (int i = 0, imax = mBlocks.Length; i < imax; ++i) {
-            int tmpk = mBlocks[i].x;
-            int tmpv = mBlocks[i].y;
-            mBlocks[i].x = tmpv;
-            mBlocks[i].y = tmpk;
+            int oldX = mBlocks[i].x;
+            int oldY = mBlocks[i].y;
+            mBlocks[i].x = oldY;
+            mBlocks[i].y = oldX;
         }
     }
     internal RollData.BLOCK GetHome()
@@ -88,10 +88,10 @@ public class RollBlockInfo
 
     internal RollPathPlay GuessPlay()
     {
-        int _bocksize = mBlocks.Length;
-        RollPathPlay guessed = (RollPathPlay)(RollPathPlay.NORMAL);
+        int blockCount = mBlocks.Length;
+        RollPathPlay guessed = RollPathPlay.NORMAL;
 
-        for (int i = 0; i < _bocksize; i++)
+        for (int i = 0; i < blockCount; i++)
         {
             if (mBlocks[i] == null)
             {

@@ -102,7 +102,7 @@ public class RollBoard : MonoBehaviour
 		for( int i=0; i<mBalls.Count; ++i )
 		{
 							{
-								mBalls[ i ].SetTargetSpeed (3.0f, true);
+								mBalls[ i ].SetTargetSpeed (RollBall.SPEED_FASTER, true);
 							}
 		}
 	}
@@ -111,7 +111,7 @@ public class RollBoard : MonoBehaviour
 		for( int i=0; i<mBalls.Count; ++i )
 		{
 							{
-								mBalls[ i ].SetTargetSpeed (50f, true);
+								mBalls[ i ].SetTargetSpeed (RollBall.SPEED_EXTREME, true);
 							}
 		}
 	}
@@ -127,23 +127,23 @@ public class RollBoard : MonoBehaviour
 
 	void CreateBall( RollTile t )
 	{
-		GameObject continuousBallObj = RollBall.Create( t.gameObject );
+		GameObject ballObj = RollBall.Create( t.gameObject );
         if (t.IsDoubleBall)
         {
             // create new
-            GameObject dbBallObj = RollBall.Create(t.gameObject);
-			RollBall dbBallScr = GCOptimize.X_GetComponent<RollBall>(dbBallObj);
-            if (dbBallScr != null)
+            GameObject secondBallObj = RollBall.Create(t.gameObject);
+			RollBall secondBall = GCOptimize.X_GetComponent<RollBall>(secondBallObj);
+            if (secondBall != null)
             {
-                dbBallScr.Init(this, t, 1);
-                mBalls.Add(dbBallScr);
+                secondBall.Init(this, t, 1);
+                mBalls.Add(secondBall);
             }
         }
-		RollBall continuousBallScr = GCOptimize.X_GetComponent<RollBall>(continuousBallObj);
-		if( continuousBallScr != null )
+		RollBall ball = GCOptimize.X_GetComponent<RollBall>(ballObj);
+		if( ball != null )
 		{
-			continuousBallScr.Init( this , t , 0 );
-			mBalls.Add( continuousBallScr );
+			ball.Init( this , t , 0 );
+			mBalls.Add( ball );
 		}
 	}
 	
@@ -238,20 +238,20 @@ public class RollBoard : MonoBehaviour
 								if (!demoBoard && !editorBoard) {
 									
 									if (!t.IsDoubleBall) {
-										mBalls[i].StartRoll(3.0f, true);
+										mBalls[i].StartRoll(RollBall.SPEED_FASTER, true);
 									} else {
 										if(mBalls[ i ].mBallIdx == 1){
-											mBalls[i].StartRoll(3.0f, true);
+											mBalls[i].StartRoll(RollBall.SPEED_FASTER, true);
 										}else{
 											mBalls[i].ReadyToRoll();
 										}
 									}
 
 									for( int j=0; j<reachs.Count; ++j ){
-										RollTile resev = reachs[ j ];
-										if( resev.HaveCrossPath ){
-											bool stat = resev.mIsValveGate;
-											resev.mIsValveGate = !stat;
+										RollTile reached = reachs[ j ];
+										if( reached.HaveCrossPath ){
+											bool stat = reached.mIsValveGate;
+											reached.mIsValveGate = !stat;
 										}
 									}
 								}
@@ -504,9 +504,9 @@ public class RollBoard : MonoBehaviour
 		{
 			if( demoBoard || editorBoard ) continue;
 				if (i == 0) {
-					mBalls[i].StartRoll( 3.0f , true , sx , sy , callback);
+					mBalls[i].StartRoll( RollBall.SPEED_FASTER , true , sx , sy , callback);
 				} else {
-					mBalls[i].StartRoll( 3.0f , true);
+					mBalls[i].StartRoll( RollBall.SPEED_FASTER , true);
 				}
 		}
 	}
@@ -653,7 +653,7 @@ public class RollBoard : MonoBehaviour
 	{
 		for( int i=0; i<mBalls.Count; ++i ){
 			if( mBalls[ i ].GetStateIsReady ){
-				mBalls[ i ].StartRoll( 3.0f , true );
+				mBalls[ i ].StartRoll( RollBall.SPEED_FASTER , true );
 			}
 		}
 	}
@@ -669,7 +669,7 @@ public class RollBoard : MonoBehaviour
 	public void CreateIsVacuityTile( )
 	{
 		mVacuityTile = RollTile.CreateVacuity( gameObject );
-		mVacuityTile.InitVacuity( this , 0 , 0 , 99 );
+		mVacuityTile.InitVacuity( this , 0 , 0 , RollTile.P_VACUITY );
 		mVacuityTile.gameObject.SetActive( false );
 	}
 
@@ -691,7 +691,7 @@ public class RollBoard : MonoBehaviour
 			if( !editorBoard ){ mCurrentRoot.HaveStar = false; }
 			if( mVacuityTile != null ){
 				Vector3 originPos = RollTile.GetPos( x , y, mCellSize );
-				mVacuityTile.InitVacuity( this , x , y , 99 );
+				mVacuityTile.InitVacuity( this , x , y , RollTile.P_VACUITY );
 				mVacuityTile.mTrans.localPosition = originPos;
 				mVacuityTile.gameObject.SetActive( true );
 
@@ -749,10 +749,10 @@ public class RollBoard : MonoBehaviour
 		Vector3 originPos = Vector3.zero;
 		if( !mLastFixedShadowPoint.HasValue ){
 			if( mCurrentRoot.GetIsHaveToy ){
-				AudioSourceMgr.PlaySound( 515 );
+				AudioSourceMgr.PlaySound( RollSound.WRONG );
 				RollToyBar.instance.Retrieval( mCurrentRoot , false );
 			}else{
-				AudioSourceMgr.PlaySound( 515 );
+				AudioSourceMgr.PlaySound( RollSound.WRONG );
 				RollPoint sp = new RollPoint( mCurrentRoot.x , mCurrentRoot.y );
 				originPos = RollTile.PuzzleToWorld( sp , mCellSize );
 				originPos.z = 0;
@@ -772,10 +772,10 @@ public class RollBoard : MonoBehaviour
 			RollTile st         = GetAt( snapPoint.x , snapPoint.y );
 			if( !GetSwapIsEnable( st ) ){
 				if( mCurrentRoot.GetIsHaveToy ){
-					AudioSourceMgr.PlaySound( 515 );
+					AudioSourceMgr.PlaySound( RollSound.WRONG );
 					RollToyBar.instance.Retrieval( mCurrentRoot , false );
 				}else{
-					AudioSourceMgr.PlaySound( 515 );
+					AudioSourceMgr.PlaySound( RollSound.WRONG );
 					originPos = RollTile.GetPos( mCurrentRoot.x , mCurrentRoot.y, mCellSize );
 					originPos.z = 0;
 					mCurrentRoot.transform.localPosition = originPos;
@@ -797,8 +797,8 @@ public class RollBoard : MonoBehaviour
 					if( !RollTutorial.IsOnTutorial ){
 						RollToyBar.instance.Turn( this , mCurrentRoot );
 					}else{
-						int tographOrder = st.GetOrientation( );
-						bool isCorrect = tographOrder == block.pipeOrientation;
+						int placedOrientation = st.GetOrientation( );
+						bool isCorrect = placedOrientation == block.pipeOrientation;
 						RollToyBar.instance.Retrieval( mCurrentRoot , isCorrect );
 					}
 				}else{
@@ -825,36 +825,36 @@ public class RollBoard : MonoBehaviour
 			bool isNotVaildMove = !RollTutorial.IsCorrectMoveLikeTuto( his ) || ballRolling;
 			if( isNotVaildMove ){
 				mInputState = INPUT_STATE.CANCEL;
-				AudioSourceMgr.PlaySound( 515 );
+				AudioSourceMgr.PlaySound( RollSound.WRONG );
 				return false;
 			}
 		}
 
 		if (firstTile.IsDestination || firstTile.IsHome){
 			mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
 			return false;
 		}
 		if (secondTile.IsDestination || secondTile.IsHome){
 			mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
 			return false;
 		}
 		if( firstTile.IsLocked || ( secondTile.IsLocked && !secondTile.IsEmpty ) ){
 			mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
 			return false;
 		}
 
 		if (firstTile.IsEmpty && secondTile.IsEmpty) {
 			mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
 			return false;
 		}else if (firstTile.IsEmpty) mInputState = INPUT_STATE.CANCEL;
 
 		if( !demoBoard ){
 			if( !firstTile.IsEmpty || !secondTile.IsEmpty ){
-				AudioSourceMgr.PlaySound( 513 , false , 1f , -1f , 0f );
+				AudioSourceMgr.PlaySound( RollSound.MOVE , false , 1f , -1f , 0f );
 			}
 		}
 
@@ -904,8 +904,8 @@ public class RollBoard : MonoBehaviour
 		mInputState = INPUT_STATE.IDLE;
 		if( !demoBoard && !editorBoard )
 		{
-			int tutoSound = RollTutorial.IsOnTutorial ? 0 : 1;
-			M5UI2DParent.CallOnEvent( gSwapEvents[ tutoSound ] );
+			int swapEventIndex = RollTutorial.IsOnTutorial ? 0 : 1;
+			M5UI2DParent.CallOnEvent( gSwapEvents[ swapEventIndex ] );
 		}
 		return true;
 	}
@@ -952,12 +952,12 @@ public class RollBoard : MonoBehaviour
 		bool isCorrect = RollTutorial.IsCorrectMoveLikeTuto( his );
 		if( !demoBoard && !editorBoard && RollTutorial.IsOnTutorial && !isCorrect ){
 			mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
 			return;
 		}
 
 		if( !demoBoard ){
-			AudioSourceMgr.PlaySound( 513 );
+			AudioSourceMgr.PlaySound( RollSound.MOVE );
 		}
 		
 		if( !inv && !demoBoard && !editorBoard ){
@@ -980,13 +980,13 @@ public class RollBoard : MonoBehaviour
 		if( !inv ){
 			firstTile.Init( this , firstTile.x , firstTile.y , bs );
 		}else{
-			firstTile.InitVacuity( this , firstTile.x , firstTile.y , 99 );
+			firstTile.InitVacuity( this , firstTile.x , firstTile.y , RollTile.P_VACUITY );
 		}
 
 		if( !demoBoard && !editorBoard )
 		{
-			int tutoSound = RollTutorial.IsOnTutorial ? 0 : 1;
-			M5UI2DParent.CallOnEvent( gSwapEvents[ tutoSound ] );
+			int swapEventIndex = RollTutorial.IsOnTutorial ? 0 : 1;
+			M5UI2DParent.CallOnEvent( gSwapEvents[ swapEventIndex ] );
 		}
 	}
 
@@ -999,13 +999,13 @@ public class RollBoard : MonoBehaviour
         if (!demoBoard && !editorBoard && RollTutorial.IsOnTutorial && !isCorrect)
         {
             mInputState = INPUT_STATE.CANCEL;
-			AudioSourceMgr.PlaySound( 515 );
+			AudioSourceMgr.PlaySound( RollSound.WRONG );
             return;
         }
 
         if (!demoBoard)
         {
-            AudioSourceMgr.PlaySound( 513 );
+            AudioSourceMgr.PlaySound( RollSound.MOVE );
         }
 
         if (!inv && !demoBoard && !editorBoard)
@@ -1028,8 +1028,8 @@ public class RollBoard : MonoBehaviour
         firstTile.Rotate(inv,demoBoard);
         if (!demoBoard && !editorBoard)
         {
-            int tutoSound = RollTutorial.IsOnTutorial ? 0 : 1;
-            M5UI2DParent.CallOnEvent( gSwapEvents[ tutoSound ] );
+            int swapEventIndex = RollTutorial.IsOnTutorial ? 0 : 1;
+            M5UI2DParent.CallOnEvent( gSwapEvents[ swapEventIndex ] );
         }
 
     }
@@ -1043,7 +1043,7 @@ public class RollBoard : MonoBehaviour
 		CoroutineToolX.X_StartBoostCoroutine( this , "CoFlashWalkOver" , CoFlashWalkOver( flashParent , edgeColor ) );
 	}
 
-	IEnumerator CoFlashWalkOver( GameObject parent2 , Color edgeColor ){
+	IEnumerator CoFlashWalkOver( GameObject parent , Color edgeColor ){
 		yield return CoroutineTool.waitForSeconds_0_02;
 
 		var flashList = SharedList<GameObject>.GetList( );
@@ -1051,15 +1051,15 @@ public class RollBoard : MonoBehaviour
 
 		var walkOverList = RollRoadWay.mVec2WalkOver;
 
-		int num2 = walkOverList.Count;
-		for( int i=0; i<num2; ++i ){
+		int walkOverCount = walkOverList.Count;
+		for( int i=0; i<walkOverCount; ++i ){
 			var point = walkOverList[ i ];
 			RollTile t = GetAt( point.x , point.y );
 			if( t.IsHome || t.IsDestination )
 				continue;
 
 			string file = t.mSprite.fileUri;
-			GameObject GO = RollRoadWay.CreateWalkOver( parent2 , file , edgeColor );
+			GameObject GO = RollRoadWay.CreateWalkOver( parent , file , edgeColor );
 
 			flashList.Add( GO );
 

@@ -20,58 +20,58 @@ public class RollPathOverlay : MonoBehaviour
     public void Init(int x, int y, int cellSize, int orientation)
     {
         mPos = new Vector2(x, y);
-        string _mSprName = null;
-        float _mSprAngle = 0f;
+        string spriteName = null;
+        float angle = 0f;
 
         switch (orientation + 4)
         {
             case 0:
-                _mSprName = "colorline-overrange"; _mSprAngle = 0;
+                spriteName = "colorline-overrange"; angle = 0;
                 break;
             case 1:
-                _mSprName = "colorline-overrange"; _mSprAngle = 90;
+                spriteName = "colorline-overrange"; angle = 90;
                 break;
             case 2:
-                _mSprName = "colorline-overrange"; _mSprAngle = 180;
+                spriteName = "colorline-overrange"; angle = 180;
                 break;
             case 3:
-                _mSprName = "colorline-overrange"; _mSprAngle = 270;
+                spriteName = "colorline-overrange"; angle = 270;
                 break;
             case 5:
-                _mSprName = "colorline-vertical"; _mSprAngle = 0;
+                spriteName = "colorline-vertical"; angle = 0;
                 break;
             case 6:
-                _mSprName = "colorline-horizontal"; _mSprAngle = 0;
+                spriteName = "colorline-horizontal"; angle = 0;
                 break;
             case 7:
-                _mSprName = "colorline-round"; _mSprAngle = 90 + 180;
+                spriteName = "colorline-round"; angle = 90 + 180;
                 break;
             case 8:
-                _mSprName = "colorline-round"; _mSprAngle = 90 + 90;
+                spriteName = "colorline-round"; angle = 90 + 90;
                 break;
             case 9:
-                _mSprName = "colorline-round"; _mSprAngle = 90;
+                spriteName = "colorline-round"; angle = 90;
                 break;
             case 10:
-                _mSprName = "colorline-round"; _mSprAngle = 0;
+                spriteName = "colorline-round"; angle = 0;
                 break;
             case 11:
-                _mSprName = "vertical-half"; _mSprAngle = 0;
+                spriteName = "vertical-half"; angle = 0;
                 break;
             case 12:
-                _mSprName = "horizontal-half"; _mSprAngle = 0;
+                spriteName = "horizontal-half"; angle = 0;
                 break;
             case 13:
-                _mSprName = "vertical-half"; _mSprAngle = 180;
+                spriteName = "vertical-half"; angle = 180;
                 break;
             case 14:
-                _mSprName = "horizontal-half"; _mSprAngle = 180;
+                spriteName = "horizontal-half"; angle = 180;
                 break;
         }
         mPathSpr.alpha = 0f;
-        mPathSpr.spriteName = _mSprName;
+        mPathSpr.spriteName = spriteName;
         mPathSpr.MakePixelPerfect();
-        mTrans.localEulerAngles = new Vector3(0f, 0f, _mSprAngle);
+        mTrans.localEulerAngles = new Vector3(0f, 0f, angle);
     }
     public static int[] GetOrientationArray(SharedList<Vector2> paths)
     {
@@ -217,8 +217,8 @@ public class RollPathOverlay : MonoBehaviour
 
 
 
-    public static GameObject Create(GameObject parent2)
+    public static GameObject Create(GameObject parent)
     {
-        return parent2.SpawnGameObject("addons/rollfun/PathOverlay");
+        return parent.SpawnGameObject("addons/rollfun/PathOverlay");
     }
 }

@@ -84,8 +84,7 @@ public static class RollRoadWay
             }
         }
         
-        var BLK2 = GetBLOCK(0,0,pipeFinal,isGate);
-        SOURCES.Add(BLK2);
+        SOURCES.Add(GetBLOCK(0,0,pipeFinal,isGate));
     }
     
     public static RollData.BLOCK GetIsBLOCK(int pipeFinal,bool isGate){
@@ -124,12 +123,12 @@ public static class RollRoadWay
     public static void RandomRoadFill()
     {
         int CNT = SOURCES.Count;
-        int CNT2 = mGainRoadSel.Count;
-        while(CNT2<5){
-            int ROL = UnityEngine.Random.Range(0,CNT);
-            if(mGainRoadSel.Contains(ROL)==false){
-                mGainRoadSel.Add(ROL);
-                CNT2 = mGainRoadSel.Count;
+        int selectedCount = mGainRoadSel.Count;
+        while(selectedCount<5){
+            int pick = UnityEngine.Random.Range(0,CNT);
+            if(mGainRoadSel.Contains(pick)==false){
+                mGainRoadSel.Add(pick);
+                selectedCount = mGainRoadSel.Count;
             }
         }
     }
@@ -141,8 +140,8 @@ public static class RollRoadWay
         int gridIndex = 0;
         int CNTp = reachPath.sx.Length;
         for(int i=0;i<CNTp;i++){
-            int xF=(int)reachPath.sx[i];
-            int yF=(int)reachPath.sy[i];
+            int xF=reachPath.sx[i];
+            int yF=reachPath.sy[i];
             gridIndex = xF*lvSize+yF;
             if(list.Contains(gridIndex)==false){
                 list.Add(gridIndex);
@@ -152,8 +151,8 @@ public static class RollRoadWay
         if(reachPath.HaveSecondPath){
             CNTp = reachPath.zx.Length;
             for(int i=0;i<CNTp;i++){
-                int xF=(int)reachPath.zx[i];
-                int yF=(int)reachPath.zy[i];
+                int xF=reachPath.zx[i];
+                int yF=reachPath.zy[i];
                 gridIndex = xF*lvSize+yF;
                 if(list.Contains(gridIndex)==false){
                     list.Add(gridIndex);
@@ -165,17 +164,17 @@ public static class RollRoadWay
     public static void AddWalkOver(int x,int y){
         int CNT = mVec2WalkOver.Count;
         for(int i=0;i<CNT;i++){
-            var VEC2 = mVec2WalkOver[i];
-            if(VEC2.x==x && VEC2.y==y){
+            var point = mVec2WalkOver[i];
+            if(point.x==x && point.y==y){
                 return;
             }
         }
         mVec2WalkOver.Add(new RollPoint(x,y));
     }
 
-    public static GameObject CreateWalkOver(GameObject parent2,string file,Color edgeColor)
+    public static GameObject CreateWalkOver(GameObject parent,string file,Color edgeColor)
     {
-        var go = PrefabPoolExtensions.SpawnGameObject(parent2,"addons/rollfun/RollWalkOver");
+        var go = PrefabPoolExtensions.SpawnGameObject(parent,"addons/rollfun/RollWalkOver");
         var tex2d = go.X_GetComponent<NGUILazyTexture>();
         if(tex2d!=null){
             tex2d.fileUri = file;
@@ -252,10 +251,9 @@ public class RollPuzzle : MonoBehaviour
             return;
         }
 
-        var selo = main;
-        if (selo.mBoard != null)
+        if (main.mBoard != null)
         {
-            selo.mBoard.CheckPath();
+            main.mBoard.CheckPath();
         }
     }
 	
@@ -304,9 +302,9 @@ public class RollPuzzle : MonoBehaviour
             mBoard.CreateIsVacuityTile();
             
             mBoard.mDashBound = dashBoard;
-            var is0 = M5UIPrefs.GO_FindCall_X(dashBoard,"0");
-            if(is0!=null){
-                mBoard.mDashLine = is0.X_GetComponent<DashBound>();
+            var dashLineGo = M5UIPrefs.GO_FindCall_X(dashBoard,"0");
+            if(dashLineGo!=null){
+                mBoard.mDashLine = dashLineGo.X_GetComponent<DashBound>();
             }
         }
 
@@ -420,12 +418,12 @@ public class RollPuzzle : MonoBehaviour
 		mBoard.GetNonVisitedTiles(ref list);
 
 		float delays = 0.64f;
-		int CNT1 = list.Count;
-		if(CNT1 > 0)
+		int nonVisitedCount = list.Count;
+		if(nonVisitedCount > 0)
 		{
             delays = 0.38f;
 
-			for(int i=0;i<CNT1;i++)
+			for(int i=0;i<nonVisitedCount;i++)
 			{
                 var tile = list[i];
                 tile.BreakAway();
@@ -434,12 +432,12 @@ public class RollPuzzle : MonoBehaviour
 			}
 		}
 		
-        int CNT2 = RollRoadWay.mVec2WalkOver.Count;
-		if(CNT2 > 0){
-			if(CNT1 > 0){
-				delays += CNT2*0.02f + 1.2f;
+        int walkOverCount = RollRoadWay.mVec2WalkOver.Count;
+		if(walkOverCount > 0){
+			if(nonVisitedCount > 0){
+				delays += walkOverCount*0.02f + 1.2f;
 			}else{
-				delays = CNT2*0.02f + 1.2f;
+				delays = walkOverCount*0.02f + 1.2f;
 			}
 		}
 		SharedList<RollTile>.PutList(list);
@@ -451,17 +449,17 @@ public class RollPuzzle : MonoBehaviour
 	{
         int[] orientation = RollPathOverlay.GetOrientationArray(list);
 
-        int path = list.Count;
-        for (int i = 0; i < path; i++)
+        int count = list.Count;
+        for (int i = 0; i < count; i++)
         {
             int x = (int)list[i].x;
             int y = (int)list[i].y;
             int ori = orientation[i];
             if (ori <= 10)
             {
-                var posZ = (Vector2)RollTile.GetOverReachPos(ori);
+                var reachOffset = (Vector2)RollTile.GetOverReachPos(ori);
                 var pos = RollTile.GetPos(x, y, BoardSize);
-                var posNgui = new Vector3(pos.x + posZ.x, pos.y + posZ.y, 0.0F);
+                var posNgui = new Vector3(pos.x + reachOffset.x, pos.y + reachOffset.y, 0.0F);
 
                 var go = RollPathOverlay.Create(this.pathBoard);
                 go.transform.localScale = Vector3.one * 0.7f;
@@ -507,8 +505,8 @@ public class RollPuzzle : MonoBehaviour
             Vector2Int vec2 = Vector2Int.zero;
 
             list.Clear();
-            int path = mReachPathXY.sx.Length;
-            for (int i = 0; i < path; i++)
+            int count = mReachPathXY.sx.Length;
+            for (int i = 0; i < count; i++)
             {
                 vec2.x = mReachPathXY.sx[i];
                 vec2.y = mReachPathXY.sy[i];
@@ -521,8 +519,8 @@ public class RollPuzzle : MonoBehaviour
             if (mReachPathXY.HaveSecondPath)
             {
                 list.Clear();
-                path = mReachPathXY.zx.Length;
-                for (int i = 0; i < path; i++)
+                count = mReachPathXY.zx.Length;
+                for (int i = 0; i < count; i++)
                 {
                     vec2.x = mReachPathXY.zx[i];
                     vec2.y = mReachPathXY.zy[i];
@@ -553,8 +551,8 @@ public class RollPuzzle : MonoBehaviour
         
 		mDashSeqs.SetAutoKill(false).SetDelay(0.28f);
 
-		int CNTer = mOverlayPaths.Count;
-		for(int i=0;i<CNTer;i++)
+		int count = mOverlayPaths.Count;
+		for(int i=0;i<count;i++)
 		{
 			var item = mOverlayPaths[i];
             var ro = item.X_GetComponent<RollPathOverlay>();
@@ -569,21 +567,21 @@ public class RollPuzzle : MonoBehaviour
 			return;
 		}
 		
-		var board = RollPuzzle.main;
-		var GO = PrefabPoolExtensions.SpawnGameObject(board.TutoCombat,"addons/rollfun/CombatText");
-		var ui2d = GO.X_GetComponent<UILabel>();
+		var puzzle = RollPuzzle.main;
+		var GO = PrefabPoolExtensions.SpawnGameObject(puzzle.TutoCombat,"addons/rollfun/CombatText");
+		var label = GO.X_GetComponent<UILabel>();
 		
-		if(ui2d!=null){
-			ui2d.alpha = 1f;
+		if(label!=null){
+			label.alpha = 1f;
 			if(value>0){
-				ui2d.text = value.X_IntToString();
-				ui2d.color = Color.white;
+				label.text = value.X_IntToString();
+				label.color = Color.white;
 			}else{
-				ui2d.text = value.X_IntToString();
-				ui2d.color = Color.red;
+				label.text = value.X_IntToString();
+				label.color = Color.red;
 			}
 			var vecItem = GO_TILE.transform.position;
-			var item = board.TutoCombat.transform;
+			var item = puzzle.TutoCombat.transform;
 			var vecLocal = item.InverseTransformPoint(vecItem);
 			GO.transform.localPosition = vecLocal;
 			
@@ -634,8 +632,8 @@ public class RollPuzzle : MonoBehaviour
             var tran = Container.transform;
             var scale = tran.localScale;
 
-            float scYMax = mSticker.rawWidth;
-            topYMargin = 8 + Mathf.RoundToInt(scYMax * scale.x);
+            float rawWidth = mSticker.rawWidth;
+            topYMargin = 8 + Mathf.RoundToInt(rawWidth * scale.x);
         }else{
             return;
         }
@@ -647,22 +645,21 @@ public class RollPuzzle : MonoBehaviour
             
             mTrans.localPosition = Vector3.zero;
             
-            var pictranm = mTrans;
-            var pos0 = pictranm.InverseTransformPoint(this.topPosition.transform.position);
-            var posBot = pictranm.InverseTransformPoint(this.bottomPosition.transform.position);
+            var pos0 = mTrans.InverseTransformPoint(this.topPosition.transform.position);
+            var posBot = mTrans.InverseTransformPoint(this.bottomPosition.transform.position);
             int heighty = Mathf.CeilToInt(pos0.y-posBot.y);//目前高度
             int picTop = Mathf.CeilToInt(pos0.y) - heighty/2;//原本板面最上到像素距離(像素單位)
             if((picTop & 1)==1){
                 picTop++;
             }
             
-            var itran = TutoScale.transform;
-            itran.localScale = new Vector3(zoomScale,zoomScale,1f);
+            var tutoScaleTrans = TutoScale.transform;
+            tutoScaleTrans.localScale = new Vector3(zoomScale,zoomScale,1f);
             
             mTrans.localPosition = new Vector3(pos0.x,picTop,0);
             
-            var tutoScale = TutoBoard.transform;
-            tutoScale.localScale = new Vector3(zoomScale,zoomScale,1f);
+            var tutoTrans = TutoBoard.transform;
+            tutoTrans.localScale = new Vector3(zoomScale,zoomScale,1f);
             
             topPosition.gameObject.SetActive(false);
             bottomPosition.gameObject.SetActive(false);
@@ -678,8 +675,6 @@ public class RollPuzzle : MonoBehaviour
             return 0;
         }
 
-        var main2 = main;
-        
         int index = LuaRgsHelper.Get<int>(1);
         int lastWalk = LuaRgsHelper.Get<int>(2);
         bool isTuto = false;
@@ -687,14 +682,13 @@ public class RollPuzzle : MonoBehaviour
         if (LuaRgsHelper.IsType(3, typeof(bool))){
             isTuto = LuaRgsHelper.Get<bool>(3);
         }
-        int brdType = 0;
+        int gameType = 0;
         if (LuaRgsHelper.IsType(4, typeof(int))){
-            brdType = LuaRgsHelper.Get<int>(4);
+            gameType = LuaRgsHelper.Get<int>(4);
         }
-        RollGameMode.mGameInt = (RollGameType)(byte)brdType;
+        RollGameMode.mGameInt = (RollGameType)(byte)gameType;
 
-        string namedpk = RollGlobal.mPackageName;
-        main2.LoadLevel(namedpk, index, lastWalk, isTuto);
+        main.LoadLevel(RollGlobal.mPackageName, index, lastWalk, isTuto);
 
         return 0;
     }
@@ -723,21 +717,19 @@ public class RollPuzzle : MonoBehaviour
             return 1;
         }
 
-        var boards = RollPuzzle.main;
-        if (boards == null)
+        if (RollPuzzle.main == null)
         {
             LuaRgsHelper.Put(0);
             return 1;
         }
 
-        var mainnt = RollPuzzle.main;
-        if (mainnt.mBoard.GetStateIsClear)
+        if (RollPuzzle.main.mBoard.GetStateIsClear)
         {
             LuaRgsHelper.Put(0);
             return 1;
         }
 
-        if (mainnt.GetIsOverlayPaths())
+        if (RollPuzzle.main.GetIsOverlayPaths())
         {
             LuaRgsHelper.Put(0);
             return 1;//外界給屏蔽
@@ -774,9 +766,9 @@ public class RollPuzzle : MonoBehaviour
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     static int TOLUA_GetIsTutoLevel(IntPtr L)
     {
-        string rang = LuaRgsHelper.Get<string>(1);
+        string packageName = LuaRgsHelper.Get<string>(1);
         int index = LuaRgsHelper.Get<int>(2);
-        var tutoSteps = RollTutorial.GetLevelTutos(rang,index);
+        var tutoSteps = RollTutorial.GetLevelTutos(packageName,index);
         if (tutoSteps != null) {
             LuaRgsHelper.Put(tutoSteps.Count > 0);
         }else{
@@ -788,8 +780,7 @@ public class RollPuzzle : MonoBehaviour
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     static int TOLUA_StartTuto(IntPtr L)
     {
-        var gotto = RollPuzzle.main;
-        if (gotto == null)
+        if (RollPuzzle.main == null)
         {
             return 0;
         }
@@ -798,8 +789,8 @@ public class RollPuzzle : MonoBehaviour
         if (main.mIsTutorial)
         {
             int index = LuaRgsHelper.Get<int>(1);
-            string rang = RollGlobal.mPackageName;
-            main.mTutoControl.InitTuto(rang, index, false);
+            string packageName = RollGlobal.mPackageName;
+            main.mTutoControl.InitTuto(packageName, index, false);
         }
 
         return 0;
@@ -857,8 +848,7 @@ public class RollPuzzle : MonoBehaviour
         }
 
         var main = RollPuzzle.main;
-        var clevok = main.mBoard.GetStateIsClear;
-        LuaRgsHelper.Put(clevok);
+        LuaRgsHelper.Put(main.mBoard.GetStateIsClear);
 
         return 1;
     }

@@ -156,20 +156,20 @@ public class RollTile : MonoBehaviour
 		this.mVelocity = new Vector3(x, 4f, 0) * PixelSizeF;
 	}
 
-	public void InitToy( RollBoard mboard )
+	public void InitToy( RollBoard board )
 	{
 		this.ResetInternal();
-		this.mBoard = mboard;
+		this.mBoard = board;
 		this.x = 0;
 		this.y = 0;
         this.mProp = 0;
 		this.mHaveToy = true;
 	}
 
-	public void InitVacuity( RollBoard mboard, int _x, int _y, int pipeFinal )
+	public void InitVacuity( RollBoard board, int _x, int _y, int pipeFinal )
 	{
 		this.ResetInternal();
-		this.mBoard = mboard;
+		this.mBoard = board;
 		this.x = _x;
 		this.y = _y;
         this.mProp = 0;
@@ -189,26 +189,26 @@ public class RollTile : MonoBehaviour
 		this.HaveVehicle = RollRoadWay.GetIsVehicle(idx);
 	}
 	
-	public void Init( RollBoard mboard, int _x, int _y, RollData.BLOCK bs )
+	public void Init( RollBoard board, int _x, int _y, RollData.BLOCK bs )
 	{
 		this.ResetInternal();
-		this.mBoard = mboard;
+		this.mBoard = board;
 		this.x = _x;
 		this.y = _y;
         this.mProp = 0;
 
 		if (bs.isHome) {
-			this.mProp |= (1 << 3) | (1 << 0); //x1001
+			this.mProp |= P_FIXED | P_BEGIN; //x1001
 			this.mIsDoubleBall = bs.isDoubleBall;
 		}
 		else if (bs.isDestination) {
-			this.mProp |= (1 << 1) | (1 << 3); //x1010
+			this.mProp |= P_END | P_FIXED; //x1010
 		}
 		if (bs.canRotate && bs.pipeOrientation != (int)RollTile.Path.NONE) {
-			this.mProp |= (1 << 2);
+			this.mProp |= P_ROTATE;
 		}
 		if (bs.isLocked && bs.pipeOrientation != (int)RollTile.Path.NONE) {
-			this.mProp |= (1 << 3);
+			this.mProp |= P_FIXED;
 		}
 
 		this.mIsValveGate = bs.isValveGate;
@@ -381,7 +381,7 @@ public class RollTile : MonoBehaviour
 
 	public bool CanRotate
 	{
-		get { return ((this.mProp & (1 << 2))) == (1 << 2); }
+		get { return (this.mProp & P_ROTATE) == P_ROTATE; }
 	}
 	public bool IsDoubleBall
 	{
@@ -413,17 +413,17 @@ public class RollTile : MonoBehaviour
 
 	public bool IsLocked
 	{
-		get { return ((this.mProp & (1 << 3))) == (1 << 3); }
+		get { return (this.mProp & P_FIXED) == P_FIXED; }
 	}
 
 	public bool IsHome
 	{
-		get { return ((this.mProp & (1 << 0))) == (1 << 0); }
+		get { return (this.mProp & P_BEGIN) == P_BEGIN; }
 	}
 
 	public bool IsDestination
 	{
-		get { return ((this.mProp & (1 << 1))) == (1 << 1); }
+		get { return (this.mProp & P_END) == P_END; }
 	}
 
 	public bool IsDualBend
@@ -594,38 +594,38 @@ public class RollTile : MonoBehaviour
 	
 	public static RollDirInt MOD( RollDirInt dir, RollDirInt fromDir )
 	{
-		int st =(int)fromDir;
-		int nd = (int)dir;
-		return (RollDirInt)(nd % st);
+		int divisor =(int)fromDir;
+		int value = (int)dir;
+		return (RollDirInt)(value % divisor);
 	}
 
 	public void SetHome()
 	{
 		NonIO();
-		this.mProp |= (1 << 0);
+		this.mProp |= P_BEGIN;
 	}
 	
 	public void SetDestination()
 	{
 		NonIO();
-		this.mProp |= (1 << 1);
+		this.mProp |= P_END;
 	}
 	
 	public void NonIO()
 	{
-		this.mProp &= ~(1 << 1);
-		this.mProp &= ~(1 << 0);
+		this.mProp &= ~P_END;
+		this.mProp &= ~P_BEGIN;
 	}
 	
 	public void SetLock()
 	{
-		this.mProp |= (1 << 3);
+		this.mProp |= P_FIXED;
         this.ApplySprite();
 	}
 	
 	public void SetUnLock()
 	{
-		this.mProp &= ~(1 << 3);
+		this.mProp &= ~P_FIXED;
         this.ApplySprite();
 	}
 
@@ -643,13 +643,13 @@ public class RollTile : MonoBehaviour
 	
 	public void SetRotate()
 	{
-		this.mProp |= (1 << 2);
+		this.mProp |= P_ROTATE;
         this.ApplySprite();
 	}
 	
 	public void SetUnRotate()
 	{
-		this.mProp &= ~(1 << 2);
+		this.mProp &= ~P_ROTATE;
         this.ApplySprite();
 	}
 
@@ -690,14 +690,14 @@ public class RollTile : MonoBehaviour
 		if (inv) {
 			mDirInt = RotateDir(this.mDirInt, 3);
 			if (this.IsDualBend) {
-				if (mDirInt == RollDirInt.DOWN || mDirInt == 0) {
+				if (mDirInt == RollDirInt.DOWN || mDirInt == RollDirInt.LEFT) {
 					mDirInt = RotateDir(this.mDirInt, 2);
 				}
 			}
 		} else {
 			mDirInt = RotateDir(this.mDirInt, 1);
 			if (this.IsDualBend) {
-				if (this.mDirInt == RollDirInt.DOWN || this.mDirInt == (RollDirInt)0x00) {
+				if (this.mDirInt == RollDirInt.DOWN || this.mDirInt == RollDirInt.LEFT) {
 					this.mDirInt = RotateDir(this.mDirInt, 2);
 				}
 			}
@@ -754,7 +754,7 @@ public class RollTile : MonoBehaviour
 	void GainStarInner(bool star1 = true)
 	{
 		int goalStarIndex = Mathf.Min(3, mBoard.mGainStars + 1);
-		AudioSourceMgr.PlaySound(520);
+		AudioSourceMgr.PlaySound(RollSound.STAR);
 		M5UI2DParent.CallOnEvent( "BLOCKFUN_GAINSTAR", goalStarIndex );
 		mBoard.mGainStars = goalStarIndex;
 
@@ -860,11 +860,11 @@ public class RollTile : MonoBehaviour
 			this.mTrans.localEulerAngles = new Vector3(0, 0, angle * sign * mRollAngle);
 			this.mTrans.localPosition += this.mVelocity * deltaTime * 2f;
 			
-			Vector3 tmpao = this.mTrans.localPosition;
-			this.mTrans.localPosition = new Vector3(tmpao.x, tmpao.y, 0);
+			Vector3 pos = this.mTrans.localPosition;
+			this.mTrans.localPosition = new Vector3(pos.x, pos.y, 0);
 			mVelocity.y += -30f * deltaTime * PixelSizeF;
 			
-			if (Mathf.FloorToInt(tmpao.y) < -700)
+			if (Mathf.FloorToInt(pos.y) < -700)
 			{
 				this.mDisappear = false;
 				this.mRollAngle = 0f;
@@ -925,25 +925,25 @@ public class RollTile : MonoBehaviour
 		this.gameObject.GreenRecycle();
 	}
 
-	public static GameObject Create( GameObject parent2 )
+	public static GameObject Create( GameObject parent )
 	{
-		return parent2.SpawnGameObject( "addons/rollfun/RollTile" );
+		return parent.SpawnGameObject( "addons/rollfun/RollTile" );
 	}
 
-	public static RollTile CreateVacuity( GameObject parent2 )
+	public static RollTile CreateVacuity( GameObject parent )
 	{
-		RollTile ret = parent2.Spawn<RollTile>( "addons/rollfun/RollTileVacuity", Vector3.zero );
+		RollTile ret = parent.Spawn<RollTile>( "addons/rollfun/RollTileVacuity", Vector3.zero );
 		return ret;
 	}
 
-	public static GameObject CreateStarFX( GameObject parent2 )
+	public static GameObject CreateStarFX( GameObject parent )
 	{
-		GameObject rect = parent2.SpawnGameObject( "addons/rollfun/NovaMover" );
-		GameIndexComponent goalStars = rect.X_GetComponent<GameIndexComponent>();
+		GameObject starFX = parent.SpawnGameObject( "addons/rollfun/NovaMover" );
+		GameIndexComponent goalStars = starFX.X_GetComponent<GameIndexComponent>();
 		if (goalStars == null) {
-			rect.AddComponent<GameIndexComponent>(  );
+			starFX.AddComponent<GameIndexComponent>(  );
 		}
-		return rect;
+		return starFX;
 	}
 
 	void Awake()
@@ -953,47 +953,47 @@ public class RollTile : MonoBehaviour
 
 		this.mBallset = M5UIPrefs.GO_FindCall_X( mGo, "POSXI" );
 		
-		GameObject sTmp = M5UIPrefs.GO_FindCall_X( mGo, "Tile2" );
-		if (sTmp != null) {
-			this.mSprite = sTmp.X_GetComponent<NGUILazyTexture>();
+		GameObject tileGo = M5UIPrefs.GO_FindCall_X( mGo, "Tile2" );
+		if (tileGo != null) {
+			this.mSprite = tileGo.X_GetComponent<NGUILazyTexture>();
 		}
 
-		GameObject sTmp2 = M5UIPrefs.GO_FindCall_X( mGo, "XSpr" );
-		if (sTmp2 != null) {
-			this.mStillSpr = sTmp2.X_GetComponent<NGUILazyTexture>();
+		GameObject stillGo = M5UIPrefs.GO_FindCall_X( mGo, "XSpr" );
+		if (stillGo != null) {
+			this.mStillSpr = stillGo.X_GetComponent<NGUILazyTexture>();
 		}
 		
-		GameObject sTmp3 = M5UIPrefs.GO_FindCall_X( mGo, "RotSpr" );
-		if (sTmp3 != null) {
-			this.mRotateSpr = sTmp3.X_GetComponent<UISprite>();
-			this.mRotateTrans = sTmp3.transform;
+		GameObject rotateGo = M5UIPrefs.GO_FindCall_X( mGo, "RotSpr" );
+		if (rotateGo != null) {
+			this.mRotateSpr = rotateGo.X_GetComponent<UISprite>();
+			this.mRotateTrans = rotateGo.transform;
 		}
 
-		GameObject sTmp4 = M5UIPrefs.GO_FindCall_X( mGo, "Star" );
-		if (sTmp4 != null) {
-			this.mStarSpr = sTmp4.X_GetComponent<UISprite>();
-			this.mStarTrans = sTmp4.transform;
+		GameObject starGo = M5UIPrefs.GO_FindCall_X( mGo, "Star" );
+		if (starGo != null) {
+			this.mStarSpr = starGo.X_GetComponent<UISprite>();
+			this.mStarTrans = starGo.transform;
 		}
 
-		GameObject sTmp5 = M5UIPrefs.GO_FindCall_X( mGo, "Star2" );
-		if (sTmp5 != null) {
-			this.mStarSpr2 = sTmp5.X_GetComponent<UISprite>();
-			this.mStar2Trans = sTmp5.transform;
+		GameObject star2Go = M5UIPrefs.GO_FindCall_X( mGo, "Star2" );
+		if (star2Go != null) {
+			this.mStarSpr2 = star2Go.X_GetComponent<UISprite>();
+			this.mStar2Trans = star2Go.transform;
 		}
 
-		GameObject sTmp6 = M5UIPrefs.GO_FindCall_X( mGo, "Valve/POLE" );
-		if (sTmp6 != null) {
-			this.mValveSpr = sTmp6.X_GetComponent<UISprite>();
+		GameObject valvePoleGo = M5UIPrefs.GO_FindCall_X( mGo, "Valve/POLE" );
+		if (valvePoleGo != null) {
+			this.mValveSpr = valvePoleGo.X_GetComponent<UISprite>();
 		}
-		GameObject sTmp7 = M5UIPrefs.GO_FindCall_X( mGo, "Valve" );
-		if (sTmp7 != null) {
-			this.mValveTrans = sTmp7.transform;
+		GameObject valveGo = M5UIPrefs.GO_FindCall_X( mGo, "Valve" );
+		if (valveGo != null) {
+			this.mValveTrans = valveGo.transform;
 			this.mValveTrans.rotation = Quaternion.identity;
 		}
 
-		GameObject sTmp8 = M5UIPrefs.GO_FindCall_X( mGo, "VehicleSpr" );
-		if (sTmp8 != null) {
-			this.mVehicleSpr = sTmp8.X_GetComponent<NGUILazyTexture>();
+		GameObject vehicleGo = M5UIPrefs.GO_FindCall_X( mGo, "VehicleSpr" );
+		if (vehicleGo != null) {
+			this.mVehicleSpr = vehicleGo.X_GetComponent<NGUILazyTexture>();
 		}
 
 		mCollider = this.gameObject.X_GetComponent<Collider>();
@@ -1294,7 +1294,7 @@ public class RollTile : MonoBehaviour
 			this.ToggleStillSprite();
 		}
 
-		if ((this.mProp & (1 << 2)) == (1 << 2))
+		if ((this.mProp & P_ROTATE) == P_ROTATE)
 		{
 			this.mRotateSpr.gameObject.SetActive( true );
 		}
@@ -1503,7 +1503,7 @@ public class RollTile : MonoBehaviour
 		Vector3 rot = Vector3.zero;
 		if (this.mPath == RollTile.Path.STRAIGHT)
 		{
-			rot = new Vector3(0f, (float)ROT_SPEED, 0f);
+			rot = new Vector3(0f, ROT_SPEED, 0f);
 		}
 		else if (this.mPath == RollTile.Path.BEND)
 		{
@@ -1618,7 +1618,7 @@ public class RollTile : MonoBehaviour
 		}
 		else if (mPath == RollTile.Path.DUALBEND)
 		{
-			if (mDirInt == 0 || mDirInt == RollDirInt.RIGHT)
+			if (mDirInt == RollDirInt.LEFT || mDirInt == RollDirInt.RIGHT)
 			{
 				shape = "left-double";
 			}
@@ -1629,7 +1629,7 @@ public class RollTile : MonoBehaviour
 		}
 		else if (mPath == RollTile.Path.STRAIGHT)
 		{
-			if (mDirInt == 0 || mDirInt == RollDirInt.RIGHT)
+			if (mDirInt == RollDirInt.LEFT || mDirInt == RollDirInt.RIGHT)
 			{
 				shape = "horizontal";
 			}
@@ -1840,7 +1840,7 @@ public class RollTile : MonoBehaviour
 		System.Array.Copy( buffer.buffer, 0, ret, 0, buffer.Count );
 		SharedList<Vector3>.PutList(buffer);
 
-		if (fromDir != 0x00) {
+		if (fromDir != RollDirInt.LEFT) {
 			System.Array.Reverse( ret );
 		}
 		return ret;
@@ -1858,13 +1858,13 @@ public class RollTile : MonoBehaviour
 			ret = (calcDir2 == RollDirInt.RIGHT) || (calcDir2 == RollDirInt.LEFT);
 			break;
 		case RollTile.Path.BEND:
-			ret = (calcDir2 == 0x00) || (calcDir2 == RollDirInt.DOWN);
+			ret = (calcDir2 == RollDirInt.LEFT) || (calcDir2 == RollDirInt.DOWN);
 			break;
 		case RollTile.Path.HALF:
 			ret = (calcDir2 == RollDirInt.LEFT);
 			break;
 		case RollTile.Path.CROSS:
-			ret = (calcDir2 == 0x00) || (calcDir2 == RollDirInt.DOWN);
+			ret = (calcDir2 == RollDirInt.LEFT) || (calcDir2 == RollDirInt.DOWN);
 			break;
 		case RollTile.Path.BEND2:
 			if (mIsValveGate)
@@ -1873,7 +1873,7 @@ public class RollTile : MonoBehaviour
 			}
 			else
 			{
-				ret = (calcDir2 == 0x00) || (calcDir2 == RollDirInt.DOWN);
+				ret = (calcDir2 == RollDirInt.LEFT) || (calcDir2 == RollDirInt.DOWN);
 			}
 			break;
 		case RollTile.Path.BEND3:
@@ -1883,7 +1883,7 @@ public class RollTile : MonoBehaviour
 			}
 			else
 			{
-				ret = (calcDir2 == 0x00) || (calcDir2 == RollDirInt.DOWN);
+				ret = (calcDir2 == RollDirInt.LEFT) || (calcDir2 == RollDirInt.DOWN);
 			}
 			break;
 		case RollTile.Path.DUALBEND:
@@ -1981,7 +1981,7 @@ public class RollTile : MonoBehaviour
 			{
 				localOffset.y = (-0.268f);
 			}
-			else if (d == 0x00)
+			else if (d == RollDirInt.LEFT)
 			{
 				localOffset.x = (-0.268f);
 			}
@@ -2042,7 +2042,7 @@ public class RollTile : MonoBehaviour
 
 	public Vector2 GetVector2()
 	{
-		return new Vector2( (float)x, (float)y );
+		return new Vector2( x, y );
 	}
 
 	public void GainIsHaveStar()
@@ -2143,7 +2143,7 @@ public class RollTile : MonoBehaviour
 			calcDir2 = RotateDir(calcDir2, 2);
 			break;
 		case RollTile.Path.BEND:
-			if (calcDir2 == 0x00)
+			if (calcDir2 == RollDirInt.LEFT)
 			{
 				calcDir2 = RollDirInt.DOWN;
 			}
@@ -2206,7 +2206,7 @@ public class RollTile : MonoBehaviour
 		}
 		if (mPath == RollTile.Path.STRAIGHT)
 		{
-			if (mDirInt == 0x00 || mDirInt == RollDirInt.RIGHT)
+			if (mDirInt == RollDirInt.LEFT || mDirInt == RollDirInt.RIGHT)
 			{
 				return 2;
 			}
@@ -2222,7 +2222,7 @@ public class RollTile : MonoBehaviour
 			{
 				return 4;
 			}
-			if (mDirInt == 0x00)
+			if (mDirInt == RollDirInt.LEFT)
 			{
 				return 5;
 			}
@@ -2246,7 +2246,7 @@ public class RollTile : MonoBehaviour
 		}
 		if (mPath == RollTile.Path.DUALBEND)
 		{
-			if (mDirInt == 0x00 || mDirInt == RollDirInt.RIGHT)
+			if (mDirInt == RollDirInt.LEFT || mDirInt == RollDirInt.RIGHT)
 			{
 				return 12;
 			}

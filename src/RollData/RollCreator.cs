@@ -14,23 +14,23 @@ public class RollCreator
 		mBoard.editorBoard = true;
 	}
 
-	public static RollBlockInfo GetBoard(RollBoard mboard, int cellSize = 0)
+	public static RollBlockInfo GetBoard(RollBoard board, int cellSize = 0)
 	{
-		var count = mboard.mCellSize;
+		var count = board.mCellSize;
 		var item = new RollBlockInfo();
 		item.mCellSize = count;
 		item.mBlocks = new RollData.BLOCK[count * count];
 
-		var autoCnt = 0;
+		var blockIndex = 0;
 		for (var y = 0; y < count; ++y)
 		{
 			for (var x = 0; x < count; ++x)
 			{
-				var tile = mboard.GetAt(y, x);
+				var tile = board.GetAt(y, x);
 				if (tile == null)
 					continue;
-				item.mBlocks[autoCnt] = tile.GetBLOCK();
-				autoCnt++;
+				item.mBlocks[blockIndex] = tile.GetBLOCK();
+				blockIndex++;
 			}
 		}
 		return item;
@@ -56,9 +56,9 @@ public class RollCreator
 		return RollDirInt.DOWN;
 	}
 
-	public bool GetReachSolvePath(RollTile tile2, ref SharedList<Vector2Int> list, bool isGateSwap)
+	public bool GetReachSolvePath(RollTile homeTile, ref SharedList<Vector2Int> list, bool isGateSwap)
 	{
-		var result = mBoard.GetReachLast(tile2, tile2.mDirInt);
+		var result = mBoard.GetReachLast(homeTile, homeTile.mDirInt);
 		if (result.Count < 1)
 		{
 			M5UI2DParent.CallOnEvent("BLOCKFUN_GOAL_IS_NULL");
@@ -71,7 +71,7 @@ public class RollCreator
 			return false;
 		}
 
-		list.Add(new Vector2Int(tile2.x, tile2.y));
+		list.Add(new Vector2Int(homeTile.x, homeTile.y));
 		for (int i = 0; i < result.Count - 1; ++i)
 			list.Add(new Vector2Int(result[i].x, result[i].y));
 
@@ -79,8 +79,7 @@ public class RollCreator
 		{
 			for (int i = 0; i < result.Count - 1; ++i)
 			{
-				var s = result[i].mIsValveGate;
-				result[i].mIsValveGate = !s;
+				result[i].mIsValveGate = !result[i].mIsValveGate;
 			}
 		}
 		return true;
