@@ -163,51 +163,51 @@ namespace Waste.Excel
             return fields.Length;
         }
 
-        Line AppendLine(Line n, ref Int32 t)
+        Line AppendLine(Line line, ref Int32 cellIndex)
         {
-            if (t > 0)
+            if (cellIndex > 0)
             {
-                if (n.Owner != null)
+                if (line.Owner != null)
                 {
                     bool added = false;
-                    foreach (String s in n.Cells)
+                    foreach (String s in line.Cells)
                     {
                         if (s != null && s.Length > 0)
                         {
-                            Lines.Add(n);
+                            Lines.Add(line);
                             added = true;
                             break;
                         }
                     }
                     if (!added)
                     {
-                        t = 0;
-                        return n;
+                        cellIndex = 0;
+                        return line;
                     }
                 }
             }
             else
             {
-                if (n != null)
+                if (line != null)
                 {
-                    return n;
+                    return line;
                 }
             }
-            t = 0;
-            n = new Line();
-            n.Owner = this;
-            n.Cells = new String[Fields.Count];
-            return n;
+            cellIndex = 0;
+            line = new Line();
+            line.Owner = this;
+            line.Cells = new String[Fields.Count];
+            return line;
         }
 
-        unsafe void AppendText(Line n, ref Int32 t, char* data, Int32 startPos, Int32 pos)
+        unsafe void AppendText(Line line, ref Int32 cellIndex, char* data, Int32 startPos, Int32 pos)
         {
-            if (t >= Fields.Count)
+            if (cellIndex >= Fields.Count)
             {
                 return;
             }
-            n.Cells[t] = new String(data, startPos, pos - startPos);
-            ++t;
+            line.Cells[cellIndex] = new String(data, startPos, pos - startPos);
+            ++cellIndex;
         }
 
         public void CreateFields(Int32 cnt)
@@ -303,134 +303,134 @@ namespace Waste.Excel
             Marshal.FreeHGlobal(newData);
         }
 
-		public unsafe void LoadChars(char* pBytes, Int32 end)
+		public unsafe void LoadChars(char* pChars, Int32 end)
         {
-			Int32 s = 0;
+			Int32 pos = 0;
 			if (Fields == null || Fields.Fields == null)
 			{
-				Int32 fieldCnt = ParseTitle(pBytes, end);
+				Int32 fieldCnt = ParseTitle(pChars, end);
 				CreateFields(fieldCnt);
 			}
-			Int32 fi = 0;
-			Line line = AppendLine(null, ref fi);
+			Int32 cellIndex = 0;
+			Line line = AppendLine(null, ref cellIndex);
 			if (IgnoreTitle)
 			{
 				line.Owner = null;
 			}
-			Int32 p = s;
-			while (s < end)
+			Int32 cellStart = pos;
+			while (pos < end)
 			{
-				switch (pBytes[s])
+				switch (pChars[pos])
 				{
 					case '\t':
 						{
-							AppendText(line, ref fi, pBytes, p, s);
-							p = s + 1;
-							s = p;
+							AppendText(line, ref cellIndex, pChars, cellStart, pos);
+							cellStart = pos + 1;
+							pos = cellStart;
 						}
 						break;
 					case '\n':
 						{
-							AppendText(line, ref fi, pBytes, p, s);
-							line = AppendLine(line, ref fi);
-							s = s + 1;
-							p = s;
+							AppendText(line, ref cellIndex, pChars, cellStart, pos);
+							line = AppendLine(line, ref cellIndex);
+							pos = pos + 1;
+							cellStart = pos;
 						}
 						break;
 					case '\r':
 						{
-							if (s + 1 >= end)
+							if (pos + 1 >= end)
 							{
 								goto E_FLAG;
 							}
-							AppendText(line, ref fi, pBytes, p, s);
-							line = AppendLine(line, ref fi);
-							if (pBytes[s + 1] == '\n')
+							AppendText(line, ref cellIndex, pChars, cellStart, pos);
+							line = AppendLine(line, ref cellIndex);
+							if (pChars[pos + 1] == '\n')
 							{
-								s = s + 2;
+								pos = pos + 2;
 							}
 							else
 							{
-								s = s + 1;
+								pos = pos + 1;
 							}
-							p = s;
+							cellStart = pos;
 						}
 						break;
 					case '"':
 						{
-							s = s + 1;
-							Int32 tmp_end = s;
+							pos = pos + 1;
+							Int32 tmp_end = pos;
 							Int32 tmp_pos;
-							p = tmp_end;
-							tmp_pos = p;
+							cellStart = tmp_end;
+							tmp_pos = cellStart;
 							while (true)
 							{
-								if (s == end)
+								if (pos == end)
 								{
-									s = tmp_end;
-									p = p - 1;
+									pos = tmp_end;
+									cellStart = cellStart - 1;
 									goto E_FLAG;
 								}
-								if (pBytes[s] == '"')
+								if (pChars[pos] == '"')
 								{
-									s = s + 1;
-									if (pBytes[s] != '"')
+									pos = pos + 1;
+									if (pChars[pos] != '"')
 									{
 										break;
 									}
 								}
-								pBytes[tmp_end] = pBytes[s];
-								s = s + 1;
+								pChars[tmp_end] = pChars[pos];
+								pos = pos + 1;
 								tmp_end = tmp_end + 1;
 							}
 							while (true)
 							{
-								if (pBytes[s] == 0)
+								if (pChars[pos] == 0)
 								{
-									s = tmp_end;
+									pos = tmp_end;
 									goto E_FLAG;
 								}
-								switch (pBytes[s])
+								switch (pChars[pos])
 								{
 									case '\t':
 										{
-											AppendText(line, ref fi, pBytes, p, tmp_end);
-											s = s + 1;
-											p = s;
+											AppendText(line, ref cellIndex, pChars, cellStart, tmp_end);
+											pos = pos + 1;
+											cellStart = pos;
 											break;
 										}
 									case '\n':
 										{
-											AppendText(line, ref fi, pBytes, p, tmp_end);
-											line = AppendLine(line, ref fi);
-											s = s + 1;
-											p = s;
+											AppendText(line, ref cellIndex, pChars, cellStart, tmp_end);
+											line = AppendLine(line, ref cellIndex);
+											pos = pos + 1;
+											cellStart = pos;
 											break;
 										}
 									case '\r':
 										{
-											if (s + 1 >= end)
+											if (pos + 1 >= end)
 											{
-												s = tmp_end;
+												pos = tmp_end;
 												goto E_FLAG;
 											}
-											AppendText(line, ref fi, pBytes, p, tmp_end);
-											line = AppendLine(line, ref fi);
-											if (pBytes[s + 1] == '\n')
+											AppendText(line, ref cellIndex, pChars, cellStart, tmp_end);
+											line = AppendLine(line, ref cellIndex);
+											if (pChars[pos + 1] == '\n')
 											{
-												s = s + 2;
+												pos = pos + 2;
 											}
 											else
 											{
-												s = s + 1;
+												pos = pos + 1;
 											}
-											p = s;
+											cellStart = pos;
 											break;
 										}
 									default:
 										{
-											pBytes[tmp_end] = pBytes[s];
-											s = s + 1;
+											pChars[tmp_end] = pChars[pos];
+											pos = pos + 1;
 											tmp_end = tmp_end + 1;
 											continue;
 										}
@@ -441,9 +441,9 @@ namespace Waste.Excel
 						break;
 					default:
 						{
-							for (s = s + 1; s < end; ++s)
+							for (pos = pos + 1; pos < end; ++pos)
 							{
-								switch (pBytes[s])
+								switch (pChars[pos])
 								{
 									case '\t':
 									case '\r':
@@ -457,11 +457,11 @@ namespace Waste.Excel
 				N_FLAG:;
 			}
 			E_FLAG:;
-			if (p < s)
+			if (cellStart < pos)
 			{
-				AppendText(line, ref fi, pBytes, p, s);
+				AppendText(line, ref cellIndex, pChars, cellStart, pos);
 			}
-			AppendLine(line, ref fi);
+			AppendLine(line, ref cellIndex);
 			return;
         }
 

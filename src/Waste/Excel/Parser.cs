@@ -12,90 +12,90 @@ namespace Waste.Excel
 
 		protected unsafe void Parse(char* pChars, int end)
 		{
-			int num = 0;
-			int num2 = num;
+			int pos = 0;
+			int cellStart = pos;
 			bool stop = false;
-			while (num < end)
+			while (pos < end)
 			{
-				char c = pChars[num];
+				char c = pChars[pos];
 				if (c == '"')
 				{
-					// num3 is the write position while a quoted cell is compacted in place. A
+					// writePos is the write position while a quoted cell is compacted in place. A
 					// doubled quote inside quotes yields one quote.
-					int num3 = ++num;
-					num2 = num3;
+					int writePos = ++pos;
+					cellStart = writePos;
 					while (true)
 					{
 						// Without a closing quote, parsing stops and the rest is emitted starting
 						// at the opening quote.
-						if (num == end)
+						if (pos == end)
 						{
-							num = num3;
-							num2--;
+							pos = writePos;
+							cellStart--;
 							stop = true;
 							break;
 						}
-						if (pChars[num] == '"')
+						if (pChars[pos] == '"')
 						{
-							num++;
-							if (pChars[num] != '"')
+							pos++;
+							if (pChars[pos] != '"')
 							{
 								break;
 							}
 						}
-						pChars[num3++] = pChars[num];
-						num++;
+						pChars[writePos++] = pChars[pos];
+						pos++;
 					}
 					// Characters after the closing quote, up to the next separator, stay part of
 					// the cell.
 					while (!stop)
 					{
-						char c2 = pChars[num];
+						char c2 = pChars[pos];
 						if (c2 == '\0')
 						{
-							num = num3;
+							pos = writePos;
 							stop = true;
 						}
 						else if (c2 == '\t')
 						{
-							this.AppendText(pChars + num2, num3 - num2);
-							num2 = ++num;
+							this.AppendText(pChars + cellStart, writePos - cellStart);
+							cellStart = ++pos;
 							break;
 						}
 						else if (c2 == '\n')
 						{
-							this.AppendText(pChars + num2, num3 - num2);
+							this.AppendText(pChars + cellStart, writePos - cellStart);
 							this.AppendLine();
-							num2 = ++num;
+							cellStart = ++pos;
 							break;
 						}
 						else if (c2 == '\r')
 						{
-							if (num + 1 >= end)
+							if (pos + 1 >= end)
 							{
-								num = num3;
+								pos = writePos;
 								stop = true;
 							}
 							else
 							{
-								this.AppendText(pChars + num2, num3 - num2);
+								this.AppendText(pChars + cellStart, writePos - cellStart);
 								this.AppendLine();
-								if (pChars[num + 1] == '\n')
+								if (pChars[pos + 1] == '\n')
 								{
-									num += 2;
+									pos += 2;
 								}
 								else
 								{
-									num++;
+									pos++;
 								}
-								num2 = num;
+								cellStart = pos;
 								break;
 							}
 						}
 						else
 						{
-							pChars[num3++] = c2;
-							num++;
+							pChars[writePos++] = c2;
+							pos++;
 						}
 					}
 					if (stop)
@@ -106,52 +106,52 @@ namespace Waste.Excel
 				}
 				if (c != '\t' && c != '\n' && c != '\r')
 				{
-					for (num++; num < end; num++)
+					for (pos++; pos < end; pos++)
 					{
-						c = pChars[num];
+						c = pChars[pos];
 						if (c == '\t' || c == '\n' || c == '\r')
 						{
 							break;
 						}
 					}
-					if (num >= end)
+					if (pos >= end)
 					{
 						break;
 					}
 				}
 				if (c == '\t')
 				{
-					this.AppendText(pChars + num2, num - num2);
-					num2 = ++num;
+					this.AppendText(pChars + cellStart, pos - cellStart);
+					cellStart = ++pos;
 				}
 				else if (c == '\n')
 				{
-					this.AppendText(pChars + num2, num - num2);
+					this.AppendText(pChars + cellStart, pos - cellStart);
 					this.AppendLine();
-					num2 = ++num;
+					cellStart = ++pos;
 				}
 				else
 				{
-					if (num + 1 >= end)
+					if (pos + 1 >= end)
 					{
 						break;
 					}
-					this.AppendText(pChars + num2, num - num2);
+					this.AppendText(pChars + cellStart, pos - cellStart);
 					this.AppendLine();
-					if (pChars[num + 1] == '\n')
+					if (pChars[pos + 1] == '\n')
 					{
-						num += 2;
+						pos += 2;
 					}
 					else
 					{
-						num++;
+						pos++;
 					}
-					num2 = num;
+					cellStart = pos;
 				}
 			}
-			if (num2 < num)
+			if (cellStart < pos)
 			{
-				this.AppendText(pChars + num2, num - num2);
+				this.AppendText(pChars + cellStart, pos - cellStart);
 			}
 			// Always closes a line, so input ending in a newline yields a trailing empty line.
 			this.AppendLine();
@@ -165,8 +165,8 @@ namespace Waste.Excel
 		{
 			for (int i = 0; i < c; i++)
 			{
-				char c2 = p[i];
-				if (c2 == '\\' && i + 1 < c && p[i + 1] == 'n')
+				char ch = p[i];
+				if (ch == '\\' && i + 1 < c && p[i + 1] == 'n')
 				{
 					char* ptr = p + i;
 					*(ptr++) = '\n';

@@ -122,47 +122,47 @@ namespace Waste.Excel
 			try
 			{
 				string text = AssetBundleManager.ABLoadText(uri, ".json");
-				LitJson.JsonData jsonData = LitJson.JsonMapper.ToObject(text);
-				LitJson.JsonData jsonData2 = jsonData["fields"];
-				int count = jsonData2.Count;
-				this.Fields.Fields = new Field[count];
-				this.Fields.NameFields = new Dictionary<string, Field[]>(count);
-				for (int i = 0; i < count; i++)
+				LitJson.JsonData json = LitJson.JsonMapper.ToObject(text);
+				LitJson.JsonData fieldsJson = json["fields"];
+				int fieldCount = fieldsJson.Count;
+				this.Fields.Fields = new Field[fieldCount];
+				this.Fields.NameFields = new Dictionary<string, Field[]>(fieldCount);
+				for (int i = 0; i < fieldCount; i++)
 				{
-					LitJson.JsonData jsonData3 = jsonData2[i];
+					LitJson.JsonData fieldJson = fieldsJson[i];
 					Field field = new Field();
 					field.Index = i;
-					field.Name = jsonData3["name"].ToString();
+					field.Name = fieldJson["name"].ToString();
 					this.Fields.Fields[i] = field;
 					// NameFields maps each name to every field bearing it, in column order. A
 					// repeated name grows the array by one; two columns named hp map to an array
 					// of both.
-					Field[] array = GCOptimize.X_TryGetValue<string, Field[]>(this.Fields.NameFields, field.Name);
-					if (array == null)
+					Field[] nameFields = GCOptimize.X_TryGetValue<string, Field[]>(this.Fields.NameFields, field.Name);
+					if (nameFields == null)
 					{
-						array = new Field[]
+						nameFields = new Field[]
 						{
 							field
 						};
 					}
 					else
 					{
-						Field[] array2 = new Field[array.Length + 1];
-						Array.Copy(array, array2, array.Length);
-						array2[array.Length] = field;
-						array = array2;
+						Field[] newFields = new Field[nameFields.Length + 1];
+						Array.Copy(nameFields, newFields, nameFields.Length);
+						newFields[nameFields.Length] = field;
+						nameFields = newFields;
 					}
-					this.Fields.NameFields[field.Name] = array;
+					this.Fields.NameFields[field.Name] = nameFields;
 				}
-				LitJson.JsonData jsonData4 = jsonData["files"];
-				int count2 = jsonData4.Count;
-				for (int j = 0; j < count2; j++)
+				LitJson.JsonData filesJson = json["files"];
+				int fileCount = filesJson.Count;
+				for (int j = 0; j < fileCount; j++)
 				{
-					string text2 = jsonData4[j].ToString();
-					string uri2 = fileDir + text2;
+					string fileName = filesJson[j].ToString();
+					string fileUri = fileDir + fileName;
 					// Stops at the first file that fails, returning false. Files loaded before it
 					// stay in the table.
-					if (!this.LoadText(uri2, ".txt"))
+					if (!this.LoadText(fileUri, ".txt"))
 					{
 						result = false;
 						return result;
@@ -192,35 +192,35 @@ namespace Waste.Excel
 			try
 			{
 				MBLoadAssistor.RawField[] fields = cfg.fields;
-				int num = fields.Length;
-				this.Fields.Fields = new Field[num];
-				this.Fields.NameFields = new Dictionary<string, Field[]>(num);
-				for (int i = 0; i < num; i++)
+				int fieldCount = fields.Length;
+				this.Fields.Fields = new Field[fieldCount];
+				this.Fields.NameFields = new Dictionary<string, Field[]>(fieldCount);
+				for (int i = 0; i < fieldCount; i++)
 				{
 					MBLoadAssistor.RawField rawField = fields[i];
 					Field field = new Field();
 					field.Index = i;
 					field.Name = rawField.name;
 					this.Fields.Fields[i] = field;
-					Field[] array = GCOptimize.X_TryGetValue<string, Field[]>(this.Fields.NameFields, field.Name);
-					if (array == null)
+					Field[] nameFields = GCOptimize.X_TryGetValue<string, Field[]>(this.Fields.NameFields, field.Name);
+					if (nameFields == null)
 					{
-						array = new Field[]
+						nameFields = new Field[]
 						{
 							field
 						};
 					}
 					else
 					{
-						Field[] array2 = new Field[array.Length + 1];
-						Array.Copy(array, array2, array.Length);
-						array2[array.Length] = field;
-						array = array2;
+						Field[] newFields = new Field[nameFields.Length + 1];
+						Array.Copy(nameFields, newFields, nameFields.Length);
+						newFields[nameFields.Length] = field;
+						nameFields = newFields;
 					}
-					this.Fields.NameFields[field.Name] = array;
+					this.Fields.NameFields[field.Name] = nameFields;
 				}
-				int num2 = files.Length;
-				for (int j = 0; j < num2; j++)
+				int fileCount = files.Length;
+				for (int j = 0; j < fileCount; j++)
 				{
 					RawAsset rawAsset = files[j];
 					byte* bytep = rawAsset.bytep;
@@ -261,23 +261,23 @@ namespace Waste.Excel
 				else
 				{
 					int byteCount = rawData.byteCount;
-					char* ptr = (char*)this.mHeap.AllocateChunk((byteCount + 1) * 2);
-					int num = 0;
+					char* chars = (char*)this.mHeap.AllocateChunk((byteCount + 1) * 2);
+					int charCount = 0;
 					// Managed bytes are pinned with fixed; otherwise raw is read as a native
 					// pointer.
 					if (rawData.data != null)
 					{
 						fixed (byte* bytep = rawData.data)
 						{
-							num = UTF8.Decode(ptr, byteCount, bytep, byteCount);
+							charCount = UTF8.Decode(chars, byteCount, bytep, byteCount);
 						}
 					}
 					else
 					{
-						byte* bytep2 = (byte*)((void*)rawData.raw);
-						num = UTF8.Decode(ptr, byteCount, bytep2, byteCount);
+						byte* bytep = (byte*)((void*)rawData.raw);
+						charCount = UTF8.Decode(chars, byteCount, bytep, byteCount);
 					}
-					this.LoadChars(ptr, num);
+					this.LoadChars(chars, charCount);
 					result = true;
 				}
 			}
@@ -343,8 +343,8 @@ namespace Waste.Excel
 			}
 			// Opens the first line before any cell is read; AppendLine returns the new current
 			// line.
-			RawLine* ptr = this.AppendLine(null);
-			int num = i;
+			RawLine* line = this.AppendLine(null);
+			int cellStart = i;
 			bool stop = false;
 			while (i < end)
 			{
@@ -353,14 +353,14 @@ namespace Waste.Excel
 				// indices instead of a length.
 				if (c == '"')
 				{
-					int num2 = ++i;
-					num = num2;
+					int writePos = ++i;
+					cellStart = writePos;
 					while (true)
 					{
 						if (i == end)
 						{
-							i = num2;
-							num--;
+							i = writePos;
+							cellStart--;
 							stop = true;
 							break;
 						}
@@ -372,7 +372,7 @@ namespace Waste.Excel
 								break;
 							}
 						}
-						pChars[num2++] = pChars[i];
+						pChars[writePos++] = pChars[i];
 						i++;
 					}
 					while (!stop)
@@ -380,33 +380,33 @@ namespace Waste.Excel
 						char c2 = pChars[i];
 						if (c2 == '\0')
 						{
-							i = num2;
+							i = writePos;
 							stop = true;
 						}
 						else if (c2 == '\t')
 						{
-							this.AppendText(ptr, pChars, num, num2);
-							num = ++i;
+							this.AppendText(line, pChars, cellStart, writePos);
+							cellStart = ++i;
 							break;
 						}
 						else if (c2 == '\n')
 						{
-							this.AppendText(ptr, pChars, num, num2);
-							ptr = this.AppendLine(ptr);
-							num = ++i;
+							this.AppendText(line, pChars, cellStart, writePos);
+							line = this.AppendLine(line);
+							cellStart = ++i;
 							break;
 						}
 						else if (c2 == '\r')
 						{
 							if (i + 1 >= end)
 							{
-								i = num2;
+								i = writePos;
 								stop = true;
 							}
 							else
 							{
-								this.AppendText(ptr, pChars, num, num2);
-								ptr = this.AppendLine(ptr);
+								this.AppendText(line, pChars, cellStart, writePos);
+								line = this.AppendLine(line);
 								if (pChars[i + 1] == '\n')
 								{
 									i += 2;
@@ -415,13 +415,13 @@ namespace Waste.Excel
 								{
 									i++;
 								}
-								num = i;
+								cellStart = i;
 								break;
 							}
 						}
 						else
 						{
-							pChars[num2++] = c2;
+							pChars[writePos++] = c2;
 							i++;
 						}
 					}
@@ -448,14 +448,14 @@ namespace Waste.Excel
 				}
 				if (c == '\t')
 				{
-					this.AppendText(ptr, pChars, num, i);
-					num = ++i;
+					this.AppendText(line, pChars, cellStart, i);
+					cellStart = ++i;
 				}
 				else if (c == '\n')
 				{
-					this.AppendText(ptr, pChars, num, i);
-					ptr = this.AppendLine(ptr);
-					num = ++i;
+					this.AppendText(line, pChars, cellStart, i);
+					line = this.AppendLine(line);
+					cellStart = ++i;
 				}
 				else
 				{
@@ -463,8 +463,8 @@ namespace Waste.Excel
 					{
 						break;
 					}
-					this.AppendText(ptr, pChars, num, i);
-					ptr = this.AppendLine(ptr);
+					this.AppendText(line, pChars, cellStart, i);
+					line = this.AppendLine(line);
 					if (pChars[i + 1] == '\n')
 					{
 						i += 2;
@@ -473,16 +473,16 @@ namespace Waste.Excel
 					{
 						i++;
 					}
-					num = i;
+					cellStart = i;
 				}
 			}
 			// Text after the last separator is added only if non-empty. The final AppendLine means
 			// a trailing newline leaves an empty last line.
-			if (num < i)
+			if (cellStart < i)
 			{
-				this.AppendText(ptr, pChars, num, i);
+				this.AppendText(line, pChars, cellStart, i);
 			}
-			this.AppendLine(ptr);
+			this.AppendLine(line);
 		}
 
 		/// <summary>
