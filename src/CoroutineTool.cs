@@ -50,10 +50,10 @@ public class CoroutineTool
             return dic[secs];
         }
 
-        var coroutine = new WaitForSeconds(secs);
-        waitForSecondsMap.Add(secs, coroutine);
+        var wait = new WaitForSeconds(secs);
+        waitForSecondsMap.Add(secs, wait);
 
-        return coroutine;
+        return wait;
     }
 
     /// <summary>
@@ -159,9 +159,9 @@ public class CoroutineTool
             {
                 tick = Environment.TickCount;
 
-                var a = GCOptimize.X_IntToString(AssetBundleWorker.mInstance.activeRequests.Count);
+                var activeCount = GCOptimize.X_IntToString(AssetBundleWorker.mInstance.activeRequests.Count);
 
-                FWDebugUtil.LogNote("Waiting for UnloadUnusedAssets long time : activeRequests.Count={0}", a);
+                FWDebugUtil.LogNote("Waiting for UnloadUnusedAssets long time : activeRequests.Count={0}", activeCount);
             }
 
             if (AssetBundleManager.unloadUnusedAssetsPosted == false)

@@ -84,8 +84,7 @@ public class GlueScreen : MonoBehaviour
 
     IEnumerator GlueScreenStartGame()
     {
-        var file3 = GxPREFAB;
-        GameObject asset = Waste.AssetBundleManager.Load<GameObject>(file3);
+        GameObject asset = Waste.AssetBundleManager.Load<GameObject>(GxPREFAB);
         // A missing prefab ends the coroutine without creating a frame or raising the login event.
         if (asset == null)
         {
@@ -99,7 +98,7 @@ public class GlueScreen : MonoBehaviour
             LuaCSFrame frame = M5UI2DParent.GetOrCreateFrame("Backstage.glue",
                                                              asset);
 
-            frame.SetFrameStrata(1);
+            frame.SetFrameStrata((int)NGUIFrameStrata.BACKGROUND);
             frame.BringToFront(0f);
 
             // Reads glue_conf after the one-frame wait above, so the value current at that moment

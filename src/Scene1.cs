@@ -15,8 +15,8 @@ public class Scene1 {
 		ReSet();
 		UnityEngine.GameObject[] objs = mObjs.ToArray();
 		mObjs.Clear();
-		int num = objs.Length;
-		for (int i = 0; i < num; i++) {
+		int count = objs.Length;
+		for (int i = 0; i < count; i++) {
 			UnityEngine.GameObject obj = objs[i];
 			if (obj != null) {
 				UnityEngine.Object.Destroy(obj);

@@ -31,10 +31,10 @@ public static class SceneDataTool {
 		mInfo.GUI = mInfo.independent = new string[0];
 		foreach(var kp in jsonData.AsObject) {
 			var jn = kp.Value;
-			var jarray2 = jn["files"];
-			string[] files = new string[jarray2.Count];
-			for (int j = jarray2.Count, k = 0; k < j; k++) {
-				files[k] = jarray2[k].Value;
+			var fileNodes = jn["files"];
+			string[] files = new string[fileNodes.Count];
+			for (int count = fileNodes.Count, k = 0; k < count; k++) {
+				files[k] = fileNodes[k].Value;
 			}
 			if (string.Compare(kp.Key, "GUI") == 0) {
 				mInfo.GUI = files;

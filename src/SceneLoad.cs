@@ -145,8 +145,7 @@ public class SceneLoad {
 			mCachePreloadAssets.Remove(file);
 		}
 		if (o == null) {
-			string name = file;
-			o = AssetBundleManager.Load<UnityEngine.Object>(name);
+			o = AssetBundleManager.Load<UnityEngine.Object>(file);
 		}
 		return o;
 	}

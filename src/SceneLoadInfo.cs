@@ -127,8 +127,7 @@ internal class SceneLoadInfo {
 	}
 
 	private void SetAssetProgress(int loadedCount, int assetCount) {
-		int iCount = loadedCount;
-		SetStepProgress(iCount / (float)assetCount);
+		SetStepProgress(loadedCount / (float)assetCount);
 	}
 
 	static T GetAsset<T>(string name) where T : UnityEngine.Object
@@ -162,33 +161,31 @@ internal class SceneLoadInfo {
 			mCachePrefabNames.Add(path);
 			nGuiNames.Add(path);
 		}
-		int num2 = SceneDataTool.mInfo.independent.Length;
-		for (int j = 0; j < num2; j++)
+		int independentNum = SceneDataTool.mInfo.independent.Length;
+		for (int j = 0; j < independentNum; j++)
 		{
-			string path2 = SceneDataTool.mScenePath + "/independent/" + SceneDataTool.mInfo.independent[j];
-			mCachePrefabNames.Add(path2);
-			independentNames.Add(path2);
+			string path = SceneDataTool.mScenePath + "/independent/" + SceneDataTool.mInfo.independent[j];
+			mCachePrefabNames.Add(path);
+			independentNames.Add(path);
 		}
 		yield return SceneLoad.waitForEndOfFrame;
 	}
 	
 	static void CacheAssets() {
-		var assetPath = AssetBundleManager.GxASSETS_XPQ3PATH;
-		for (int i = 0, num = mCachePrefabNames.Count; i < num; ++i) {
+		for (int i = 0, count = mCachePrefabNames.Count; i < count; ++i) {
 			var file = mCachePrefabNames[i];
-			string name = file;
-			var go = AssetBundleManager.Load<UnityEngine.Object>(name);
-			if (go) {
-				mCacheDict[file] = go;
+			var asset = AssetBundleManager.Load<UnityEngine.Object>(file);
+			if (asset) {
+				mCacheDict[file] = asset;
 			}
 		}
 	}
 
 	private IEnumerator LoadAssetCallback() {
 		CacheAssets();
-		var num2 = GCOptimize.X_IntToString(mCacheDict.Count);
-		var num3 = GCOptimize.X_IntToString(mCachePrefabNames.Count);
-		FWDebugUtil.Log("[LoadAssetCallback] cached assets = {0}, all assets = {1}", num2, num3);
+		var cachedCount = GCOptimize.X_IntToString(mCacheDict.Count);
+		var allCount = GCOptimize.X_IntToString(mCachePrefabNames.Count);
+		FWDebugUtil.Log("[LoadAssetCallback] cached assets = {0}, all assets = {1}", cachedCount, allCount);
 		if (mHasPreScene) {
 			PrefabManager.Clear();
 			AssetPoolManager.Clear();
@@ -255,8 +252,8 @@ internal class SceneLoadInfo {
 	}
 
 	private IEnumerator BuildSceneCallback() {
-		int num = independentNames.Count;
-		if (num > 0) {
+		int independentCount = independentNames.Count;
+		if (independentCount > 0) {
 			mGoSceneRoot = new GameObject("INDEPENDENT");
 			mTransSceneRoot = mGoSceneRoot.transform;
 			SceneLoad.mScene0.Add(mGoSceneRoot);
@@ -265,8 +262,8 @@ internal class SceneLoadInfo {
 		SetStepProgress(0.35f);
 		yield return SceneLoad.waitForEndOfFrame;
 
-		int num2 = nGuiNames.Count;
-		if (num2 > 0) {
+		int guiCount = nGuiNames.Count;
+		if (guiCount > 0) {
 			mGoGuiRoot = new GameObject("GUI");
 			var pTransform = mGoGuiRoot.transform;
 			SceneLoad.mScene0.Add(mGoGuiRoot);
@@ -276,7 +273,7 @@ internal class SceneLoadInfo {
 			pTransform.localRotation = Quaternion.identity;
 			pTransform.localPosition = Vector3.zero;
 
-			for (int i = 0; i < num2; i++)
+			for (int i = 0; i < guiCount; i++)
 			{
 				GameObject guiGameObject = GetInst(nGuiNames[i], true);
 				if (guiGameObject != null) {
@@ -289,7 +286,7 @@ internal class SceneLoadInfo {
 		SetStepProgress(0.74f);
 		yield return SceneLoad.waitForEndOfFrame;
 
-		if (num > 0) {
+		if (independentCount > 0) {
 			GameObject goGameObject = new GameObject("Independent");
 			var pTransform = goGameObject.transform;
 			pTransform.parent = mTransSceneRoot;
@@ -297,7 +294,7 @@ internal class SceneLoadInfo {
 			pTransform.localRotation = Quaternion.identity;
 			pTransform.localPosition = Vector3.zero;
 
-			for (int i = 0; i < num; i++) {
+			for (int i = 0; i < independentCount; i++) {
 				GameObject go = GetInst(independentNames[i], true);
 				if (go != null) {
 					var transform = go.transform;
@@ -364,16 +361,16 @@ internal class SceneLoadInfo {
 	{
 		get
 		{
-			float num = this.mPrevProgress + (this.mNextProgress - this.mPrevProgress) * this.mStepProgress;
-			if (num < 0f)
+			float value = this.mPrevProgress + (this.mNextProgress - this.mPrevProgress) * this.mStepProgress;
+			if (value < 0f)
 			{
-				num = 0f;
+				value = 0f;
 			}
-			else if (num > 1f)
+			else if (value > 1f)
 			{
-				num = 1f;
+				value = 1f;
 			}
-			return num;
+			return value;
 		}
 	}
 }

@@ -5,7 +5,7 @@ static public class mb_autoname_sp
     static string k_autoname_local = string.Empty;
     static private string getpath(string s)
     {
-        string k_autoname = s;
+        string path = s;
         if (string.IsNullOrEmpty(mb_autoname_sp.k_autoname_local))
         {
             mb_autoname_sp.k_autoname_local = "en";
@@ -16,23 +16,23 @@ static public class mb_autoname_sp
             return s;
         }
 
-        k_autoname = mb_autoname_sp.k_autoname_local + "/" + s;
-        return k_autoname;
+        path = mb_autoname_sp.k_autoname_local + "/" + s;
+        return path;
     }
     static public Waste.Excel.Table getstr_noencrypt(string mb_name)
     {
-        Waste.Excel.Table mTable = new Waste.Excel.Table();
+        Waste.Excel.Table table = new Waste.Excel.Table();
         string path = "mb/" + mb_name;
 
-        if (!mTable.LoadText(path))
+        if (!table.LoadText(path))
         {
             return null;
         }
-        return mTable;
+        return table;
     }
     static public Waste.Excel.Table getstr_encrypt(string uri)
     {
-        Waste.Excel.Table m_new = null;
+        Waste.Excel.Table table = null;
         Waste.RawData file;
         file = Waste.AssetBundleManager.ABLoadRaw(uri, ".txt");
         int datasize = file.byteCount;
@@ -42,13 +42,13 @@ static public class mb_autoname_sp
             {
                 fixed (byte* ptr = file.data)
                 {
-                    m_new = new Waste.Excel.Table();
-                    m_new.LoadBytes(ptr, datasize);
+                    table = new Waste.Excel.Table();
+                    table.LoadBytes(ptr, datasize);
                 }
             }
         }
         file.Dispose();
-        return m_new;
+        return table;
     }
     static public Waste.Excel.Table m_na = null;
     static public void init()
