@@ -460,8 +460,7 @@ public class RollBall : MonoBehaviour {
                         // ValveGate
                         if (mTile.HaveCrossPath)
                         {
-                            bool valveGate = mTile.mIsValveGate;
-                            mTile.mIsValveGate = !valveGate;
+                            mTile.mIsValveGate = !mTile.mIsValveGate;
                             mTile.ToggleValveSprite();
 
                             mBoard.ContinueStillBall(); // continue other

@@ -250,8 +250,7 @@ public class RollBoard : MonoBehaviour
 									for( int j=0; j<reachs.Count; ++j ){
 										RollTile reached = reachs[ j ];
 										if( reached.HaveCrossPath ){
-											bool stat = reached.mIsValveGate;
-											reached.mIsValveGate = !stat;
+											reached.mIsValveGate = !reached.mIsValveGate;
 										}
 									}
 								}
